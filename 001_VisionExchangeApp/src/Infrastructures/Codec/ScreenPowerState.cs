@@ -1,0 +1,8 @@
+namespace VisionExchangeApp.Infrastructures.Codec
+{
+    public enum ScreenPowerState
+    {
+        Off,
+        On
+    }
+}

@@ -1,0 +1,8 @@
+namespace VisionExchangeApp.Infrastructures.FileSystem
+{
+    public interface IFileSystem
+    {
+        IFile GetConfigFile();
+        IFolder GetDownloadFolder();
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace VisionExchangeApp.Infrastructures.FileSystem
+{
+    public interface IFolder
+    {
+        void Save(Stream stream, string name);
+    }
+}

@@ -1,0 +1,7 @@
+namespace VisionExchangeApp.Models.Infrastructures.Codec
+{
+    public enum VideoPixelFormat
+    {
+        ARGB
+    }
+}

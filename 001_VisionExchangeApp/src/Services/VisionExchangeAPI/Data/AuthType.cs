@@ -1,0 +1,7 @@
+namespace VisionExchangeApp.Services.VisionExchangeAPI.Data
+{
+    public enum AuthType
+    {
+        Passcode, Predefined
+    }
+}

@@ -1,0 +1,7 @@
+namespace VisionExchangeApp.Services.VisionExchangeAPI.Data
+{
+    public enum SnapshotDownloadState
+    {
+        Waiting, Downloading, Completed, Failed
+    }
+}

@@ -1,0 +1,7 @@
+namespace VisionExchangeApp.Services.VisionExchangeAPI.Data
+{
+    public enum SystemType
+    {
+        Appliance, Software
+    }
+}

@@ -1,0 +1,10 @@
+namespace VisionExchangeApp.Services.VisionExchangeAPI.Data
+{
+    public enum UserPermission
+    {
+        Mirroring,
+        Control,
+        Download,
+        Viewer,
+    }
+}

@@ -1,0 +1,17 @@
+namespace VisionExchangeApp.Infrastructures.Messenger
+{
+    /// <summary>
+    /// DroidLifeCycleState.
+    /// </summary>
+    public enum DroidLifeCycleState
+    {
+        /// <summary>Activity Resume.</summary>
+        ActivityResumed,
+
+        /// <summary>Activity Pause.</summary>
+        ActivityPaused,
+
+        /// <summary>Activity Stop.</summary>
+        ActivityStopped,
+    }
+}

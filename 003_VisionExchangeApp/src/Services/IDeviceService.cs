@@ -1,0 +1,10 @@
+namespace VisionExchangeApp.Services
+{
+	/// <summary>
+	/// Reports the device model name.
+	/// </summary>
+	public interface IDeviceService
+	{
+		string GetDeviceModelName();
+	}
+}

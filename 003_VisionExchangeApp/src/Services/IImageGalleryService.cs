@@ -1,0 +1,10 @@
+namespace VisionExchangeApp.Services
+{
+	/// <summary>
+	/// Opens the platform image gallery.
+	/// </summary>
+	public interface IImageGalleryService
+	{
+		void ShowImageGallery();
+	}
+}

@@ -1,0 +1,12 @@
+namespace VisionExchangeApp.ViewModels
+{
+	/// <summary>
+	/// Has no state or commands.
+	/// </summary>
+	public class OSSPageViewModel
+	{
+		public OSSPageViewModel()
+		{
+		}
+	}
+}
