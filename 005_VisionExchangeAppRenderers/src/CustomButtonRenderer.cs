@@ -2,6 +2,8 @@ using Android.Content;
 using Android.Graphics;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Button), typeof(VisionExchangeApp.Renderers.CustomButtonRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

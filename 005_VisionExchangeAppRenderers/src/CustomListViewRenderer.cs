@@ -3,6 +3,8 @@ using Android.Views;
 using VisionExchangeApp.Renderers;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ListView), typeof(VisionExchangeApp.Renderers.CustomListViewRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

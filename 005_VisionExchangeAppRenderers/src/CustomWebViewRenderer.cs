@@ -7,6 +7,8 @@ using VisionExchangeApp.Services.Configuration;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomWebView), typeof(VisionExchangeApp.Renderers.CustomWebViewRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using VisionExchangeApp.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.Entry), typeof(VisionExchangeApp.Renderers.ExtendedEntryRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using VisionExchangeApp.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedMasterDetailPage), typeof(VisionExchangeApp.Renderers.ExtendedMasterDetailPageRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     public class ExtendedMasterDetailPageRenderer : MasterDetailPageRenderer

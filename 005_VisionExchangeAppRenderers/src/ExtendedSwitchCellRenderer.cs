@@ -5,6 +5,8 @@ using Android.Widget;
 using VisionExchangeApp.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedSwitchCell), typeof(VisionExchangeApp.Renderers.ExtendedSwitchCellRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.TableView), typeof(VisionExchangeApp.Renderers.ExtendedTableViewRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -5,6 +5,8 @@ using Android.Widget;
 using VisionExchangeApp.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedTextCell), typeof(VisionExchangeApp.Renderers.ExtendedTextCellRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     public class ExtendedTextCellRenderer : TextCellRenderer

@@ -6,6 +6,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using AViews = Android.Views;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(ExtendedViewCell), typeof(VisionExchangeApp.Renderers.ExtendedViewCellRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -7,6 +7,8 @@ using AViews = Android.Views;
 using VisionExchangeApp.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(TransparentButton), typeof(VisionExchangeApp.Renderers.IconButtonRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using VisionExchangeApp.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(RadioCellButton), typeof(VisionExchangeApp.Renderers.RadioCellButtonRenderer))]
+
 namespace VisionExchangeApp.Renderers
 {
     /// <summary>
