@@ -1,9 +1,8 @@
 using Microsoft.AspNet.SignalR.Client;
-using RestSharp.Portable;
-using RestSharp.Portable.HttpClient;
 using Serilog;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
@@ -24,6 +23,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
         private readonly ILogger _logger;
         private readonly IFileSystem _fileSystem;
+        private readonly IVisionExchangeHttpClient _httpClient;
 
         private IFolder _downloadFolder;
         private HubConnection _connection;
@@ -47,10 +47,11 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
         #region Constructor
 
-        public VisionExchangeService(ILogger logger, IFileSystem fileSystem)
+        public VisionExchangeService(ILogger logger, IFileSystem fileSystem, IVisionExchangeHttpClient httpClient)
         {
             _logger = logger;
             _fileSystem = fileSystem;
+            _httpClient = httpClient;
             _downloadFolder = _fileSystem.GetDownloadFolder();
         }
 
@@ -60,12 +61,17 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
         public event EventHandler Connected;
         public event EventHandler Closed;
+        public event EventHandler<VisionExchangeServiceSystemStateChangedEventArg> SystemStateChanged;
 
         #endregion
 
         #region public Properties
 
         public string IPAddress { get; private set; }
+
+        public string Domain { get; private set; }
+
+        public uint Port { get; set; } = 19443;
 
         public string AccessToken { get; private set; }
 
@@ -84,7 +90,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// properties and the URL are reset and the state goes back to Closed before the exception
         /// is rethrown, so a later attempt can start again.
         /// </summary>
-        public async Task<List<UserPermission>> Connect(string ipAddress, string passcode, string name)
+        public async Task<List<UserPermission>> Connect(VisionExchangeServiceConnectionInfo info)
         {
             lock (_stateLockObject)
             {
@@ -100,32 +106,33 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             try
             {
-                var url = $"https://{ipAddress}:8443/api/v1/rest/";
+                var url = $"https://{info.IpAddress}:{Port}/api/v1/rest";
                 var accessToken = string.Empty;
                 var permissions = new List<UserPermission>();
 
                 // With IgnoreResponseStatusCode an error status does not throw. A rejected
                 // passcode shows up only as a missing AccessToken in the body.
-                using (var client = new RestClient(new Uri(url))
                 {
-                    Timeout = _restClientTimeout,
-                    IgnoreResponseStatusCode = true
-                })
-                {
-                    var request = new RestRequest("users", Method.POST);
-                    request.AddJsonBody(new User()
-                    {
-                        Name = name,
-                        Type = AuthType.Passcode,
-                        Credential = passcode
-                    });
-                    var res = await client.Execute<User>(request);
-                    if (string.IsNullOrEmpty(res.Data.AccessToken))
+                    var res = await VisionExchangeRestRequest.Create(url, "users", MMethod.POST)
+                        .AddJsonBody(new User()
+                        {
+                            Name = info.Name,
+                            Type = AuthType.Passcode,
+                            Credential = info.Passcode,
+                            ClientVersion = info.ClientVersion,
+                            ClientType = info.ClientType,
+                            Id = info.Id,
+                            Payload = info.Payload
+                        })
+                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                        .BypassStatusCodeCheck(_ => true)
+                        .Execute<User>(_httpClient);
+                    if (string.IsNullOrEmpty(res.AccessToken))
                     {
                         throw new UnauthorizedAccessException();
                     }
-                    accessToken = res.Data.AccessToken;
-                    permissions = res.Data.UserPermissions;
+                    accessToken = res.AccessToken;
+                    permissions = res.UserPermissions;
                 }
 
                 var systemInfo = new SystemInfo();
@@ -133,20 +140,14 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 // stays an empty instance.
                 if (permissions.Contains(UserPermission.Control))
                 {
-                    using (var client = new RestClient(new Uri(url))
-                    {
-                        Timeout = _restClientTimeout,
-                        IgnoreResponseStatusCode = true
-                    })
-                    {
-                        var request = new RestRequest("system", Method.GET);
-                        request.AddHeader("Authorization", $"Bearer {accessToken}");
-                        var res = await client.Execute<SystemInfo>(request);
-                        systemInfo = res.Data;
-                    }
+                    systemInfo = await VisionExchangeRestRequest.Create(url, "system", MMethod.GET)
+                        .SetAccessToken(accessToken)
+                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                        .BypassStatusCodeCheck(_ => true)
+                        .Execute<SystemInfo>(_httpClient);
                 }
 
-                _connection = new HubConnection($"https://{ipAddress}:8443/api/v1/signalr");
+                _connection = new HubConnection($"https://{info.IpAddress}:{Port}/api/v1/signalr");
                 // Headers are sent when the connection starts, so the bearer token must be added
                 // before Start.
                 _connection.Headers.Add("Authorization", $"Bearer {accessToken}");
@@ -160,7 +161,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 // The proxy and its handler are registered before Start. The hub subscriptions are
                 // fixed when the connection starts, and the returned subscription is kept so
                 // DisposeConnection can release it.
-                _notifySystemStateChange = _proxy.On<SystemState>("NotifySystemStateChange", OnSystemStateChanged);
+                _notifySystemStateChange = _proxy.On<Data.SystemState>("NotifySystemStateChange", OnSystemStateChanged);
 
                 await _connection.Start();
                 // Start can finish without reaching Connected. That case is treated like a refused
@@ -173,7 +174,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
                 _logger.Debug($"Finish connecting");
 
-                IPAddress = ipAddress;
+                IPAddress = info.IpAddress;
+                Domain = info.IpAddress;
                 IsConnected = true;
                 AccessToken = accessToken;
                 Permissions = permissions;
@@ -216,7 +218,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// Same flow as Connect, but it signs in with the Predefined type and a preset token
         /// instead of a passcode.
         /// </summary>
-        public async Task<List<UserPermission>> ConnectWithUserToken(string ipAddress, string userToken, string userName)
+        public async Task<List<UserPermission>> ConnectWithUserToken(VisionExchangeServiceConnectionInfo info)
         {
             lock (_stateLockObject)
             {
@@ -232,49 +234,44 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             try
             {
-                var url = $"https://{ipAddress}:8443/api/v1/rest/";
+                var url = $"https://{info.IpAddress}:{Port}/api/v1/rest";
                 var accessToken = string.Empty;
                 var permissions = new List<UserPermission>();
 
-                using (var client = new RestClient(new Uri(url))
                 {
-                    Timeout = _restClientTimeout,
-                    IgnoreResponseStatusCode = true
-                })
-                {
-                    var request = new RestRequest("users", Method.POST);
-                    request.AddJsonBody(new User()
-                    {
-                        Name = userName,
-                        Type = AuthType.Predefined,
-                        Credential = userToken
-                    });
-                    var res = await client.Execute<User>(request);
-                    if (string.IsNullOrEmpty(res.Data.AccessToken))
+                    var res = await VisionExchangeRestRequest.Create(url, "users", MMethod.POST)
+                        .AddJsonBody(new User()
+                        {
+                            Name = info.Name,
+                            Type = AuthType.Predefined,
+                            Credential = info.UserToken,
+                            ClientVersion = info.ClientVersion,
+                            ClientType = info.ClientType,
+                            Id = info.Id,
+                            Payload = info.Payload
+                        })
+                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                        .BypassStatusCodeCheck(_ => true)
+                        .Execute<User>(_httpClient);
+                    if (string.IsNullOrEmpty(res.AccessToken))
                     {
                         throw new UnauthorizedAccessException();
                     }
-                    accessToken = res.Data.AccessToken;
-                    permissions = res.Data.UserPermissions;
+                    accessToken = res.AccessToken;
+                    permissions = res.UserPermissions;
                 }
 
                 SystemInfo systemInfo = new SystemInfo();
                 if (permissions.Contains(UserPermission.Control))
                 {
-                    using (var client = new RestClient(new Uri(url))
-                    {
-                        Timeout = _restClientTimeout,
-                        IgnoreResponseStatusCode = true
-                    })
-                    {
-                        var request = new RestRequest("system", Method.GET);
-                        request.AddHeader("Authorization", $"Bearer {accessToken}");
-                        var res = await client.Execute<SystemInfo>(request);
-                        systemInfo = res.Data;
-                    }
+                    systemInfo = await VisionExchangeRestRequest.Create(url, "system", MMethod.GET)
+                        .SetAccessToken(accessToken)
+                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                        .BypassStatusCodeCheck(_ => true)
+                        .Execute<SystemInfo>(_httpClient);
                 }
 
-                _connection = new HubConnection($"https://{ipAddress}:8443/api/v1/signalr");
+                _connection = new HubConnection($"https://{info.IpAddress}:{Port}/api/v1/signalr");
                 _connection.Headers.Add("Authorization", $"Bearer {accessToken}");
                 _connection.ConnectionSlow += OnConnectionSlow;
                 _connection.Closed += OnConnectionClosed;
@@ -283,7 +280,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 _connection.Reconnecting += OnReconnecting;
 
                 _proxy = _connection.CreateHubProxy("VisionPresenterEventsHub");
-                _notifySystemStateChange = _proxy.On<SystemState>("NotifySystemStateChange", OnSystemStateChanged);
+                _notifySystemStateChange = _proxy.On<Data.SystemState>("NotifySystemStateChange", OnSystemStateChanged);
 
                 await _connection.Start();
                 if (_connection.State != Microsoft.AspNet.SignalR.Client.ConnectionState.Connected)
@@ -294,7 +291,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
                 _logger.Debug($"Finish connecting");
 
-                IPAddress = ipAddress;
+                IPAddress = info.IpAddress;
+                Domain = info.IpAddress;
                 IsConnected = true;
                 AccessToken = accessToken;
                 Permissions = permissions;
@@ -333,32 +331,29 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
         /// <summary>
         /// Acts only from Connected. The DELETE on users ends the server session. If that request
-        /// fails, the failure is logged and teardown still runs. This path does not raise Closed;
-        /// only the SignalR callbacks do.
+        /// fails, the failure is logged and teardown still runs. Closed is raised only with a
+        /// non-null eventArgs, after the teardown.
         /// </summary>
-        public async Task Close()
+        public async Task<bool> Close(VisionExchangeServiceConnectionClosedEventArgs eventArgs = null)
         {
             lock (_stateLockObject)
             {
                 if (_state != VisionExchangeServiceState.Connected)
                 {
                     _logger.Debug($"Invalid state {_state}");
-                    return;
+                    return false;
                 }
                 _state = VisionExchangeServiceState.Closing;
             }
 
-            using (var client = new RestClient(new Uri(_visionExchangeServiceUrl))
             {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
-            {
-                var request = new RestRequest("users", Method.DELETE);
-                request.AddHeader("Authorization", $"Bearer {AccessToken}");
                 try
                 {
-                    await client.Execute<string>(request);
+                    await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "users", MMethod.DELETE)
+                        .SetAccessToken(AccessToken)
+                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                        .BypassStatusCodeCheck(_ => true)
+                        .Execute<string>(_httpClient);
                 }
                 catch (Exception e)
                 {
@@ -368,10 +363,16 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             DisposeConnection();
 
+            if (eventArgs != null)
+            {
+                Closed?.Invoke(this, eventArgs);
+            }
+
             lock (_stateLockObject)
             {
                 _state = VisionExchangeServiceState.Closed;
             }
+            return true;
         }
 
         /// <summary>
@@ -380,31 +381,19 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// </summary>
         public async Task<List<Snapshot>> GetSnapshotList()
         {
-            using (var client = new RestClient(new Uri($"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest/"))
-            {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
-            {
-                var request = new RestRequest("snapshots", Method.GET);
-                var response = await client.Execute<List<Snapshot>>(request);
-                return response.Data;
-            }
+            return await VisionExchangeRestRequest.Create($"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest", "snapshots", MMethod.GET)
+                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                .BypassStatusCodeCheck(_ => true)
+                .Execute<List<Snapshot>>(_httpClient);
         }
 
         public async Task<List<Meeting>> GetMeetingList()
         {
-            using (var client = new RestClient(new Uri(_visionExchangeServiceUrl))
-            {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
-            {
-                var request = new RestRequest("meetings", Method.GET);
-                request.AddHeader("Authorization", $"Bearer {AccessToken}");
-                var response = await client.Execute<List<Meeting>>(request);
-                return response.Data;
-            }
+            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "meetings", MMethod.GET)
+                .SetAccessToken(AccessToken)
+                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                .BypassStatusCodeCheck(_ => true)
+                .Execute<List<Meeting>>(_httpClient);
         }
 
         /// <summary>
@@ -414,35 +403,26 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// <returns></returns>
         public async Task UpdatePanel(Panel panel)
         {
-            using (var client = new RestClient(new Uri(_visionExchangeServiceUrl))
-            {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
             {
                 // {0} inside the interpolated string is the literal 0, giving for example
                 // meetings/0/panels/3.
-                var request = new RestRequest($"meetings/{0}/panels/{panel.Id}", Method.PUT);
-                request.AddHeader("Authorization", $"Bearer {AccessToken} ");
-                request.AddJsonBody(panel);
                 // Error statuses are not thrown, and the returned panel is not read.
-                var response = await client.Execute<Panel>(request);
+                var response = await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, $"meetings/{0}/panels/{panel.Id}", MMethod.PUT)
+                    .SetAccessToken(AccessToken)
+                    .AddJsonBody(panel)
+                    .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                    .BypassStatusCodeCheck(_ => true)
+                    .Execute<Panel>(_httpClient);
             }
         }
 
         public async Task<MirroringServiceStatus> GetMirroringServiceStatus()
         {
-            using (var client = new RestClient(new Uri(_visionExchangeServiceUrl))
-            {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
-            {
-                var request = new RestRequest("services/mirroring/status", Method.GET);
-                request.AddHeader("Authorization", $"Bearer {AccessToken}");
-                var response = await client.Execute<MirroringServiceStatus>(request);
-                return response.Data;
-            }
+            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "services/mirroring/status", MMethod.GET)
+                .SetAccessToken(AccessToken)
+                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                .BypassStatusCodeCheck(_ => true)
+                .Execute<MirroringServiceStatus>(_httpClient);
         }
 
         /// <summary>
@@ -460,20 +440,25 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                     {
                         try
                         {
-                            snapshot.State.Value = SnapshotDownloadState.Downloading;
+                            snapshot.State = SnapshotDownloadState.Downloading;
                             var imageDownload = client.GetStreamAsync($"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest/snapshots/{snapshot.Id}/image");
                             // Result blocks only the worker thread started above.
                             _downloadFolder.Save(imageDownload.Result, $"{GetLocalFileName(snapshot.Name)}.jpg");
-                            snapshot.State.Value = SnapshotDownloadState.Completed;
+                            snapshot.State = SnapshotDownloadState.Completed;
                         }
                         catch (Exception e)
                         {
                             _logger.Error(e, $"Failed to download {snapshot.Name}.jpg");
-                            snapshot.State.Value = SnapshotDownloadState.Failed;
+                            snapshot.State = SnapshotDownloadState.Failed;
                         }
                     }
                 });
             });
+        }
+
+        public async Task<Stream> GetStreamAsync(string url)
+        {
+            return await _httpClient.ExecuteGetStream(VisionExchangeStreamRequest.Create(url, string.Empty).SetAccessToken(AccessToken));
         }
 
         public string GetSnapshotImageURL(string ssID)
@@ -544,11 +529,12 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// Any system state other than Meeting ends the session here. Closed is raised with
         /// Information rather than Error.
         /// </summary>
-        private void OnSystemStateChanged(SystemState state)
+        private void OnSystemStateChanged(Data.SystemState state)
         {
             _logger.Debug($"Vision Exchange state changed to {state}");
+            SystemStateChanged?.Invoke(this, new VisionExchangeServiceSystemStateChangedEventArg { Status = state });
 
-            if (state != SystemState.Meeting)
+            if (state != Data.SystemState.Meeting)
             {
                 lock (_stateLockObject)
                 {
@@ -564,7 +550,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
                 // Closed is raised while the state is still Closing, so a handler that calls
                 // Connect from here gets null back.
-                Closed?.Invoke(this, new ConnectionClosedEventArgs { Message = ConnectionClosedMessageType.Information });
+                Closed?.Invoke(this, new VisionExchangeServiceConnectionClosedEventArgs { Message = VisionExchangeServiceConnectionClosedMessageType.Information });
                 lock (_stateLockObject)
                 {
                     _state = VisionExchangeServiceState.Closed;
@@ -595,7 +581,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             // As in OnSystemStateChanged, handlers of Closed still see the Closing state and
             // cannot reconnect from inside the event.
-            Closed?.Invoke(this, new ConnectionClosedEventArgs { Message = ConnectionClosedMessageType.Error });
+            Closed?.Invoke(this, new VisionExchangeServiceConnectionClosedEventArgs { Message = VisionExchangeServiceConnectionClosedMessageType.Error });
             lock (_stateLockObject)
             {
                 _state = VisionExchangeServiceState.Closed;
@@ -640,7 +626,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             // Handlers of Closed still see the Closing state, so a Connect started from the
             // handler returns null.
-            Closed?.Invoke(this, new ConnectionClosedEventArgs { Message = ConnectionClosedMessageType.Error });
+            Closed?.Invoke(this, new VisionExchangeServiceConnectionClosedEventArgs { Message = VisionExchangeServiceConnectionClosedMessageType.Error });
             lock (_stateLockObject)
             {
                 _state = VisionExchangeServiceState.Closed;
@@ -730,17 +716,11 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// <returns></returns>
         public async Task<SystemInfo> GetSystemInfo()
         {
-            using (var client = new RestClient(new Uri(_visionExchangeServiceUrl))
-            {
-                Timeout = _restClientTimeout,
-                IgnoreResponseStatusCode = true
-            })
-            {
-                var request = new RestRequest("system", Method.GET);
-                request.AddHeader("Authorization", $"Bearer {AccessToken}");
-                var response = await client.Execute<SystemInfo>(request);
-                return response.Data;
-            }
+            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "system", MMethod.GET)
+                .SetAccessToken(AccessToken)
+                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                .BypassStatusCodeCheck(_ => true)
+                .Execute<SystemInfo>(_httpClient);
         }
 
         /// <summary>
