@@ -11,7 +11,7 @@ namespace VisionExchangeApp.Services
 	{
 		void RegisterPage(Type view, Type viewModel);
 		void SetMainPage(string name);
-		void NavigateAsync(string name, bool isMainPage, object parameter = null);
+		void NavigateAsync(string name, bool isMainPage = false, object parameter = null);
 		void DeleteAllPageInstances();
 		void PushModalPage(string pageKey, object parameter = null);
 		void PopModalPage(object parameter = null);

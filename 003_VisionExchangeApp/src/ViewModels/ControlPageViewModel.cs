@@ -272,11 +272,11 @@ namespace VisionExchangeApp.ViewModels
                         switch (_veService.SystemInfo.State)
                         {
                             // 会議中
-                            case SystemState.Conference:
+                            case SystemState.Meeting:
                                 PageState.Value = ControllerPageState.Meeting;
                                 break;
                             // 待機中
-                            case SystemState.Ready:
+                            case SystemState.Neutral:
                                 PageState.Value = ControllerPageState.Neutral;
                                 break;
                         }
@@ -307,7 +307,7 @@ namespace VisionExchangeApp.ViewModels
                 {
                     // サイドメニュー1「ビデオ会議呼出」
                     // 本体
-                    if (_veService.SystemInfo.SystemType == SystemType.MainUnit)
+                    if (_veService.SystemInfo.SystemType == SystemType.Appliance)
                     {
                         IsDuringMeetingFromMainUnit.Value = true;
 
@@ -359,7 +359,7 @@ namespace VisionExchangeApp.ViewModels
                         _logger.Information("logout because controller has lost connection");
                         _mirroringService.StopTaskAsync();
                         _veService.Close(new VisionExchangeServiceConnectionClosedEventArgs() {
-                            Message = VisionExchangeServiceConnectionClosedMessageType.TemporaryDisconnectionByService
+                            Message = VisionExchangeServiceConnectionClosedMessageType.Error
                         });
                     }
                 }
@@ -416,7 +416,7 @@ namespace VisionExchangeApp.ViewModels
                                                _mirroringService.StopTaskAsync();
 
                                                // サインイン画面へ遷移
-                                               _navigationService.NavigateAsync("SignInPage",isPageNew: true);
+                                               _navigationService.NavigateAsync("SignInPage",isMainPage: true);
                                            }
                                        });
         }

@@ -57,7 +57,7 @@ namespace VisionExchangeApp.ViewModels
         public class SnapshotVM
         {
             public ReactiveProperty<byte[]> ThumbnailData { get; } = new ReactiveProperty<byte[]>();
-            public ReactiveProperty<SnapshotDownloadState> State { get; } = new ReactiveProperty<SnapshotDownloadState>(SnapshotDownloadState.Collecting);
+            public ReactiveProperty<SnapshotDownloadState> State { get; } = new ReactiveProperty<SnapshotDownloadState>(SnapshotDownloadState.Waiting);
             public ReactiveProperty<bool> IsSelected { get; } = new ReactiveProperty<bool>();
 
             public SnapshotVM(Snapshot snapshot)
@@ -118,10 +118,10 @@ namespace VisionExchangeApp.ViewModels
         /// </summary>
         public async void NavigateTo(object param)
         {
-            if (!_platformService.CheckPermission(PermissionType.WriteExternalStorage))
+            if (!_platformService.CheckPermission(PermissionType.StorageWrite))
             {
-                await _platformService.RequestPermission(PermissionType.WriteExternalStorage);
-                if (!_platformService.CheckPermission(PermissionType.WriteExternalStorage))
+                await _platformService.RequestPermission(PermissionType.StorageWrite);
+                if (!_platformService.CheckPermission(PermissionType.StorageWrite))
                 {
                     _navigationService.Back();
                 }
@@ -179,11 +179,11 @@ namespace VisionExchangeApp.ViewModels
                     // is disposed, so each download adds more.
                     item.State.Subscribe(state =>
                     {
-                        if (state == SnapshotDownloadState.Complete || state == SnapshotDownloadState.Failed)
+                        if (state == SnapshotDownloadState.Completed || state == SnapshotDownloadState.Failed)
                         {
                             // Progress counts only completed items, so failures end the bar below
                             // 1. For example, 3 complete out of 4 gives 0.75.
-                            var count = DownloadList.Where(i => i.State.Value == SnapshotDownloadState.Complete).Count();
+                            var count = DownloadList.Where(i => i.State.Value == SnapshotDownloadState.Completed).Count();
                             DownloadProgress.Value = count / (double)DownloadList.Count;
                         }
                         if (state == SnapshotDownloadState.Failed)

@@ -253,7 +253,7 @@ namespace VisionExchangeApp.ViewModels
 
                                                // isPageNew is true so that the sign-in page is
                                                // created fresh rather than reused.
-                                               _navigationService.NavigateAsync("SignInPage",isPageNew:true);
+                                               _navigationService.NavigateAsync("SignInPage",isMainPage:true);
                                            }
                                        });
         }
@@ -274,8 +274,8 @@ namespace VisionExchangeApp.ViewModels
             // use these are false, false and true.
             if (userPermission != null)
             {
-                CanMirroring.Value = userPermission.Any(e => e == UserPermission.SystemManage);
-                CanControl.Value = userPermission.Any(e => e == UserPermission.ConferenceControl);
+                CanMirroring.Value = userPermission.Any(e => e == UserPermission.Mirroring);
+                CanControl.Value = userPermission.Any(e => e == UserPermission.Control);
 
                 System.Version veVersion;
                 // Systems whose minor version is 2 or higher grant image transfer through
@@ -287,16 +287,16 @@ namespace VisionExchangeApp.ViewModels
                 {
                     if (veVersion.Minor >= 2)
                     {
-                        CanDownload.Value = userPermission.Any(e => e == UserPermission.Sharedata);
+                        CanDownload.Value = userPermission.Any(e => e == UserPermission.Download);
                     }
                     else
                     {
-                        CanDownload.Value = userPermission.Any(e => e == UserPermission.ConferenceControl);
+                        CanDownload.Value = userPermission.Any(e => e == UserPermission.Control);
                     }
                 }
                 else
                 {
-                    CanDownload.Value = userPermission.Any(e => e == UserPermission.ConferenceControl);
+                    CanDownload.Value = userPermission.Any(e => e == UserPermission.Control);
                 }
             }
         }

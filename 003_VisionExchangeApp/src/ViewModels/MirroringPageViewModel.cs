@@ -153,10 +153,10 @@ namespace VisionExchangeApp.ViewModels
         /// </summary>
         private async Task OnMirroringStateChanged()
         {
-            if (_mirroringService.State == ScreenMirroringServiceState.Running)
+            if (_mirroringService.State == ScreenMirroringServiceState.Started)
             {
                 IsMirroring.Value = true;
-                if (_veService.Permissions.Contains(UserPermission.PanelControl))
+                if (_veService.Permissions.Contains(UserPermission.Control))
                 {
                     // State is checked again after the await because the service may have stopped
                     // while the panel list was loading.
@@ -164,7 +164,7 @@ namespace VisionExchangeApp.ViewModels
                     // A null meeting (no meeting returned) does not stop mirroring; only a meeting
                     // with zero panels does.
                     if (meeting != null && meeting.PanelList.Count == 0
-                        && _mirroringService.State == ScreenMirroringServiceState.Running)
+                        && _mirroringService.State == ScreenMirroringServiceState.Started)
                     {
                         _logger.Warning("Stop the mirroring because there are no panel");
                         await _mirroringService.StopTaskAsync();
@@ -211,7 +211,7 @@ namespace VisionExchangeApp.ViewModels
                 return;
             }
 
-            if (result == ScreenMirroringResult.Failure)
+            if (result == ScreenMirroringResult.Error)
             {
                 _logger.Error("Start mirroring is failed");
                 _dialogService.ShowMessage(
@@ -286,7 +286,7 @@ namespace VisionExchangeApp.ViewModels
 
         private async Task OnStopMirroring()
         {
-            if (_mirroringService.State == ScreenMirroringServiceState.Running)
+            if (_mirroringService.State == ScreenMirroringServiceState.Started)
             {
                 await _mirroringService.StopTaskAsync();
             }

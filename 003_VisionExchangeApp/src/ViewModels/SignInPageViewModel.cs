@@ -354,7 +354,7 @@ namespace VisionExchangeApp.ViewModels
 						userPermission = await _veRestService.ConnectWithUserToken(info);
 					}
 
-					if (userPermission != null && userPermission.Contains(UserPermission.CanUseMirroring))
+					if (userPermission != null && userPermission.Contains(UserPermission.Mirroring))
 					{
 						var mirroringServiceStatus = await _veRestService.GetMirroringServiceStatus();
 						// The server speaking a newer mirroring protocol than the client ends the
@@ -368,7 +368,7 @@ namespace VisionExchangeApp.ViewModels
 					}
 
 					string systemDeviceName = "";
-					if (userPermission != null && userPermission.Contains(UserPermission.IsModerator))
+					if (userPermission != null && userPermission.Contains(UserPermission.Control))
 					{
 						var sysytemInfo = await _veRestService.GetSystemInfo();
 						systemDeviceName = sysytemInfo?.DeviceName;

@@ -87,7 +87,7 @@ namespace VisionExchangeApp.Services
             }
         }
 
-        async public void NavigateAsync(string pageKey, bool isMainPage, object parameter = null)
+        async public void NavigateAsync(string pageKey, bool isMainPage = false, object parameter = null)
         {
             // Any open modal is popped first, so at most one modal page is stacked at a time.
             if (Application.Current.MainPage.Navigation.ModalStack.Count > 0) await Application.Current.MainPage.Navigation.PopModalAsync();

@@ -240,11 +240,11 @@ namespace VisionExchangeApp.Infrastructures.Codec
             {
                 // For rotated encoding, width and height are swapped back so the receiver sees the
                 // portrait dimensions together with a 90° rotation.
-                ScreenStateChanged?.Invoke(this, new ScreenStateChangedEventArgs { Width = EncodeHeight, Height = EncodeWidth, Rotation = ScreenRotationState.Rotated90Degree });
+                ScreenStateChanged?.Invoke(this, new ScreenStateChangedEventArgs { Width = EncodeHeight, Height = EncodeWidth, Rotation = ScreenRotationState.Rotated90Degrees });
             }
             else
             {
-                ScreenStateChanged?.Invoke(this, new ScreenStateChangedEventArgs { Width = EncodeWidth, Height = EncodeHeight, Rotation = ScreenRotationState.NotRotated });
+                ScreenStateChanged?.Invoke(this, new ScreenStateChangedEventArgs { Width = EncodeWidth, Height = EncodeHeight, Rotation = ScreenRotationState.Normal });
 
             }
         }
@@ -650,7 +650,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 Buffer = pinnedAddr,
                 BufferLength = data.Length,
                 Timestamp = _timeStamp90KHz,
-                Format = VideoBitstreamFormat.H264ByteStream
+                Format = VideoBitstreamFormat.H264AnnexB
             });
             pinnedData.Free();
         }

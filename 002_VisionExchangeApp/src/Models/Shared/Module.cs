@@ -18,9 +18,6 @@ namespace VisionExchangeApp.Models.Shared
         protected override void Load(ContainerBuilder builder)
         {
             builder.RegisterType<WebsocketClient>().As<IWebsocketClient>();
-            // Single instance so every consumer reads the same DeviceList filled by the last
-            // discovery.
-            builder.RegisterType<DiscoverService>().As<IDiscoverService>().SingleInstance();
             // One shared handler for all HTTP clients; the client registrations below are single
             // instances too, so they share it.
             builder.RegisterType<HttpClientHandler>().As<HttpMessageHandler>().SingleInstance();

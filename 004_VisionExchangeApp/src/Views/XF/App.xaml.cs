@@ -9,7 +9,6 @@ using VisionExchangeApp.Models.Services.Platform;
 using VisionExchangeApp.Models.Services.Screen;
 using VisionExchangeApp.Services;
 using VisionExchangeApp.Services.Configuration;
-using VisionExchangeApp.Services.JsonConverter;
 using VisionExchangeApp.Services.Network;
 using VisionExchangeApp.Services.VisionExchangeAPI;
 using VisionExchangeApp.ViewModels;
@@ -181,7 +180,7 @@ namespace VisionExchangeApp.Views.XF
         /// </summary>
         private void ShowClosedEventDialog(VisionExchangeServiceConnectionClosedMessageType message)
         {
-           if (message == VisionExchangeServiceConnectionClosedMessageType.ERROR_CLANUP)
+           if (message == VisionExchangeServiceConnectionClosedMessageType.Information)
             {
                 Container.Resolve<IDialogService>().ShowMessage(
                     Container.Resolve<IResourceService>().GetString("LabelInformation"),
@@ -189,7 +188,7 @@ namespace VisionExchangeApp.Views.XF
                     Container.Resolve<IResourceService>().GetString("ButtonOK")
                     );
             }
-            else if (message == VisionExchangeServiceConnectionClosedMessageType.ERROR_DISCONNECT)
+            else if (message == VisionExchangeServiceConnectionClosedMessageType.Error)
             {
                 Container.Resolve<IDialogService>().ShowMessage(
                     Container.Resolve<IResourceService>().GetString("LabelError"),

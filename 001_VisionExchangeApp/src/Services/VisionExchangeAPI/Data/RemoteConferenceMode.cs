@@ -7,6 +7,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI.Data
         /// </summary>
         None = 0,
         H323,
-        SkypeForBusiness
+        SkypeForBusiness,
+        VideoConference,
+        Auto
     }
 }

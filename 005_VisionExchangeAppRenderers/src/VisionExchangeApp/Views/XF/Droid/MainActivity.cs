@@ -327,7 +327,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             base.OnResume();
             var msg = new FormsMessenger();
             var data = new DroidLifeCycleNotify
-            { State = DroidLifeCycleState.OnResume };
+            { State = DroidLifeCycleState.ActivityResumed };
             msg.Send(data, this);
         }
 
@@ -376,7 +376,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             base.OnPause();
             var msg = new FormsMessenger();
             var data = new DroidLifeCycleNotify
-            { State = DroidLifeCycleState.OnPause };
+            { State = DroidLifeCycleState.ActivityPaused };
             msg.Send(data, this);
         }
 
@@ -385,7 +385,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             base.OnStop();
             var msg = new FormsMessenger();
             var data = new DroidLifeCycleNotify
-            { State = DroidLifeCycleState.OnStop };
+            { State = DroidLifeCycleState.ActivityStopped };
             msg.Send(data, this);
 
             // True means CheckPowerStatus closed the session during this stop, which makes the
