@@ -18,6 +18,7 @@ namespace VisionExchangeApp.Infrastructures.Websocket
         private readonly ILogger _logger;
         private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
         private ClientWebSocket _socket;
+        private volatile bool _closeRequested;
 
         public event EventHandler<WebsocketClientOpenedEventArgs> Opened = (s, e) => { };
         public event EventHandler<WebsocketClientClosedEventArgs> Closed = (s, e) => { };
@@ -63,6 +64,7 @@ namespace VisionExchangeApp.Infrastructures.Websocket
             {
                 return;
             }
+            _closeRequested = true;
             try
             {
                 await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
@@ -96,7 +98,7 @@ namespace VisionExchangeApp.Infrastructures.Websocket
             var message = new MemoryStream();
             try
             {
-                while (true)
+                while (socket.State == WebSocketState.Open || socket.State == WebSocketState.CloseSent)
                 {
                     var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
                     if (result.MessageType == WebSocketMessageType.Close)
@@ -124,6 +126,12 @@ namespace VisionExchangeApp.Infrastructures.Websocket
                     await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
                 }
                 _logger.Debug("WebSocket closed");
+                Closed(this, new WebsocketClientClosedEventArgs());
+            }
+            catch (Exception e) when (_closeRequested)
+            {
+                // Our own close: the peer may drop the connection right after its close frame.
+                _logger.Debug($"WebSocket closed ({e.Message})");
                 Closed(this, new WebsocketClientClosedEventArgs());
             }
             catch (Exception e)

@@ -41,6 +41,8 @@ namespace VisionExchangeApp.Services.Mirroring
             {
                 throw new TimeoutException($"No response to {method}");
             }
+            // Leaves the socket's receive thread, which completes the call.
+            await Task.Yield();
             var response = await call;
             if (response.Item2 != null && response.Item2.HasValues)
             {
