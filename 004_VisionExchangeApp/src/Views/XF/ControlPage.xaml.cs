@@ -1,0 +1,12 @@
+using VisionExchangeApp.Controls;
+
+namespace VisionExchangeApp.Views.XF
+{
+    public partial class ControlPage : ExtendedMasterDetailPage
+    {
+        public ControlPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
