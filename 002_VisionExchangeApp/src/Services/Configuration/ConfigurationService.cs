@@ -206,7 +206,7 @@ namespace VisionExchangeApp.Services.Configuration
                                 // PKCS7 plaintext is never longer than the ciphertext, so this
                                 // buffer is large enough.
                                 var plainTextBytes = new byte[cipherTextBytes.Length];
-                                var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+                                var decryptedByteCount = cryptoStream.ReadAtLeast(plainTextBytes, plainTextBytes.Length, false);
 
                                 var plainText = Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
                                 return new MemoryStream(Encoding.UTF8.GetBytes(plainText));
