@@ -153,7 +153,7 @@ namespace VisionExchangeApp.ViewModels
                         // StopTaskAsync is not awaited, so navigation to the sign-in page proceeds
                         // while mirroring stops.
                         _mirroringService.StopTaskAsync();  // スクリーンミラーリング停止
-                        _navigationService.NavigateAsync("SignInPage");
+                        _navigationService.NavigateAsync("SignInPage", true);
                     }
                 });
         }

@@ -251,8 +251,8 @@ namespace VisionExchangeApp.ViewModels
                                                //画面ミラーリングを中断する
                                                _mirroringService.StopTaskAsync();
 
-                                               // isPageNew is true so that the sign-in page is
-                                               // created fresh rather than reused.
+                                               // isMainPage is true so that the sign-in page is
+                                               // the main page again, with its modals.
                                                _navigationService.NavigateAsync("SignInPage",isMainPage:true);
                                            }
                                        });

@@ -101,10 +101,7 @@ namespace VisionExchangeApp.Services
 
                 _pageInstances.Add(pageKey, instance);
 
-                if (!(instance is VisionExchangeApp.Pages.ChatPage))
-                {
-                    _logger.Information("NavigateAsync {pageKey}", pageKey);
-                }
+                _logger.Information("NavigateAsync {pageKey}", pageKey);
             }
 
 
@@ -115,27 +112,16 @@ namespace VisionExchangeApp.Services
 
             if (isMainPage)
             {
-                Application.Current.MainPage = pageInstance;
+                // Wrapped in a NavigationPage, so that the casts above and the modals pushed over
+                // it keep working.
+                Application.Current.MainPage = new NavigationPage(pageInstance);
+                if (parameter != null)
+                {
+                    (pageInstance.BindingContext as INavigationAware)?.NavigateTo(parameter);
+                }
             }
             else
             {
-                // Leaving the mirroring screen stops broadcast events and disconnects before the
-                // next page is pushed.
-                if (((NavigationPage)Application.Current.MainPage).CurrentPage is VisionExchangeApp.Pages.MirroringPage)
-                {
-                    ((NavigationPage)Application.Current.MainPage).CurrentPage.Disappearing -= (((_pageInstances[pageKey] as VisionExchangeApp.Pages.ViewFilesPage).BindingContext as ViewModelBase) as VisionExchangeApp.ViewModels.ViewFilesPageViewModel).OnDisappear;
-                    (((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext as MirroringPageViewModel).BroadcastManager.StopEvents();
-                    (((NavigationPage)Application.Current.MainPage).CurrentPage.BindingContext as MirroringPageViewModel).BroadcastManager.DisConnect();
-                }
-
-                if (((NavigationPage)Application.Current.MainPage).CurrentPage is VisionExchangeApp.Pages.MainPage)
-                {
-                    ((NavigationPage)Application.Current.MainPage).CurrentPage.Disappearing -= (((_pageInstances[pageKey] as VisionExchangeApp.Pages.ViewFilesPage).BindingContext as ViewModelBase) as VisionExchangeApp.ViewModels.ViewFilesPageViewModel).OnDisappear;
-                    var mainPageViewModel = (((VisionExchangeApp.Pages.MainPage)((NavigationPage)Application.Current.MainPage).CurrentPage).BindingContext as MainPageViewModel);
-                    // Zero is assigned when the main page is left for a modal page.
-                    mainPageViewModel.Model.SubscribedChatRoom = 0;
-                }
-
                 await Application.Current.MainPage.Navigation.PushModalAsync(pageInstance);
 
                 // NavigateTo runs only after the push has been awaited, so the view model receives

@@ -115,7 +115,7 @@ namespace VisionExchangeApp.Views.XF
                     Container.Resolve<Serilog.ILogger>().Information("Start BeginInvokeOnMainThread");
                     Container.Resolve<IScreenMirroringService>().StopTaskAsync();
                     Container.Resolve<Serilog.ILogger>().Information("Closed Event occured. Navigate SignInPage");
-                    Container.Resolve<INavigationService>().NavigateAsync("SignInPage");
+                    Container.Resolve<INavigationService>().NavigateAsync("SignInPage", true);
                     // The cast throws if the event is raised with any other EventArgs type.
                     var ex = (VisionExchangeServiceConnectionClosedEventArgs)e;
                     Container.Resolve<Serilog.ILogger>().Information("Closed Event Message : " + ex.Message.ToString());
@@ -148,7 +148,7 @@ namespace VisionExchangeApp.Views.XF
             // LisenceVersionが違うときは使用許諾書を表示する
             if (Container.Resolve<IConfigurationService>().Get<int>("LicenseVersion") == 3)
             {
-                Container.Resolve<INavigationService>().NavigateAsync("SignInPage");
+                Container.Resolve<INavigationService>().NavigateAsync("SignInPage", true);
             }
             else
             {
