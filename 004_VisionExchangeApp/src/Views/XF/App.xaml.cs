@@ -9,7 +9,6 @@ using VisionExchangeApp.Models.Services.Platform;
 using VisionExchangeApp.Models.Services.Screen;
 using VisionExchangeApp.Services;
 using VisionExchangeApp.Services.Configuration;
-using VisionExchangeApp.Services.JsonConverter;
 using VisionExchangeApp.Services.Network;
 using VisionExchangeApp.Services.VisionExchangeAPI;
 using VisionExchangeApp.ViewModels;
@@ -116,7 +115,7 @@ namespace VisionExchangeApp.Views.XF
                     Container.Resolve<Serilog.ILogger>().Information("Start BeginInvokeOnMainThread");
                     Container.Resolve<IScreenMirroringService>().StopTaskAsync();
                     Container.Resolve<Serilog.ILogger>().Information("Closed Event occured. Navigate SignInPage");
-                    Container.Resolve<INavigationService>().NavigateAsync("SignInPage");
+                    Container.Resolve<INavigationService>().NavigateAsync("SignInPage", true);
                     // The cast throws if the event is raised with any other EventArgs type.
                     var ex = (VisionExchangeServiceConnectionClosedEventArgs)e;
                     Container.Resolve<Serilog.ILogger>().Information("Closed Event Message : " + ex.Message.ToString());
@@ -149,7 +148,7 @@ namespace VisionExchangeApp.Views.XF
             // LisenceVersionが違うときは使用許諾書を表示する
             if (Container.Resolve<IConfigurationService>().Get<int>("LicenseVersion") == 3)
             {
-                Container.Resolve<INavigationService>().NavigateAsync("SignInPage");
+                Container.Resolve<INavigationService>().NavigateAsync("SignInPage", true);
             }
             else
             {
@@ -181,7 +180,7 @@ namespace VisionExchangeApp.Views.XF
         /// </summary>
         private void ShowClosedEventDialog(VisionExchangeServiceConnectionClosedMessageType message)
         {
-           if (message == VisionExchangeServiceConnectionClosedMessageType.ERROR_CLANUP)
+           if (message == VisionExchangeServiceConnectionClosedMessageType.Information)
             {
                 Container.Resolve<IDialogService>().ShowMessage(
                     Container.Resolve<IResourceService>().GetString("LabelInformation"),
@@ -189,7 +188,7 @@ namespace VisionExchangeApp.Views.XF
                     Container.Resolve<IResourceService>().GetString("ButtonOK")
                     );
             }
-            else if (message == VisionExchangeServiceConnectionClosedMessageType.ERROR_DISCONNECT)
+            else if (message == VisionExchangeServiceConnectionClosedMessageType.Error)
             {
                 Container.Resolve<IDialogService>().ShowMessage(
                     Container.Resolve<IResourceService>().GetString("LabelError"),
