@@ -1,5 +1,6 @@
 /* Stand-in for the vendor's native RTP module (librtp): H.264 over RTP/UDP (RFC 6184), no RTCP. */
 #include <arpa/inet.h>
+#include <netdb.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -54,9 +55,12 @@ typedef struct {
 
 static int aim(int fd, const char *address, int port)
 {
-    struct sockaddr_in a = { .sin_family = AF_INET, .sin_port = htons(port) };
-    if (port <= 0 || port > 65535 || inet_pton(AF_INET, address, &a.sin_addr) != 1) return -1;
-    return connect(fd, (struct sockaddr *)&a, sizeof a);
+    struct addrinfo hint = { .ai_family = AF_INET, .ai_socktype = SOCK_DGRAM }, *ai;
+    if (port <= 0 || port > 65535 || getaddrinfo(address, NULL, &hint, &ai) != 0) return -1;
+    ((struct sockaddr_in *)ai->ai_addr)->sin_port = htons(port);
+    int r = connect(fd, ai->ai_addr, ai->ai_addrlen);
+    freeaddrinfo(ai);
+    return r;
 }
 
 static int open_stream(stream *s, const char *address, int port, int ssrc)
