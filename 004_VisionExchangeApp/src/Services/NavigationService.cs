@@ -100,6 +100,8 @@ namespace VisionExchangeApp.Services
                 instance.BindingContext = viewModel;
 
                 _pageInstances.Add(pageKey, instance);
+                // DeleteAllPageInstances takes this handler off again.
+                if (viewModel is IPageAppearing appearing) instance.Appearing += appearing.OnAppear;
 
                 _logger.Information("NavigateAsync {pageKey}", pageKey);
             }
