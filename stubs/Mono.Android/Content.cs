@@ -1,0 +1,199 @@
+// Stand-in for Android.Content: Context with system services, files folders and broadcasts, Intent, IntentFilter, resources.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.App;
+
+namespace Android.Content
+{
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class Context : Java.Lang.Object
+    {
+        public const string PowerService = "power";
+        public const string WifiService = "wifi";
+        public const string ConnectivityService = "connectivity";
+        public const string MediaProjectionService = "media_projection";
+        public const string NotificationService = "notification";
+        public const string WindowService = "window";
+
+        private static readonly Dictionary<string, Java.Lang.Object> _services = new Dictionary<string, Java.Lang.Object>();
+        private static readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> _receivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
+        private static readonly Res.Resources _resources = new Res.Resources();
+
+        /// <summary>Folder that holds the app's data: env ANDROID_STUB_ROOT, else ./android-data.</summary>
+        public static string RootPath { get; } = Path.GetFullPath(System.Environment.GetEnvironmentVariable("ANDROID_STUB_ROOT") ?? "android-data");
+
+        public virtual Context ApplicationContext => Application.Context;
+
+        public string PackageName => "jp.co.sony.VisionExchangeApp";
+
+        public Res.Resources Resources => _resources;
+
+        public Java.IO.File FilesDir => Folder("files");
+
+        public Java.IO.File GetExternalFilesDir(string type) => Folder(Path.Combine("external", "files", type ?? ""));
+
+        internal static Java.IO.File Folder(string relative)
+        {
+            var path = Path.Combine(RootPath, relative).TrimEnd(Path.DirectorySeparatorChar);
+            Directory.CreateDirectory(path);
+            return new Java.IO.File(path);
+        }
+
+        public virtual void SetTheme(int resId)
+        {
+        }
+
+        public Java.Lang.Object GetSystemService(string name)
+        {
+            lock (_services)
+            {
+                if (!_services.TryGetValue(name, out var service))
+                {
+                    service = name switch
+                    {
+                        PowerService => new OS.PowerManager(),
+                        WifiService => new Net.Wifi.WifiManager(),
+                        ConnectivityService => new Net.ConnectivityManager(),
+                        MediaProjectionService => new Media.Projection.MediaProjectionManager(),
+                        NotificationService => new NotificationManager(),
+                        WindowService => new Views.WindowManager(),
+                        _ => null,
+                    };
+                    _services[name] = service;
+                }
+                return service;
+            }
+        }
+
+        public virtual void StartActivity(Intent intent) => Console.WriteLine("[activity] start " + intent);
+
+        public virtual void StartService(Intent intent) => Console.WriteLine("[service] start " + intent);
+
+        public virtual bool StopService(Intent intent)
+        {
+            Console.WriteLine("[service] stop " + intent);
+            return true;
+        }
+
+        public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (_receivers) _receivers.Add((this, receiver, filter));
+            return null;
+        }
+
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_receivers)
+            {
+                if (_receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                    throw new ArgumentException("Receiver not registered: " + receiver);
+            }
+        }
+
+        /// <summary>Delivers the intent on the main loop to every receiver whose filter has its action.</summary>
+        public void SendBroadcast(Intent intent)
+        {
+            List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> matches;
+            lock (_receivers) matches = _receivers.Where(r => r.Filter.HasAction(intent.Action)).ToList();
+            foreach (var r in matches)
+                Application.MainLoop.Post(() => r.Receiver.OnReceive(r.Context, intent));
+        }
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionShutdown = "android.intent.action.ACTION_SHUTDOWN";
+        public const string ActionConfigurationChanged = "android.intent.action.CONFIGURATION_CHANGED";
+        public const string CategoryDefault = "android.intent.category.DEFAULT";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+
+        public Intent() { }
+        public Intent(string action) { Action = action; }
+        public Intent(string action, Net.Uri uri) { Action = action; Data = uri; }
+        public Intent(Context packageContext, Type type) { Component = type; }
+
+        public string Action { get; set; }
+        public Net.Uri Data { get; set; }
+        public string DataString => Data?.ToString();
+        public Type Component { get; }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public Intent SetData(Net.Uri data)
+        {
+            Data = data;
+            return this;
+        }
+
+        public override string ToString() =>
+            "Intent {" + (Action != null ? " act=" + Action : "") + (Data != null ? " dat=" + Data : "") + (Component != null ? " cmp=" + Component.Name : "") + " }";
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        private readonly List<string> _actions = new List<string>();
+        public IntentFilter(string action) { _actions.Add(action); }
+        public void AddAction(string action) => _actions.Add(action);
+        public bool HasAction(string action) => _actions.Contains(action);
+    }
+}
+
+namespace Android.Content.Res
+{
+    public enum Orientation
+    {
+        Undefined = 0,
+        Portrait = 1,
+        Landscape = 2,
+    }
+
+    public class Configuration : Java.Lang.Object
+    {
+        public Orientation Orientation { get; set; } = Orientation.Portrait;
+    }
+
+    /// <summary>Resources of a screen of fixed metrics (1080x1920, density 2.625).</summary>
+    public class Resources : Java.Lang.Object
+    {
+        public Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics
+        {
+            WidthPixels = 1080, HeightPixels = 1920, Density = 2.625f, ScaledDensity = 2.625f, DensityDpi = 420,
+        };
+        public Configuration Configuration { get; } = new Configuration();
+    }
+}
+
+namespace Android.Content.PM
+{
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 128,
+        ScreenSize = 1024,
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3,
+    }
+
+    public enum Permission
+    {
+        Denied = -1,
+        Granted = 0,
+    }
+}

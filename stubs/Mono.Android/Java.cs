@@ -1,0 +1,120 @@
+// Stand-in for Java's runtime types in Mono.Android (Java.Lang, Java.Interop, Java.IO, Java.Util.Concurrent): plain .NET types.
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Java.Lang
+{
+    /// <summary>Base of every Android object.</summary>
+    public class Object : Android.Runtime.IJavaObject, IDisposable
+    {
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+        }
+    }
+
+    public class Exception : System.Exception
+    {
+        public Exception(string message = null) : base(message) { }
+    }
+
+    public class IllegalStateException : Exception
+    {
+        public IllegalStateException(string message = null) : base(message) { }
+    }
+
+    public static class JavaSystem
+    {
+        private static readonly Stopwatch _clock = Stopwatch.StartNew();
+
+        /// <summary>Monotonic nanoseconds.</summary>
+        public static long NanoTime() => (long)(_clock.ElapsedTicks * (1_000_000_000.0 / Stopwatch.Frequency));
+    }
+}
+
+namespace Java.Interop
+{
+    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Constructor)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute(string name = null) { Name = name; }
+        public string Name { get; }
+    }
+
+    public static class JavaObjectExtensions
+    {
+        public static T JavaCast<T>(this Android.Runtime.IJavaObject instance) where T : class => (T)(object)instance;
+    }
+}
+
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path) { Path = path; }
+        public string Path { get; }
+        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
+        public bool Exists() => System.IO.Directory.Exists(Path) || System.IO.File.Exists(Path);
+        public bool Mkdirs() => System.IO.Directory.CreateDirectory(Path).Exists;
+        public override string ToString() => Path;
+    }
+}
+
+namespace Java.Util.Concurrent
+{
+    public sealed class TimeUnit : Java.Lang.Object
+    {
+        private readonly long _ticksPerUnit;
+        private TimeUnit(long ticksPerUnit) { _ticksPerUnit = ticksPerUnit; }
+        public static TimeUnit Nanoseconds { get; } = new TimeUnit(0);
+        public static TimeUnit Milliseconds { get; } = new TimeUnit(TimeSpan.TicksPerMillisecond);
+
+        public void Sleep(long duration) =>
+            Thread.Sleep(TimeSpan.FromTicks(_ticksPerUnit == 0 ? duration / 100 : duration * _ticksPerUnit));
+    }
+}
+
+namespace Android.Runtime
+{
+    public interface IJavaObject
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name) { }
+        public bool DoNotGenerateAcw { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
+    public class RaiseThrowableEventArgs : EventArgs
+    {
+        public RaiseThrowableEventArgs(System.Exception exception) { Exception = exception; }
+        public System.Exception Exception { get; }
+        public bool Handled { get; set; }
+    }
+
+    public static class AndroidEnvironment
+    {
+        /// <summary>Raised for an exception that escapes an action on the main loop.</summary>
+        public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
+
+        internal static bool Raise(System.Exception exception)
+        {
+            var args = new RaiseThrowableEventArgs(exception);
+            UnhandledExceptionRaiser?.Invoke(null, args);
+            return args.Handled;
+        }
+    }
+}

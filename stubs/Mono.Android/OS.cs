@@ -1,0 +1,161 @@
+// Stand-in for Android.OS, Android.Util, Android.Net and Android.Provider: bundles, build info, power, logging, metrics, URIs, Wi-Fi.
+using System;
+using System.Collections.Generic;
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+        public void PutInt(string key, int value) => _values[key] = value;
+        public int GetInt(string key) => _values.TryGetValue(key, out var v) ? (int)v : 0;
+        public bool ContainsKey(string key) => _values.ContainsKey(key);
+    }
+
+    public enum BuildVersionCodes
+    {
+        M = 23,
+        N = 24,
+        O = 26,
+        P = 28,
+        Q = 29,
+    }
+
+    public static class Build
+    {
+        public static string Brand => "Android";
+        public static string Model => "Stand-in";
+
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+        }
+    }
+
+    public class PowerManager : Java.Lang.Object
+    {
+        /// <summary>Test setting: the phone is in power-save mode.</summary>
+        public static bool PowerSaveMode { get; set; }
+
+        /// <summary>Test setting: the app is exempt from battery optimisation.</summary>
+        public static bool IgnoringBatteryOptimizations { get; set; }
+
+        public bool IsPowerSaveMode => PowerSaveMode;
+
+        public bool IsIgnoringBatteryOptimizations(string packageName) => IgnoringBatteryOptimizations;
+    }
+}
+
+namespace Android.Util
+{
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2,
+    }
+
+    public enum LogPriority
+    {
+        Verbose = 2,
+        Debug = 3,
+        Info = 4,
+        Warn = 5,
+        Error = 6,
+        Assert = 7,
+    }
+
+    /// <summary>Writes log lines to standard output.</summary>
+    public static class Log
+    {
+        private static readonly object _gate = new object();
+
+        public static int WriteLine(LogPriority priority, string tag, string msg)
+        {
+            lock (_gate) Console.WriteLine("[log] " + "??VDIWEA"[(int)priority] + "/" + tag + ": " + msg);
+            return 0;
+        }
+
+        public static int Debug(string tag, string msg) => WriteLine(LogPriority.Debug, tag, msg);
+        public static int Info(string tag, string msg) => WriteLine(LogPriority.Info, tag, msg);
+        public static int Warn(string tag, string msg) => WriteLine(LogPriority.Warn, tag, msg);
+        public static int Error(string tag, string msg) => WriteLine(LogPriority.Error, tag, msg);
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; }
+        public int HeightPixels { get; set; }
+        public float Density { get; set; }
+        public float ScaledDensity { get; set; }
+        public int DensityDpi { get; set; }
+    }
+
+    public class Range : Java.Lang.Object
+    {
+        public Range(int lower, int upper) { Lower = lower; Upper = upper; }
+        public int Lower { get; }
+        public int Upper { get; }
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        private readonly string _text;
+        private Uri(string text) { _text = text; }
+        public static Uri Parse(string uriString) => new Uri(uriString);
+        public override string ToString() => _text;
+    }
+
+    public class ConnectivityManager : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.Net.Http
+{
+    public class SslError : Java.Lang.Object
+    {
+        public SslError(string url) { Url = url; }
+        public string Url { get; }
+    }
+}
+
+namespace Android.Net.Wifi
+{
+    public class WifiManager : Java.Lang.Object
+    {
+        public MulticastLock CreateMulticastLock(string tag) => new MulticastLock(tag);
+
+        public class MulticastLock : Java.Lang.Object
+        {
+            private readonly string _tag;
+            private int _count;
+            internal MulticastLock(string tag) { _tag = tag; }
+            public bool IsHeld => _count > 0;
+
+            public void Acquire()
+            {
+                _count++;
+                Util.Log.Debug("WifiManager", "multicast lock acquired: " + _tag);
+            }
+
+            public void Release()
+            {
+                if (_count == 0) throw new InvalidOperationException("MulticastLock under-locked " + _tag);
+                _count--;
+                Util.Log.Debug("WifiManager", "multicast lock released: " + _tag);
+            }
+        }
+    }
+}
+
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public const string ActionRequestIgnoreBatteryOptimizations = "android.settings.REQUEST_IGNORE_BATTERY_OPTIMIZATIONS";
+    }
+}
