@@ -55,8 +55,8 @@ namespace Android.App
     }
 
     /// <summary>
-    /// An activity. The host drives its lifecycle through the Perform* methods, on the main loop, as
-    /// Android would.
+    /// An activity. The host drives its lifecycle through <see cref="Instrumentation"/>, on the main
+    /// loop, as Android would.
     /// </summary>
     public class Activity : Context
     {
@@ -72,35 +72,35 @@ namespace Android.App
 
         public bool IsFinishing { get; private set; }
 
-        public void PerformCreate(Bundle savedInstanceState)
+        internal void PerformCreate(Bundle savedInstanceState)
         {
             Application.ForegroundActivity = this;
             OnCreate(savedInstanceState);
         }
 
-        public void PerformStart()
+        internal void PerformStart()
         {
             Application.ForegroundActivity = this;
             OnStart();
         }
 
-        public void PerformResume()
+        internal void PerformResume()
         {
             Application.ForegroundActivity = this;
             OnResume();
         }
 
-        public void PerformPause() => OnPause();
+        internal void PerformPause() => OnPause();
 
-        public void PerformStop() => OnStop();
+        internal void PerformStop() => OnStop();
 
-        public void PerformDestroy()
+        internal void PerformDestroy()
         {
             OnDestroy();
             if (Application.ForegroundActivity == this) Application.ForegroundActivity = null;
         }
 
-        public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -143,11 +143,130 @@ namespace Android.App
         {
             Console.WriteLine("[activity] request permissions " + string.Join(",", permissions));
             var results = Array.ConvertAll(permissions, _ => RefusePermissions ? Permission.Denied : Permission.Granted);
+            if (!RefusePermissions) Array.ForEach(permissions, Grant);
             Application.MainLoop.Post(() => OnRequestPermissionsResult(requestCode, permissions, results));
         }
     }
 
+    /// <summary>Calls an activity's lifecycle methods, as Android's test harness does.</summary>
+    public class Instrumentation : Java.Lang.Object
+    {
+        public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
+        public void CallActivityOnStart(Activity activity) => activity.PerformStart();
+        public void CallActivityOnResume(Activity activity) => activity.PerformResume();
+        public void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.PerformNewIntent(intent);
+        public void CallActivityOnPause(Activity activity) => activity.PerformPause();
+        public void CallActivityOnStop(Activity activity) => activity.PerformStop();
+        public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ServiceAttribute : Attribute
+    {
+    }
+
+    public enum StartCommandResult
+    {
+        NotSticky = 2,
+        Sticky = 1,
+    }
+
+    [Flags]
+    public enum StartCommandFlags
+    {
+        Redelivery = 1,
+        Retry = 2,
+    }
+
+    /// <summary>A service: StartService creates it (once) and calls OnStartCommand on the main loop; StopService destroys it.</summary>
+    public abstract class Service : Context
+    {
+        private static readonly Dictionary<Type, Service> _running = new Dictionary<Type, Service>();
+        private static int _startId;
+
+        public abstract IBinder OnBind(Intent intent);
+
+        public virtual void OnCreate() { }
+
+        public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
+
+        public virtual void OnDestroy() { }
+
+        public void StartForeground(int id, Notification notification) =>
+            Console.WriteLine("[service] foreground " + GetType().Name + " " + id + " " + notification);
+
+        internal static void Start(Intent intent)
+        {
+            if (intent.Component == null || !typeof(Service).IsAssignableFrom(intent.Component)) return;
+            Application.MainLoop.Post(() =>
+            {
+                if (!_running.TryGetValue(intent.Component, out var service))
+                {
+                    service = (Service)Activator.CreateInstance(intent.Component);
+                    _running[intent.Component] = service;
+                    service.OnCreate();
+                }
+                service.OnStartCommand(intent, 0, ++_startId);
+            });
+        }
+
+        internal static void Stop(Intent intent) => Application.MainLoop.Post(() =>
+        {
+            if (intent.Component != null && _running.Remove(intent.Component, out var service)) service.OnDestroy();
+        });
+    }
+
+    public enum NotificationImportance
+    {
+        Low = 2,
+        Default = 3,
+        High = 4,
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
+        public string Id { get; }
+        public string Name { get; }
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        internal string Title, SubText, Text;
+
+        public override string ToString() => "Notification { title=" + Title + " sub=" + SubText + " text=" + Text + " }";
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Notification _notification = new Notification();
+            public Builder(Context context, string channelId) { }
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetContentTitle(string title) { _notification.Title = title; return this; }
+            public Builder SetSubText(string text) { _notification.SubText = text; return this; }
+            public Builder SetContentText(string text) { _notification.Text = text; return this; }
+            public Notification Build() => _notification;
+        }
+    }
+
+    /// <summary>Prints what it is told to show; keeps the shown notifications by id.</summary>
     public class NotificationManager : Java.Lang.Object
     {
+        public Dictionary<int, Notification> Shown { get; } = new Dictionary<int, Notification>();
+
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (Shown) Shown[id] = notification;
+            Console.WriteLine("[notification] " + id + " " + notification);
+        }
+
+        public void Cancel(int id)
+        {
+            lock (Shown) Shown.Remove(id);
+            Console.WriteLine("[notification] cancel " + id);
+        }
     }
 }

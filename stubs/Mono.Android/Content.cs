@@ -73,13 +73,35 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => Console.WriteLine("[activity] start " + intent);
 
-        public virtual void StartService(Intent intent) => Console.WriteLine("[service] start " + intent);
+        public void StartService(Intent intent)
+        {
+            Console.WriteLine("[service] start " + intent);
+            Service.Start(intent);
+        }
 
-        public virtual bool StopService(Intent intent)
+        public bool StopService(Intent intent)
         {
             Console.WriteLine("[service] stop " + intent);
+            Service.Stop(intent);
             return true;
         }
+
+        private static readonly HashSet<string> _granted = new HashSet<string>();
+
+        internal static void Grant(string permission)
+        {
+            lock (_granted) _granted.Add(permission);
+        }
+
+        /// <summary>Granted once RequestPermissions has been granted for it.</summary>
+        public PM.Permission CheckSelfPermission(string permission)
+        {
+            lock (_granted) return _granted.Contains(permission) ? PM.Permission.Granted : PM.Permission.Denied;
+        }
+
+        public PM.ApplicationInfo ApplicationInfo { get; } = new PM.ApplicationInfo();
+
+        public PM.PackageManager PackageManager { get; } = new PM.PackageManager();
 
         public Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
@@ -109,6 +131,7 @@ namespace Android.Content
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionPick = "android.intent.action.PICK";
         public const string ActionShutdown = "android.intent.action.ACTION_SHUTDOWN";
         public const string ActionConfigurationChanged = "android.intent.action.CONFIGURATION_CHANGED";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -130,6 +153,14 @@ namespace Android.Content
             return this;
         }
 
+        public string Type { get; private set; }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+
         public Intent SetData(Net.Uri data)
         {
             Data = data;
@@ -137,7 +168,7 @@ namespace Android.Content
         }
 
         public override string ToString() =>
-            "Intent {" + (Action != null ? " act=" + Action : "") + (Data != null ? " dat=" + Data : "") + (Component != null ? " cmp=" + Component.Name : "") + " }";
+            "Intent {" + (Action != null ? " act=" + Action : "") + (Data != null ? " dat=" + Data : "") + (Type != null ? " typ=" + Type : "") + (Component != null ? " cmp=" + Component.Name : "") + " }";
     }
 
     public class IntentFilter : Java.Lang.Object
@@ -195,5 +226,30 @@ namespace Android.Content.PM
     {
         Denied = -1,
         Granted = 0,
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        None = 0,
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        /// <summary>The label of the running activity's [Activity] attribute (the manifest's).</summary>
+        public string LoadLabel(PackageManager pm) =>
+            System.Reflection.CustomAttributeExtensions.GetCustomAttribute<ActivityAttribute>(Application.ForegroundActivity?.GetType() ?? typeof(object))?.Label;
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; internal set; }
+    }
+
+    public class PackageManager : Java.Lang.Object
+    {
+        /// <summary>The version is that of the running activity's assembly.</summary>
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+            new PackageInfo { VersionName = (Application.ForegroundActivity?.GetType() ?? typeof(object)).Assembly.GetName().Version.ToString(3) };
     }
 }

@@ -29,7 +29,20 @@ namespace Android.OS
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.Q;
+            public static string Release => "10";
         }
+    }
+
+    public interface IBinder : Runtime.IJavaObject
+    {
+    }
+
+    public static class Environment
+    {
+        public const string DirectoryPictures = "Pictures";
+
+        /// <summary>A folder under the stand-in's root (ANDROID_STUB_ROOT).</summary>
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => Content.Context.Folder(System.IO.Path.Combine("external", type));
     }
 
     public class PowerManager : Java.Lang.Object
@@ -149,6 +162,39 @@ namespace Android.Net.Wifi
                 Util.Log.Debug("WifiManager", "multicast lock released: " + _tag);
             }
         }
+    }
+}
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+
+    public static class Resource
+    {
+        public static class Drawable
+        {
+            public const int IcDialogInfo = 17301659;
+        }
+    }
+}
+
+namespace Java.Util
+{
+    public class Locale : Java.Lang.Object
+    {
+        private readonly string _tag;
+        private Locale(string tag) { _tag = tag; }
+
+        /// <summary>The phone's language: the process culture, en-US when it has none.</summary>
+        public static Locale Default => new Locale(string.IsNullOrEmpty(System.Globalization.CultureInfo.CurrentCulture.Name) ? "en-US" : System.Globalization.CultureInfo.CurrentCulture.Name);
+
+        public string ToLanguageTag() => _tag;
     }
 }
 

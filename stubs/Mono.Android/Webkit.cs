@@ -67,6 +67,8 @@ namespace Android.Webkit
         /// <summary>The objects added with AddJavascriptInterface, by name.</summary>
         public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
 
+        public void ClearCache(bool includeDiskFiles) => PageContent = null;
+
         public void SetWebViewClient(WebViewClient client) => _client = client;
 
         public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
