@@ -64,7 +64,7 @@ namespace Acr.UserDialogs
 
             public UserDialogsImpl(Func<Activity> topActivity) { _topActivity = topActivity; }
 
-            private void Print(string line) => Console.WriteLine("[dialog] " + line + " (" + _topActivity()?.GetType().Name + ")");
+            private void Print(string line) => Console.WriteLine("[dialog] " + line);
 
             public IProgressDialog Loading(string title = null)
             {
