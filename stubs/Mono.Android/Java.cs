@@ -29,6 +29,11 @@ namespace Java.Lang
         public IllegalStateException(string message = null) : base(message) { }
     }
 
+    public class IllegalArgumentException : Exception
+    {
+        public IllegalArgumentException(string message = null) : base(message) { }
+    }
+
     public static class JavaSystem
     {
         private static readonly Stopwatch _clock = Stopwatch.StartNew();
@@ -55,6 +60,11 @@ namespace Java.Interop
 
 namespace Java.IO
 {
+    public class IOException : Java.Lang.Exception
+    {
+        public IOException(string message = null) : base(message) { }
+    }
+
     public class File : Java.Lang.Object
     {
         public File(string path) { Path = path; }

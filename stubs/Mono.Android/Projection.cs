@@ -1,6 +1,9 @@
 // Stand-in for Android.Media.Projection: screen-capture permission intents and the projection they grant.
 using Android.App;
 using Android.Content;
+using Android.Hardware.Display;
+using Android.OS;
+using Android.Views;
 
 namespace Android.Media.Projection
 {
@@ -20,5 +23,11 @@ namespace Android.Media.Projection
         public bool IsStopped { get; private set; }
 
         public void Stop() => IsStopped = true;
+
+        public VirtualDisplay CreateVirtualDisplay(string name, int width, int height, int dpi, DisplayFlags flags, Surface surface, VirtualDisplay.Callback callback, Handler handler)
+        {
+            if (IsStopped) throw new Java.Lang.IllegalStateException("MediaProjection stopped");
+            return new VirtualDisplay(width, height, surface);
+        }
     }
 }
