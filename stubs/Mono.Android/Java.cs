@@ -80,13 +80,13 @@ namespace Java.Util.Concurrent
 {
     public sealed class TimeUnit : Java.Lang.Object
     {
-        private readonly long _ticksPerUnit;
-        private TimeUnit(long ticksPerUnit) { _ticksPerUnit = ticksPerUnit; }
-        public static TimeUnit Nanoseconds { get; } = new TimeUnit(0);
-        public static TimeUnit Milliseconds { get; } = new TimeUnit(TimeSpan.TicksPerMillisecond);
+        private readonly long _nanosPerUnit;
+        private TimeUnit(long nanosPerUnit) { _nanosPerUnit = nanosPerUnit; }
+        public static TimeUnit Nanoseconds { get; } = new TimeUnit(1);
+        public static TimeUnit Milliseconds { get; } = new TimeUnit(1_000_000);
 
-        public void Sleep(long duration) =>
-            Thread.Sleep(TimeSpan.FromTicks(_ticksPerUnit == 0 ? duration / 100 : duration * _ticksPerUnit));
+        /// <summary>Sleeps at least the duration (whole milliseconds, rounded up), as Java does.</summary>
+        public void Sleep(long duration) => Thread.Sleep((int)((duration * _nanosPerUnit + 999_999) / 1_000_000));
     }
 }
 
