@@ -315,7 +315,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 //注意: アプリローンチ時にActivity引っかけて申請に飛ばすので、バックエンドでXamarin.Forms.Application.Current.MainPage.DisplayAlertしようとすると落ちます
                 var dialogService = Xamarin.Forms.Application.Current.Resources["DialogService"] as IDialogService;
-                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as IResourceService;
+                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
                 // The title key is empty; DialogService is used because a DisplayAlert from here
                 // crashes while the settings activity is being launched.
                 dialogService.ShowMessage(resource.GetString(""), resource.GetString("LabelBatteryOptimizations"), "OK");
@@ -349,7 +349,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 var dialog = Xamarin.Forms.Application.Current.Resources["DialogService"] as IDialogService;
                 var navigationService = Xamarin.Forms.Application.Current.Resources["NavigationService"] as INavigationService;
-                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as IResourceService;
+                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
                 var service = Xamarin.Forms.Application.Current.Resources["MirroringService"] as IScreenMirroringService;
                 if (service != null)
                 {
