@@ -8,6 +8,7 @@ using VisionExchangeApp.Services.Configuration;
 using VisionExchangeApp.Services.VisionExchangeAPI;
 using VisionExchangeApp.Services.VisionExchangeAPI.Data;
 using Xunit;
+using File = System.IO.File;
 
 namespace VisionExchangeApp.Tests
 {

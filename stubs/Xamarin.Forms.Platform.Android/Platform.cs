@@ -11,7 +11,7 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>
     /// Shows the main page and the modal pages over it. Showing a page prints it, creates the
     /// registered renderers of its elements and sends Appearing; hiding it sends Disappearing and
-    /// disposes them. A new main page starts with no modal pages.
+    /// disposes them. A later main page starts with no modal pages.
     /// </summary>
     internal sealed class Platform : INavigation
     {
@@ -44,9 +44,13 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (_gate)
             {
-                foreach (var modal in _modals) Hide(modal);
-                _modals.Clear();
-                if (_root != null) Hide(_root);
+                // The first main page keeps the modals that the app pushed before it was shown.
+                if (_root != null)
+                {
+                    foreach (var modal in _modals) Hide(modal);
+                    _modals.Clear();
+                    Hide(_root);
+                }
                 _root = page;
                 if (page != null) Show(page);
             }
