@@ -84,7 +84,7 @@ namespace VisionExchangeApp.Tests
     }
 
     [CollectionDefinition("Phone", DisableParallelization = true)]
-    public class PhoneCollection
+    public class PhoneCollection : ICollectionFixture<RoomDevice>
     {
     }
 }
