@@ -185,7 +185,7 @@ namespace VisionExchangeApp.Services
 
         public void Back()
         {
-            Application.Current.MainPage.Navigation.PopAsync();
+            Application.Current.MainPage.Navigation.PopModalAsync();
         }
     }
 }
