@@ -86,18 +86,12 @@ namespace Android.Content
             return true;
         }
 
-        private static readonly HashSet<string> _granted = new HashSet<string>();
-
-        internal static void Grant(string permission)
-        {
-            lock (_granted) _granted.Add(permission);
-        }
+        /// <summary>Grants are kept in the app's data (a file each), so they outlive a restart but not a fresh install.</summary>
+        internal static void Grant(string permission) => File.Create(Path.Combine(Folder("permissions").Path, permission)).Dispose();
 
         /// <summary>Granted once RequestPermissions has been granted for it.</summary>
-        public PM.Permission CheckSelfPermission(string permission)
-        {
-            lock (_granted) return _granted.Contains(permission) ? PM.Permission.Granted : PM.Permission.Denied;
-        }
+        public PM.Permission CheckSelfPermission(string permission) =>
+            File.Exists(Path.Combine(RootPath, "permissions", permission)) ? PM.Permission.Granted : PM.Permission.Denied;
 
         public PM.ApplicationInfo ApplicationInfo { get; } = new PM.ApplicationInfo();
 
