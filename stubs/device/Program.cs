@@ -116,12 +116,17 @@ app.MapGet("/controller/controllerwebapp", (HttpContext ctx) =>
 });
 
 const string SnapshotApi = "/snapshot/snapshotwebapi/api/v1/rest/snapshots";
-app.MapGet(SnapshotApi, (HttpContext ctx) => room.Json(snapshots.Select(s => new
+var snapshotList = "full"; // test hook: "empty" lists none, "silent" drops the request unanswered
+app.MapGet(SnapshotApi, (HttpContext ctx) =>
 {
-    s.Id,
-    s.Name,
-    ThumbnailUri = $"{ctx.Request.Scheme}://{ctx.Request.Host}{SnapshotApi}/{s.Id}/thumbnail"
-})));
+    if (snapshotList == "silent") ctx.Abort();
+    return room.Json(snapshots.Where(_ => snapshotList == "full").Select(s => new
+    {
+        s.Id,
+        s.Name,
+        ThumbnailUri = $"{ctx.Request.Scheme}://{ctx.Request.Host}{SnapshotApi}/{s.Id}/thumbnail"
+    }));
+});
 app.MapGet(SnapshotApi + "/{id}/{kind}", (string id, string kind) =>
 {
     var s = snapshots.FirstOrDefault(x => x.Id == id);
@@ -131,12 +136,14 @@ app.MapGet(SnapshotApi + "/{id}/{kind}", (string id, string kind) =>
     return Results.Bytes(kind == "image" ? s.Image : s.Thumbnail, "image/jpeg");
 });
 
-// Test hooks (no token): end or start the meeting, read the state, make a snapshot's image fail.
+// Test hooks (no token): end or start the meeting, read the state, make a snapshot's image fail,
+// empty or silence the snapshot list.
 app.MapPost("/device/end-meeting", () => { room.SetState(Room.Neutral); return Results.Ok(); });
 app.MapPost("/device/start-meeting", () => { room.SetState(Room.Meeting); return Results.Ok(); });
 app.MapGet("/device/state", () => room.Json(room.Snapshot(signalR.Count)));
 app.MapPost("/device/fail-snapshot/{id}", (string id) => { lock (failingSnapshots) failingSnapshots.Add(id); return Results.Ok(); });
 app.MapDelete("/device/fail-snapshot/{id}", (string id) => { lock (failingSnapshots) failingSnapshots.Remove(id); return Results.Ok(); });
+app.MapPost("/device/snapshot-list/{mode}", (string mode) => { snapshotList = mode; return Results.Ok(); });
 
 if (cfg.GetValue("Mdns", true)) Mdns.Start(deviceName, 19443);
 _ = room.LogRtp();
