@@ -152,7 +152,7 @@ namespace VisionExchangeApp.Views.XF
             }
             else
             {
-                Container.Resolve<INavigationService>().NavigateAsync("LicenseAgreementPage");
+                Container.Resolve<INavigationService>().NavigateAsync("LicenseAgreementPage", true);
             }
         }
 
