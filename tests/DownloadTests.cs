@@ -68,11 +68,16 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void AnEmptyListAndASilentDeviceShowTheirMessages()
+        public void ARefusedPermissionAnEmptyListAndASilentDeviceEachShowTheirResult()
         {
             var menu = SignInTests.SignIn(SignInTests.StartAtSignIn());
             try
             {
+                Android.App.Activity.RefusePermissions = true;
+                Phone.Run(() => menu.NavigateDownloadCommand.Execute("DownloadPage")).Wait();
+                Phone.Until(() => Phone.Lines.Any(l => l.StartsWith("[activity] request permissions"))
+                    && Phone.Lines.Last(l => l.StartsWith("[page]")) == "[page] MenuPage \"Home\"", what: "the page closed");
+                Android.App.Activity.RefusePermissions = false;
                 _device.Hook("snapshot-list/empty");
                 var page = Open(menu);
                 Phone.Until(() => page.IsSnapshotListEmpty.Value, what: "the empty message");
@@ -85,6 +90,7 @@ namespace VisionExchangeApp.Tests
             }
             finally
             {
+                Android.App.Activity.RefusePermissions = false;
                 _device.Hook("snapshot-list/full");
             }
             Phone.Stop();
