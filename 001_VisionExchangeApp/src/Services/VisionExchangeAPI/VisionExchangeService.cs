@@ -331,8 +331,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
         /// <summary>
         /// Acts only from Connected. The DELETE on users ends the server session. If that request
-        /// fails, the failure is logged and teardown still runs. Closed is raised only with a
-        /// non-null eventArgs, after the teardown.
+        /// fails, the failure is logged and teardown still runs. Closed is raised after the
+        /// teardown, with a null eventArgs when no reason is given.
         /// </summary>
         public async Task<bool> Close(VisionExchangeServiceConnectionClosedEventArgs eventArgs = null)
         {
@@ -363,10 +363,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
             DisposeConnection();
 
-            if (eventArgs != null)
-            {
-                Closed?.Invoke(this, eventArgs);
-            }
+            Closed?.Invoke(this, eventArgs);
 
             lock (_stateLockObject)
             {
