@@ -135,9 +135,13 @@ namespace VisionExchangeApp.Tests
             var filter = (IntentFilterAttribute)typeof(MainActivity).GetCustomAttributes(typeof(IntentFilterAttribute), false)[0];
             var link = $"veapp://{filter.DataHost}?loginType=passcode&loginTarget=127.0.0.1&loginCredential={RoomDevice.Passcode}";
             SignInTests.StartAtSignIn();
-            Tap(() => new Instrumentation().CallActivityOnNewIntent(Host.Program.Activity,
-                new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(link))));
-            Phone.Until(() => Phone.IsMainPage<MenuPage>(), what: "the menu by the running link");
+            for (var i = 1; i <= 2; i++) // from the sign-in page, then while signed in
+            {
+                Tap(() => new Instrumentation().CallActivityOnNewIntent(Host.Program.Activity,
+                    new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(link))));
+                Phone.Until(() => Count("[service] start") == i && Phone.IsMainPage<MenuPage>(), what: "the menu by the running link");
+            }
+            Assert.Equal(1, Count("[service] stop"));
             Phone.Stop();
 
             Phone.Start(false, link);
