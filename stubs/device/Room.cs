@@ -1,4 +1,5 @@
 // Stand-in for the meeting-room device: its in-memory state (sign-ins, meeting, panels, mirroring sessions).
+using System.Buffers.Binary;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
@@ -45,12 +46,12 @@ public class MirrorSession
 
     public static int Port(UdpClient c) => ((IPEndPoint)c.Client.LocalEndPoint).Port;
 
-    /// <summary>Counts what arrives on the four ports until the session is disposed.</summary>
+    /// <summary>Counts what arrives on the four ports until the session is disposed (video: the session's SSRC only).</summary>
     public void Start()
     {
         Receive(VideoRtp, b =>
         {
-            if (b.Length < 12 || b[0] >> 6 != 2) return;
+            if (b.Length < 12 || b[0] >> 6 != 2 || BinaryPrimitives.ReadInt32BigEndian(b.AsSpan(8)) != Ssrc) return;
             Interlocked.Increment(ref Packets);
             Interlocked.Add(ref Bytes, b.Length);
             if ((b[1] & 0x80) != 0) Interlocked.Increment(ref Frames);
