@@ -37,9 +37,9 @@ namespace VisionExchangeApp.Tests
             var menu = SignInTests.SignIn(signIn ?? SignInTests.StartAtSignIn());
             var service = Service;
             service.StateChanged += (s, e) => { lock (_states) _states.Add(service.State); };
-            Phone.Run(() => menu.NavigateMirroringCommand.Execute("MirroringPage")).Wait();
+            Tap(() => menu.NavigateMirroringCommand.Execute("MirroringPage"));
             var page = Phone.On<MirroringPage, MirroringPageViewModel>();
-            Phone.Run(() => page.IsMirroring.Value = true).Wait();
+            Tap(() => page.IsMirroring.Value = true);
             Phone.Until(() => service.State != Starting && service.State != Stopped || _states.Contains(Stopped), what: "mirroring started");
             _id = service.GetSessionId();
             return page;
