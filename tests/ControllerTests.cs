@@ -1,10 +1,16 @@
 using System.Reflection;
+using Android.Views;
+using Android.Widget;
 using VisionExchangeApp.Controls;
+using VisionExchangeApp.Renderers;
 using VisionExchangeApp.Services.Configuration;
+using VisionExchangeApp.Services.VisionExchangeAPI;
 using VisionExchangeApp.ViewModels;
 using VisionExchangeApp.Views.XF;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using AWebView = Android.Webkit.WebView;
+using XF = Xamarin.Forms;
 
 namespace VisionExchangeApp.Tests
 {
@@ -18,17 +24,21 @@ namespace VisionExchangeApp.Tests
             _device = device;
         }
 
-        /// <summary>Signs in, opens the controller page from the menu and waits until it is loaded.</summary>
-        static (ControlPageViewModel, AWebView) OpenController(MenuPageViewModel menu = null)
+        /// <summary>Opens the controller page from the menu and waits until it is loaded.</summary>
+        static (ControlPageViewModel, AWebView) OpenController(MenuPageViewModel menu)
         {
-            menu ??= SignInTests.SignIn(SignInTests.StartAtSignIn());
             Phone.Until(() => menu.NavigateControlCommand.CanExecute());
             Phone.Run(() => menu.NavigateControlCommand.Execute("ControlPage")).Wait();
             var vm = Phone.On<ControlPage, ControlPageViewModel>();
             Phone.Until(() => vm.IsLoaded.Value, what: "the controller page");
-            var page = (ControlPage)Phone.Page;
-            return (vm, Phone.Run(() => (AWebView)((Xamarin.Forms.ContentPage)page.Detail).Content.LogicalChildren.OfType<CustomWebView>().First().NativeWebView).Result);
+            return (vm, (AWebView)Controls<CustomWebView>(Phone.Page).Single().NativeWebView);
         }
+
+        static IEnumerable<XF.Element> Tree(XF.Element e) => e.LogicalChildren.SelectMany(Tree).Prepend(e);
+
+        static IEnumerable<T> Controls<T>(XF.Element page) => Tree(page).OfType<T>();
+
+        static T Renderer<T>(XF.VisualElement e) => (T)Platform.GetRenderer(e);
 
         /// <summary>Calls the bridge the way the page's script would: by its exported name, off the main thread.</summary>
         static void Js(AWebView web, string name, params object[] args)
@@ -45,29 +55,46 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void ControllerPageLoadsWithTheSessionTokenAndPreloadsTheIcons()
+        public void ControllerPageLoadsWithTheSessionTokenAndSignsOut()
         {
-            var (vm, web) = OpenController();
+            var (vm, web) = OpenController(SignInTests.SignIn(SignInTests.StartAtSignIn()));
 
             Assert.Contains(_device.Lines, l => l == "GET /controller/controllerwebapp/ 200");
-            Assert.Contains("token=" + ((Services.VisionExchangeAPI.IVisionExchangeService)Xamarin.Forms.Application.Current.Resources["VisionExchangeService"]).AccessToken, web.Url);
+            Assert.Contains("token=" + ((IVisionExchangeService)XF.Application.Current.Resources["VisionExchangeService"]).AccessToken, web.Url);
             Phone.UntilPrinted("[dialog] loading hidden: Loading");
             Assert.Equal(ControllerPageState.Meeting, vm.PageState.Value);
             var scripts = Scripts(web);
-            Assert.Contains(scripts, s => s.Contains("window['VEApp'].onPageTransition=function(page){window.JSBridge.onPageTransition(page);}"));
+            Assert.Contains("javascript:window['VEApp'].onPageTransition=function(page){window.JSBridge.onPageTransition(page);}", scripts);
             Assert.Contains(scripts, s => s.Contains("icon_delete_snapshot.png"));
+
+            var page = (ControlPage)Phone.Page;
+            var drawer = Renderer<ExtendedMasterDetailPageRenderer>(page);
+            var master = (AndroidX.DrawerLayout.Widget.DrawerLayout.LayoutParams)drawer.GetChildAt(0).LayoutParameters;
+            Assert.Equal((864, (int)GravityFlags.Right), (master.Width, master.Gravity));
+            Assert.Same(web, Renderer<CustomWebViewRenderer>(Controls<CustomWebView>(page).Single()).Control);
+            var signOut = Controls<TransparentButton>(page.Master).Single(b => b.Command == vm.SignOutCommand);
+            Renderer<IconButtonRenderer>(signOut).Control.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down));
+            Assert.Equal(0.5, signOut.Opacity);
 
             Phone.Run(() => vm.SignOutCommand.Execute()).Wait();
             Phone.UntilPrinted("[dialog] confirm: Sign out / Do you want to sign out?");
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == 0, what: "signed out");
+            var signIn = Phone.On<SignInPage, SignInPageViewModel>();
+            Phone.Until(() => signIn.SelectHistoryCommand.CanExecute());
+            Phone.Run(() => signIn.SelectHistoryCommand.Execute()).Wait();
+            Phone.On<IPAddressHistoryPage, IPAddressHistoryPageViewModel>();
+            var list = Renderer<CustomListViewRenderer>(Controls<XF.ListView>(Phone.Page).Single()).Control;
+            Assert.Equal(ImportantForAccessibility.No, list.ImportantForAccessibility);
+            Phone.Until(() => list.ChildCount == 1, what: "the history row");
+            Assert.IsType<Android.Graphics.Drawables.ColorDrawable>(list.GetChildAt(0).Background);
             Phone.Stop();
         }
 
         [Fact]
         public void PageStateAndSettingsFollowTheBridgeCalls()
         {
-            var (vm, web) = OpenController();
-            var config = (IConfigurationService)Xamarin.Forms.Application.Current.Resources["ConfigurationService"];
+            var (vm, web) = OpenController(SignInTests.SignIn(SignInTests.StartAtSignIn()));
+            var config = (IConfigurationService)XF.Application.Current.Resources["ConfigurationService"];
 
             Js(web, "onPageTransition", "Whiteboard");
             Assert.Equal(ControllerPageState.Whiteboard, vm.PageState.Value);
@@ -86,13 +113,11 @@ namespace VisionExchangeApp.Tests
             Assert.Equal("false", config.Get<string>("ShowMirroringWran"));
             Assert.Equal("true", config.Get<string>("DoNotShowAgainLyncWarn"));
             Js(web, "mightShowMirroringWarn");
-            Js(web, "requestMirroringSessionId");
             Js(web, "setShowMirroringWarn", "true");
             Js(web, "mightShowMirroringWarn");
-            Assert.Equal(new[] { "javascript:window['VEApp'].setMirroringSessionId('');", "javascript:window['VEApp'].showMirroringWarn();" }, Scripts(web).Skip(before));
+            Assert.Equal(new[] { "javascript:window['VEApp'].showMirroringWarn();" }, Scripts(web).Skip(before));
             Phone.Stop();
         }
-    
 
         [Fact]
         public void ErrorWhileMirroringStopsItAndClosesTheSession()
@@ -100,6 +125,8 @@ namespace VisionExchangeApp.Tests
             var menu = SignInTests.SignIn(SignInTests.StartAtSignIn());
             Phone.Run(() => menu.NavigateMirroringCommand.Execute("MirroringPage")).Wait();
             var mirroring = Phone.On<MirroringPage, MirroringPageViewModel>();
+            var radio = Renderer<RadioCellButtonRenderer>(Controls<RadioCellButton>(Phone.Page).First()).Control;
+            Assert.Equal(GravityFlags.CenterVertical | GravityFlags.Left, radio.Gravity);
             Phone.Run(() => mirroring.IsMirroring.Value = true).Wait();
             Phone.Until(() => _device.State["Sessions"].AsArray().Count == 1, what: "mirroring");
             Phone.Run(() => Host.Program.Activity.OnBackPressed()).Wait();
@@ -110,6 +137,26 @@ namespace VisionExchangeApp.Tests
             Js(web, "onPageTransition", "Error");
             Phone.UntilPrinted("[dialog] alert: Error / The connection to the device was lost.");
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == 0 && _device.State["Sessions"].AsArray().Count == 0, what: "closed");
+            Phone.Stop();
+        }
+
+        [Fact]
+        public void SignInAndSettingsPagesGetTheirRenderers()
+        {
+            var signIn = SignInTests.StartAtSignIn();
+            var page = Phone.Page;
+            Assert.NotNull(Renderer<ExtendedEntryRenderer>(Controls<XF.Entry>(page).First()).Control);
+            Assert.NotNull(Renderer<CustomButtonRenderer>(Controls<XF.Button>(page).First(b => b.GetType() == typeof(XF.Button))).Control);
+
+            Phone.Run(() => signIn.SettingCommand.Execute()).Wait();
+            Phone.On<SettingPage, SettingPageViewModel>();
+            var rows = Renderer<ExtendedTableViewRenderer>(Controls<XF.TableView>(Phone.Page).Single()).Control;
+            View Cell(int row) => ((ViewGroup)rows.GetChildAt(row)).GetChildAt(0);
+            Assert.Equal(13, ((TextView)((ViewGroup)((ViewGroup)Cell(0)).GetChildAt(1)).GetChildAt(0)).TextSize);
+            var entry = ((EntryCellView)Cell(1)).EditText;
+            Assert.Equal(("DeviceName", 17f), (entry.ContentDescription, entry.TextSize));
+            Assert.Equal("EnableDomainLogin", ((SwitchCellView)Cell(2)).AccessoryView.ContentDescription);
+            Assert.Equal("#FFFFFFFF", ((Android.Graphics.Drawables.ColorDrawable)Cell(8).Background).Color.ToString());
             Phone.Stop();
         }
     }

@@ -13,8 +13,11 @@ namespace Xamarin.Forms.Platform.Android
     /// registered renderers of its elements and sends Appearing; hiding it sends Disappearing and
     /// disposes them. A later main page starts with no modal pages.
     /// </summary>
-    internal sealed class Platform : INavigation
+    public sealed class Platform : INavigation
     {
+        private static readonly BindableProperty RendererProperty =
+            BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+
         private readonly object _gate = new object();
         private readonly Context _context;
         private readonly List<Page> _modals = new List<Page>();
@@ -22,7 +25,7 @@ namespace Xamarin.Forms.Platform.Android
         private readonly HashSet<NavigationPage> _navigationPages = new HashSet<NavigationPage>();
         private Page _root;
 
-        public Platform(Context context, Application application)
+        internal Platform(Context context, Application application)
         {
             _context = context;
             application.NavigationProxy.Inner = this;
@@ -37,6 +40,9 @@ namespace Xamarin.Forms.Platform.Android
         {
             get { lock (_gate) return new[] { _modals.Count > 0 ? _modals[_modals.Count - 1] : _root }; }
         }
+
+        /// <summary>The renderer made for the element when its page was last shown.</summary>
+        public static IVisualElementRenderer GetRenderer(VisualElement element) => (IVisualElementRenderer)element.GetValue(RendererProperty);
 
         private Page Top => _modals.Count > 0 ? _modals[_modals.Count - 1] : _root;
 
@@ -149,6 +155,7 @@ namespace Xamarin.Forms.Platform.Android
                     ? Activator.CreateInstance(type, context)
                     : Activator.CreateInstance(type));
                 owned.Add(renderer);
+                visual.SetValue(RendererProperty, renderer);
                 renderer.SetElement(visual);
             }
             if (element is ListView || element is TableView) return;
