@@ -55,7 +55,7 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void ControllerPageLoadsWithTheSessionTokenAndSignsOut()
+        public async Task ControllerPageLoadsWithTheSessionTokenAndSignsOut()
         {
             var (vm, web) = OpenController(SignInTests.SignIn(SignInTests.StartAtSignIn()));
 
@@ -76,12 +76,12 @@ namespace VisionExchangeApp.Tests
             Renderer<IconButtonRenderer>(signOut).Control.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down));
             Assert.Equal(0.5, signOut.Opacity);
 
-            Phone.Run(() => vm.SignOutCommand.Execute()).Wait();
+            await Phone.Run(() => vm.SignOutCommand.Execute());
             Phone.UntilPrinted("[dialog] confirm: Sign out / Do you want to sign out?");
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == 0, what: "signed out");
             var signIn = Phone.On<SignInPage, SignInPageViewModel>();
             Phone.Until(() => signIn.SelectHistoryCommand.CanExecute());
-            Phone.Run(() => signIn.SelectHistoryCommand.Execute()).Wait();
+            await Phone.Run(() => signIn.SelectHistoryCommand.Execute());
             Phone.On<IPAddressHistoryPage, IPAddressHistoryPageViewModel>();
             var list = Renderer<CustomListViewRenderer>(Controls<XF.ListView>(Phone.Page).Single()).Control;
             Assert.Equal(ImportantForAccessibility.No, list.ImportantForAccessibility);
@@ -91,7 +91,7 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void PageStateAndSettingsFollowTheBridgeCalls()
+        public async Task PageStateAndSettingsFollowTheBridgeCalls()
         {
             var (vm, web) = OpenController(SignInTests.SignIn(SignInTests.StartAtSignIn()));
             var config = (IConfigurationService)XF.Application.Current.Resources["ConfigurationService"];
@@ -99,13 +99,13 @@ namespace VisionExchangeApp.Tests
             Js(web, "onPageTransition", "Whiteboard");
             Assert.Equal(ControllerPageState.Whiteboard, vm.PageState.Value);
             var before = Scripts(web).Length;
-            Phone.Run(() => vm.CallSideMenuFunctionCommand.Execute("onClickWhiteboard()")).Wait();
+            await Phone.Run(() => vm.CallSideMenuFunctionCommand.Execute("onClickWhiteboard()"));
             Assert.Equal(new[] { "javascript:window['VEApp'].sidemenu.transitionToMeetingPage();", "javascript:window['VEApp'].sidemenu.onClickWhiteboard();" }, Scripts(web).Skip(before));
 
             Js(web, "onPageTransition", "Meeting");
-            Thread.Sleep(600);
+            Phone.Until(() => vm.CallSideMenuFunctionCommand.CanExecute());
             before = Scripts(web).Length;
-            Phone.Run(() => vm.CallSideMenuFunctionCommand.Execute("transitionToMeetingPage()")).Wait();
+            await Phone.Run(() => vm.CallSideMenuFunctionCommand.Execute("transitionToMeetingPage()"));
             Assert.Empty(Scripts(web).Skip(before));
 
             Js(web, "setShowMirroringWarn", "false");
@@ -120,16 +120,16 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void ErrorWhileMirroringStopsItAndClosesTheSession()
+        public async Task ErrorWhileMirroringStopsItAndClosesTheSession()
         {
             var menu = SignInTests.SignIn(SignInTests.StartAtSignIn());
-            Phone.Run(() => menu.NavigateMirroringCommand.Execute("MirroringPage")).Wait();
+            await Phone.Run(() => menu.NavigateMirroringCommand.Execute("MirroringPage"));
             var mirroring = Phone.On<MirroringPage, MirroringPageViewModel>();
             var radio = Renderer<RadioCellButtonRenderer>(Controls<RadioCellButton>(Phone.Page).First()).Control;
             Assert.Equal(GravityFlags.CenterVertical | GravityFlags.Left, radio.Gravity);
-            Phone.Run(() => mirroring.IsMirroring.Value = true).Wait();
+            await Phone.Run(() => mirroring.IsMirroring.Value = true);
             Phone.Until(() => _device.State["Sessions"].AsArray().Count == 1, what: "mirroring");
-            Phone.Run(() => Host.Program.Activity.OnBackPressed()).Wait();
+            await Phone.Run(() => Host.Program.Activity.OnBackPressed());
             var (vm, web) = OpenController(Phone.On<MenuPage, MenuPageViewModel>());
 
             Js(web, "requestMirroringSessionId");
@@ -141,14 +141,14 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public void SignInAndSettingsPagesGetTheirRenderers()
+        public async Task SignInAndSettingsPagesGetTheirRenderers()
         {
             var signIn = SignInTests.StartAtSignIn();
             var page = Phone.Page;
             Assert.NotNull(Renderer<ExtendedEntryRenderer>(Controls<XF.Entry>(page).First()).Control);
             Assert.NotNull(Renderer<CustomButtonRenderer>(Controls<XF.Button>(page).First(b => b.GetType() == typeof(XF.Button))).Control);
 
-            Phone.Run(() => signIn.SettingCommand.Execute()).Wait();
+            await Phone.Run(() => signIn.SettingCommand.Execute());
             Phone.On<SettingPage, SettingPageViewModel>();
             var rows = Renderer<ExtendedTableViewRenderer>(Controls<XF.TableView>(Phone.Page).Single()).Control;
             View Cell(int row) => ((ViewGroup)rows.GetChildAt(row)).GetChildAt(0);
