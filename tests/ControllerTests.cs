@@ -76,9 +76,10 @@ namespace VisionExchangeApp.Tests
             Renderer<IconButtonRenderer>(signOut).Control.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down));
             Assert.Equal(0.5, signOut.Opacity);
 
+            var signedIn = (int)_device.State["SignedIn"];
             await Phone.Run(() => vm.SignOutCommand.Execute());
             Phone.UntilPrinted("[dialog] confirm: Sign out / Do you want to sign out?");
-            Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == 0, what: "signed out");
+            Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == signedIn - 1, what: "signed out");
             var signIn = Phone.On<SignInPage, SignInPageViewModel>();
             Phone.Until(() => signIn.SelectHistoryCommand.CanExecute());
             await Phone.Run(() => signIn.SelectHistoryCommand.Execute());
@@ -119,6 +120,8 @@ namespace VisionExchangeApp.Tests
             Phone.Stop();
         }
 
+        string[] Sessions() => _device.State["Sessions"].AsArray().Select(s => (string)s["SessionId"]).ToArray();
+
         [Fact]
         public async Task ErrorWhileMirroringStopsItAndClosesTheSession()
         {
@@ -128,15 +131,18 @@ namespace VisionExchangeApp.Tests
             var radio = Renderer<RadioCellButtonRenderer>(Controls<RadioCellButton>(Phone.Page).First()).Control;
             Assert.Equal(GravityFlags.CenterVertical | GravityFlags.Left, radio.Gravity);
             await Phone.Run(() => mirroring.IsMirroring.Value = true);
-            Phone.Until(() => _device.State["Sessions"].AsArray().Count == 1, what: "mirroring");
+            var signedIn = (int)_device.State["SignedIn"];
+            var earlier = Sessions();
+            Phone.Until(() => Sessions().Except(earlier).Any(), what: "mirroring");
+            var session = Sessions().Except(earlier).Single();
             await Phone.Run(() => Host.Program.Activity.OnBackPressed());
             var (vm, web) = OpenController(Phone.On<MenuPage, MenuPageViewModel>());
 
             Js(web, "requestMirroringSessionId");
-            Assert.Contains($"javascript:window['VEApp'].setMirroringSessionId('{_device.State["Sessions"][0]["SessionId"]}');", Scripts(web));
+            Assert.Contains($"javascript:window['VEApp'].setMirroringSessionId('{session}');", Scripts(web));
             Js(web, "onPageTransition", "Error");
             Phone.UntilPrinted("[dialog] alert: Error / The connection to the device was lost.");
-            Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == 0 && _device.State["Sessions"].AsArray().Count == 0, what: "closed");
+            Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == signedIn - 1 && !Sessions().Contains(session), what: "closed");
             Phone.Stop();
         }
 
