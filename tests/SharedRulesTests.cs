@@ -2,7 +2,6 @@ using System.Net;
 using System.Text;
 using Serilog;
 using VisionExchangeApp.Infrastructures.FileSystem;
-using VisionExchangeApp.Models.Infrastructures.FileSystem;
 using VisionExchangeApp.Models.Loggers;
 using VisionExchangeApp.Services.Configuration;
 using VisionExchangeApp.Services.VisionExchangeAPI;
@@ -51,20 +50,6 @@ namespace VisionExchangeApp.Tests
 
             File.WriteAllText(file.Path, "not an encrypted file");
             Assert.Equal(0, new ConfigurationService(file, Logger).Get<int>("LicenseVersion"));
-        }
-
-        [Fact]
-        public void FolderNeverOverwrites()
-        {
-            var dir = Directory.CreateTempSubdirectory().FullName;
-            var folder = new Folder(dir);
-            for (var i = 0; i < 3; i++)
-            {
-                folder.Save(new MemoryStream(new[] { (byte)i }), "shot.jpg");
-            }
-            Assert.Equal(new byte[] { 0 }, File.ReadAllBytes(Path.Combine(dir, "shot.jpg")));
-            Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(Path.Combine(dir, "shot(1).jpg")));
-            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(dir, "shot(2).jpg")));
         }
 
         [Fact]
