@@ -1,4 +1,4 @@
-// Generated from the files under Resources/ in the form Xamarin.Android's build writes it.
+// The Resource class that Xamarin.Android's build would generate from the files under Resources/.
 
 namespace VisionExchangeApp
 {

@@ -30,7 +30,7 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Application.Context;
 
-        public string PackageName => "jp.co.sony.VisionExchangeApp";
+        public string PackageName => "com.example.visionexchangeapp";
 
         public Res.Resources Resources => _resources;
 
