@@ -5,7 +5,7 @@ namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        Activity Activity { get; set; }
+        Activity Activity { get; }
     }
 
     public static class CrossCurrentActivity
@@ -14,14 +14,8 @@ namespace Plugin.CurrentActivity
 
         private sealed class CurrentActivityImplementation : ICurrentActivity
         {
-            private Activity _activity;
-
-            /// <summary>Set explicitly, else the activity in the foreground.</summary>
-            public Activity Activity
-            {
-                get => _activity ?? Application.ForegroundActivity;
-                set => _activity = value;
-            }
+            /// <summary>The activity in the foreground.</summary>
+            public Activity Activity => Application.ForegroundActivity;
         }
     }
 }
