@@ -51,7 +51,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         public SwitchCellView(Context context, SwitchCell cell) : base(context, cell.Text, null)
         {
-            AccessoryView = new global::Android.Widget.Switch(context) { Checked = cell.On };
+            AccessoryView = new global::Android.Widget.Switch(context);
             AddView(AccessoryView);
         }
 

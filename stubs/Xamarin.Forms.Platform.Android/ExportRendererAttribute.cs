@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms' Android export attributes: [assembly: ExportRenderer/ExportCell] that Forms.Init registers.
+// Stand-in for Xamarin.Forms' Android export attributes: [assembly: ExportRenderer] that Forms.Init registers.
 using System;
 
 namespace Xamarin.Forms
@@ -7,11 +7,5 @@ namespace Xamarin.Forms
     public sealed class ExportRendererAttribute : HandlerAttribute
     {
         public ExportRendererAttribute(Type handler, Type target) : base(handler, target) { }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class ExportCellAttribute : HandlerAttribute
-    {
-        public ExportCellAttribute(Type handler, Type target) : base(handler, target) { }
     }
 }

@@ -17,8 +17,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
             var metrics = activity.Resources.DisplayMetrics;
@@ -39,8 +37,7 @@ namespace Xamarin.Forms.Platform.Android
             registered.Register(typeof(SwitchCell), typeof(SwitchCellRenderer));
             registered.Register(typeof(EntryCell), typeof(EntryCellRenderer));
             registered.Register(typeof(ViewCell), typeof(ViewCellRenderer));
-            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute), typeof(ExportCellAttribute) });
-            IsInitialized = true;
+            Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
         }
 
         private sealed class SystemResourcesProvider : ISystemResourcesProvider

@@ -15,8 +15,6 @@ namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer : IRegisterable, IDisposable
     {
-        VisualElement Element { get; }
-
         void SetElement(VisualElement element);
     }
 
@@ -37,8 +35,6 @@ namespace Xamarin.Forms.Platform.Android
         protected VisualElementRenderer(Context context) : base(context) { }
 
         public TElement Element { get; private set; }
-
-        VisualElement IVisualElementRenderer.Element => Element;
 
         public void SetElement(VisualElement element)
         {
@@ -116,8 +112,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             if (Control != null || e.NewElement == null) return;
             var webView = new AWebView(Context);
-            webView.Settings.JavaScriptEnabled = true;
-            webView.Settings.DomStorageEnabled = true;
             SetNativeControl(webView);
         }
     }
