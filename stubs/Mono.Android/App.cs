@@ -10,7 +10,6 @@ namespace Android.App
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1,
     }
 
@@ -28,8 +27,7 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
-        public IntentFilterAttribute(string[] actions) { Actions = actions; }
-        public string[] Actions { get; }
+        public IntentFilterAttribute(string[] actions) { }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string DataHost { get; set; }
@@ -67,10 +65,6 @@ namespace Android.App
         public static bool RefusePermissions { get; set; }
 
         public Window Window { get; } = new Window();
-
-        public Intent Intent { get; set; } = new Intent(Content.Intent.ActionView);
-
-        public bool IsFinishing { get; private set; }
 
         internal void PerformCreate(Bundle savedInstanceState)
         {
@@ -119,7 +113,6 @@ namespace Android.App
         public void Finish()
         {
             Console.WriteLine("[activity] finish " + GetType().Name);
-            IsFinishing = true;
             Application.MainLoop.Post(() => { OnPause(); OnStop(); PerformDestroy(); });
         }
 
@@ -174,8 +167,6 @@ namespace Android.App
     [Flags]
     public enum StartCommandFlags
     {
-        Redelivery = 1,
-        Retry = 2,
     }
 
     /// <summary>A service: StartService creates it (once) and calls OnStartCommand on the main loop; StopService destroys it.</summary>
@@ -186,11 +177,7 @@ namespace Android.App
 
         public abstract IBinder OnBind(Intent intent);
 
-        public virtual void OnCreate() { }
-
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-
-        public virtual void OnDestroy() { }
 
         public void StartForeground(int id, Notification notification) =>
             Console.WriteLine("[service] foreground " + GetType().Name + " " + id + " " + notification);
@@ -204,7 +191,6 @@ namespace Android.App
                 {
                     service = (Service)Activator.CreateInstance(intent.Component);
                     _running[intent.Component] = service;
-                    service.OnCreate();
                 }
                 service.OnStartCommand(intent, 0, ++_startId);
             });
@@ -212,22 +198,18 @@ namespace Android.App
 
         internal static void Stop(Intent intent) => Application.MainLoop.Post(() =>
         {
-            if (intent.Component != null && _running.Remove(intent.Component, out var service)) service.OnDestroy();
+            if (intent.Component != null) _running.Remove(intent.Component);
         });
     }
 
     public enum NotificationImportance
     {
-        Low = 2,
         Default = 3,
-        High = 4,
     }
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance) { Id = id; Name = name; }
-        public string Id { get; }
-        public string Name { get; }
+        public NotificationChannel(string id, string name, NotificationImportance importance) { }
     }
 
     public class Notification : Java.Lang.Object
@@ -248,24 +230,20 @@ namespace Android.App
         }
     }
 
-    /// <summary>Prints what it is told to show; keeps the shown notifications by id.</summary>
+    /// <summary>Prints what it is told to show.</summary>
     public class NotificationManager : Java.Lang.Object
     {
-        public Dictionary<int, Notification> Shown { get; } = new Dictionary<int, Notification>();
-
         public void CreateNotificationChannel(NotificationChannel channel)
         {
         }
 
         public void Notify(int id, Notification notification)
         {
-            lock (Shown) Shown[id] = notification;
             Console.WriteLine("[notification] " + id + " " + notification);
         }
 
         public void Cancel(int id)
         {
-            lock (Shown) Shown.Remove(id);
             Console.WriteLine("[notification] cancel " + id);
         }
     }

@@ -17,8 +17,6 @@ namespace Android.App
 
         public bool IsMainThread => Thread.CurrentThread == _thread;
 
-        public bool IsRunning => _thread != null;
-
         public void Post(Action action) => _queue.Add(action);
 
         public void PostDelayed(Action action, TimeSpan delay)
