@@ -16,7 +16,6 @@ namespace Android.Content
     {
         public const string PowerService = "power";
         public const string WifiService = "wifi";
-        public const string ConnectivityService = "connectivity";
         public const string MediaProjectionService = "media_projection";
         public const string NotificationService = "notification";
         public const string WindowService = "window";
@@ -59,7 +58,6 @@ namespace Android.Content
                     {
                         PowerService => new OS.PowerManager(),
                         WifiService => new Net.Wifi.WifiManager(),
-                        ConnectivityService => new Net.ConnectivityManager(),
                         MediaProjectionService => new Media.Projection.MediaProjectionManager(),
                         NotificationService => new NotificationManager(),
                         WindowService => new Views.WindowManager(),
@@ -169,7 +167,6 @@ namespace Android.Content
     {
         private readonly List<string> _actions = new List<string>();
         public IntentFilter(string action) { _actions.Add(action); }
-        public void AddAction(string action) => _actions.Add(action);
         public bool HasAction(string action) => _actions.Contains(action);
     }
 }
@@ -178,7 +175,6 @@ namespace Android.Content.Res
 {
     public enum Orientation
     {
-        Undefined = 0,
         Portrait = 1,
         Landscape = 2,
     }
@@ -210,10 +206,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple = 0,
-        SingleTop = 1,
         SingleTask = 2,
-        SingleInstance = 3,
     }
 
     public enum Permission
@@ -225,7 +218,6 @@ namespace Android.Content.PM
     [Flags]
     public enum PackageInfoFlags
     {
-        None = 0,
     }
 
     public class ApplicationInfo : Java.Lang.Object

@@ -15,9 +15,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         M = 23,
-        N = 24,
-        O = 26,
-        P = 28,
         Q = 29,
     }
 
@@ -63,8 +60,6 @@ namespace Android.Util
 {
     public enum ComplexUnitType
     {
-        Px = 0,
-        Dip = 1,
         Sp = 2,
     }
 
@@ -90,9 +85,6 @@ namespace Android.Util
         }
 
         public static int Debug(string tag, string msg) => WriteLine(LogPriority.Debug, tag, msg);
-        public static int Info(string tag, string msg) => WriteLine(LogPriority.Info, tag, msg);
-        public static int Warn(string tag, string msg) => WriteLine(LogPriority.Warn, tag, msg);
-        public static int Error(string tag, string msg) => WriteLine(LogPriority.Error, tag, msg);
     }
 
     public class DisplayMetrics : Java.Lang.Object
@@ -121,18 +113,12 @@ namespace Android.Net
         public static Uri Parse(string uriString) => new Uri(uriString);
         public override string ToString() => _text;
     }
-
-    public class ConnectivityManager : Java.Lang.Object
-    {
-    }
 }
 
 namespace Android.Net.Http
 {
     public class SslError : Java.Lang.Object
     {
-        public SslError(string url) { Url = url; }
-        public string Url { get; }
     }
 }
 
@@ -147,7 +133,6 @@ namespace Android.Net.Wifi
             private readonly string _tag;
             private int _count;
             internal MulticastLock(string tag) { _tag = tag; }
-            public bool IsHeld => _count > 0;
 
             public void Acquire()
             {

@@ -15,14 +15,10 @@ namespace Android.Webkit
 
     public interface IValueCallback : Runtime.IJavaObject
     {
-        void OnReceiveValue(Java.Lang.Object value);
     }
 
     public class SslErrorHandler : Java.Lang.Object
     {
-        public bool Proceeded { get; private set; }
-        public void Proceed() => Proceeded = true;
-        public void Cancel() => Proceeded = false;
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -31,17 +27,13 @@ namespace Android.Webkit
         {
         }
 
-        public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, Net.Http.SslError error) => handler.Cancel();
+        public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, Net.Http.SslError error)
+        {
+        }
     }
 
     public class WebChromeClient : Java.Lang.Object
     {
-    }
-
-    public class WebSettings : Java.Lang.Object
-    {
-        public bool JavaScriptEnabled { get; set; }
-        public bool DomStorageEnabled { get; set; }
     }
 
     /// <summary>
@@ -56,10 +48,7 @@ namespace Android.Webkit
 
         public WebView(Context context) : base(context) { }
 
-        public WebSettings Settings { get; } = new WebSettings();
-        public WebChromeClient WebChromeClient { get; private set; }
         public string Url { get; private set; }
-        public string PageContent { get; private set; }
 
         /// <summary>Every script evaluated or loaded as a javascript: URL, in order.</summary>
         public List<string> EvaluatedScripts { get; } = new List<string>();
@@ -67,18 +56,21 @@ namespace Android.Webkit
         /// <summary>The objects added with AddJavascriptInterface, by name.</summary>
         public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
 
-        public void ClearCache(bool includeDiskFiles) => PageContent = null;
+        public void ClearCache(bool includeDiskFiles)
+        {
+        }
 
         public void SetWebViewClient(WebViewClient client) => _client = client;
 
-        public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+        public void SetWebChromeClient(WebChromeClient client)
+        {
+        }
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName) => JavascriptInterfaces[interfaceName] = obj;
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
             lock (EvaluatedScripts) EvaluatedScripts.Add(script);
-            if (resultCallback != null) Post(() => resultCallback.OnReceiveValue(null));
         }
 
         public void LoadUrl(string url)
@@ -93,13 +85,13 @@ namespace Android.Webkit
             {
                 try
                 {
-                    PageContent = await _http.GetStringAsync(url);
+                    await _http.GetStringAsync(url);
                     Console.WriteLine("[webview] loaded " + url);
                 }
                 catch (HttpRequestException ex) when (ex.InnerException is AuthenticationException)
                 {
                     Console.WriteLine("[webview] certificate error " + url + ": " + ex.InnerException.Message);
-                    Post(() => _client.OnReceivedSslError(this, new SslErrorHandler(), new Net.Http.SslError(url)));
+                    Post(() => _client.OnReceivedSslError(this, new SslErrorHandler(), new Net.Http.SslError()));
                 }
                 catch (Exception ex)
                 {
