@@ -18,7 +18,6 @@ namespace Android.Media
 
     public enum BitrateMode
     {
-        Cq = 0,
         Vbr = 1,
         Cbr = 2,
     }
@@ -35,14 +34,12 @@ namespace Android.Media
 
     public enum MediaCodecListKind
     {
-        RegularCodecs = 0,
         AllCodecs = 1,
     }
 
     [Flags]
     public enum MediaCodecConfigFlags
     {
-        None = 0,
         Encode = 1,
     }
 
@@ -51,8 +48,6 @@ namespace Android.Media
     {
         None = 0,
         KeyFrame = 1,
-        CodecConfig = 2,
-        EndOfStream = 4,
     }
 
     public class MediaCrypto : Java.Lang.Object
@@ -341,7 +336,6 @@ namespace Android.Media
 
         public class CodecException : IllegalStateException
         {
-            public CodecException(string message) : base(message) { }
         }
 
         public abstract class Callback : Java.Lang.Object

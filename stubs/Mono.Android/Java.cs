@@ -70,8 +70,6 @@ namespace Java.IO
         public File(string path) { Path = path; }
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public bool Exists() => System.IO.Directory.Exists(Path) || System.IO.File.Exists(Path);
-        public bool Mkdirs() => System.IO.Directory.CreateDirectory(Path).Exists;
         public override string ToString() => Path;
     }
 }
@@ -96,13 +94,6 @@ namespace Android.Runtime
     {
     }
 
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name) { }
-        public bool DoNotGenerateAcw { get; set; }
-    }
-
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute
     {
@@ -112,7 +103,6 @@ namespace Android.Runtime
     {
         public RaiseThrowableEventArgs(System.Exception exception) { Exception = exception; }
         public System.Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment
@@ -120,11 +110,6 @@ namespace Android.Runtime
         /// <summary>Raised for an exception that escapes an action on the main loop.</summary>
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
 
-        internal static bool Raise(System.Exception exception)
-        {
-            var args = new RaiseThrowableEventArgs(exception);
-            UnhandledExceptionRaiser?.Invoke(null, args);
-            return args.Handled;
-        }
+        internal static void Raise(System.Exception exception) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(exception));
     }
 }

@@ -68,7 +68,7 @@ namespace Android.Graphics
         {
             if (IsReleased) return;
             lock (_gate) _pending = frame;
-            FrameAvailable?.Invoke(this, new FrameAvailableEventArgs(this));
+            FrameAvailable?.Invoke(this, new FrameAvailableEventArgs());
         }
 
         public void UpdateTexImage()
@@ -93,8 +93,6 @@ namespace Android.Graphics
 
         public class FrameAvailableEventArgs : EventArgs
         {
-            public FrameAvailableEventArgs(SurfaceTexture surfaceTexture) { SurfaceTexture = surfaceTexture; }
-            public SurfaceTexture SurfaceTexture { get; }
         }
     }
 }
@@ -111,10 +109,6 @@ namespace Android.Hardware.Display
     [Flags]
     public enum VirtualDisplayFlags
     {
-        Public = 1,
-        Presentation = 2,
-        Secure = 4,
-        OwnContentOnly = 8,
         AutoMirror = 16,
     }
 

@@ -20,8 +20,6 @@ namespace Android.Views
 
     public enum ImportantForAccessibility
     {
-        Auto = 0,
-        Yes = 1,
         No = 2,
     }
 
@@ -29,22 +27,16 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
-        Move = 2,
-        Cancel = 3,
     }
 
     public enum SurfaceOrientation
     {
         Rotation0 = 0,
-        Rotation90 = 1,
-        Rotation180 = 2,
-        Rotation270 = 3,
     }
 
     [Flags]
     public enum DisplayFlags
     {
-        None = 0,
     }
 
     public class MotionEvent : Java.Lang.Object
@@ -134,7 +126,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int WrapContent = -2;
 
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
@@ -186,8 +177,9 @@ namespace Android.Widget
         public string Text { get; set; } = string.Empty;
         public GravityFlags Gravity { get; set; }
         public float TextSize { get; private set; } = 14;
-        public Graphics.Color TextColor { get; private set; }
-        public void SetTextColor(Graphics.Color color) => TextColor = color;
+        public void SetTextColor(Graphics.Color color)
+        {
+        }
         public void SetTextSize(Util.ComplexUnitType unit, float size) => TextSize = size;
     }
 
@@ -204,7 +196,6 @@ namespace Android.Widget
     public class Switch : Button
     {
         public Switch(Context context) : base(context) { }
-        public bool Checked { get; set; }
     }
 
     public class LinearLayout : ViewGroup
