@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net.Http;
 using System.Text.Json.Nodes;
+using Xunit;
 
 namespace VisionExchangeApp.Tests
 {
@@ -29,7 +30,8 @@ namespace VisionExchangeApp.Tests
             _process = Process.Start(start);
             _process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_lines) _lines.Add(e.Data); };
             _process.BeginOutputReadLine();
-            Phone.Until(() => Lines.Any(l => l.Contains("listening")), 60, "the device stand-in");
+            Phone.Until(() => Lines.Any(l => l.Contains("listening")) || _process.HasExited, 60, "the device stand-in");
+            Assert.False(_process.HasExited, "the device stand-in did not start (are its ports free?)");
         }
 
         public string[] Lines { get { lock (_lines) return _lines.ToArray(); } }

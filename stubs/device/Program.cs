@@ -156,8 +156,9 @@ _ = Task.Run(() =>
         else if (line.Trim() == "start") room.SetState(Room.Meeting);
     }
 });
+app.Start();
 Console.WriteLine($"device '{deviceName}' listening on {urls}");
-app.Run();
+app.WaitForShutdown();
 
 static string SourceFolder([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
 
