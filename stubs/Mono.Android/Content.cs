@@ -114,7 +114,7 @@ namespace Android.Content
             lock (_receivers)
             {
                 if (_receivers.RemoveAll(r => r.Receiver == receiver) == 0)
-                    throw new ArgumentException("Receiver not registered: " + receiver);
+                    throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
             }
         }
 
