@@ -113,7 +113,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 // With IgnoreResponseStatusCode an error status does not throw. A rejected
                 // passcode shows up only as a missing AccessToken in the body.
                 {
-                    var res = await VisionExchangeRestRequest.Create(url, "users", MMethod.POST)
+                    var res = await CreateRequest(url, "users", MMethod.POST)
                         .AddJsonBody(new User()
                         {
                             Name = info.Name,
@@ -124,8 +124,6 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                             Id = info.Id,
                             Payload = info.Payload
                         })
-                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                        .BypassStatusCodeCheck(_ => true)
                         .Execute<User>(_httpClient);
                     if (string.IsNullOrEmpty(res.AccessToken))
                     {
@@ -140,10 +138,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 // stays an empty instance.
                 if (permissions.Contains(UserPermission.Control))
                 {
-                    systemInfo = await VisionExchangeRestRequest.Create(url, "system", MMethod.GET)
+                    systemInfo = await CreateRequest(url, "system", MMethod.GET)
                         .SetAccessToken(accessToken)
-                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                        .BypassStatusCodeCheck(_ => true)
                         .Execute<SystemInfo>(_httpClient);
                 }
 
@@ -239,7 +235,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 var permissions = new List<UserPermission>();
 
                 {
-                    var res = await VisionExchangeRestRequest.Create(url, "users", MMethod.POST)
+                    var res = await CreateRequest(url, "users", MMethod.POST)
                         .AddJsonBody(new User()
                         {
                             Name = info.Name,
@@ -250,8 +246,6 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                             Id = info.Id,
                             Payload = info.Payload
                         })
-                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                        .BypassStatusCodeCheck(_ => true)
                         .Execute<User>(_httpClient);
                     if (string.IsNullOrEmpty(res.AccessToken))
                     {
@@ -264,10 +258,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 SystemInfo systemInfo = new SystemInfo();
                 if (permissions.Contains(UserPermission.Control))
                 {
-                    systemInfo = await VisionExchangeRestRequest.Create(url, "system", MMethod.GET)
+                    systemInfo = await CreateRequest(url, "system", MMethod.GET)
                         .SetAccessToken(accessToken)
-                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                        .BypassStatusCodeCheck(_ => true)
                         .Execute<SystemInfo>(_httpClient);
                 }
 
@@ -349,10 +341,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
             {
                 try
                 {
-                    await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "users", MMethod.DELETE)
+                    await CreateRequest(_visionExchangeServiceUrl, "users", MMethod.DELETE)
                         .SetAccessToken(AccessToken)
-                        .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                        .BypassStatusCodeCheck(_ => true)
                         .Execute<string>(_httpClient);
                 }
                 catch (Exception e)
@@ -378,18 +368,14 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// </summary>
         public async Task<List<Snapshot>> GetSnapshotList()
         {
-            return await VisionExchangeRestRequest.Create($"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest", "snapshots", MMethod.GET)
-                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                .BypassStatusCodeCheck(_ => true)
+            return await CreateRequest($"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest", "snapshots", MMethod.GET)
                 .Execute<List<Snapshot>>(_httpClient);
         }
 
         public async Task<List<Meeting>> GetMeetingList()
         {
-            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "meetings", MMethod.GET)
+            return await CreateRequest(_visionExchangeServiceUrl, "meetings", MMethod.GET)
                 .SetAccessToken(AccessToken)
-                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                .BypassStatusCodeCheck(_ => true)
                 .Execute<List<Meeting>>(_httpClient);
         }
 
@@ -404,21 +390,17 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 // {0} inside the interpolated string is the literal 0, giving for example
                 // meetings/0/panels/3.
                 // Error statuses are not thrown, and the returned panel is not read.
-                var response = await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, $"meetings/{0}/panels/{panel.Id}", MMethod.PUT)
+                var response = await CreateRequest(_visionExchangeServiceUrl, $"meetings/{0}/panels/{panel.Id}", MMethod.PUT)
                     .SetAccessToken(AccessToken)
                     .AddJsonBody(panel)
-                    .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                    .BypassStatusCodeCheck(_ => true)
                     .Execute<Panel>(_httpClient);
             }
         }
 
         public async Task<MirroringServiceStatus> GetMirroringServiceStatus()
         {
-            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "services/mirroring/status", MMethod.GET)
+            return await CreateRequest(_visionExchangeServiceUrl, "services/mirroring/status", MMethod.GET)
                 .SetAccessToken(AccessToken)
-                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                .BypassStatusCodeCheck(_ => true)
                 .Execute<MirroringServiceStatus>(_httpClient);
         }
 
@@ -521,6 +503,17 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         #endregion
 
         #region private methods
+
+        /// <summary>
+        /// Every REST call keeps the old RestClient's 10 second timeout, and with
+        /// IgnoreResponseStatusCode an error status does not throw.
+        /// </summary>
+        private VisionExchangeRestRequest CreateRequest(string baseAddress, string resource, MMethod method)
+        {
+            return VisionExchangeRestRequest.Create(baseAddress, resource, method)
+                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
+                .BypassStatusCodeCheck(_ => true);
+        }
 
         /// <summary>
         /// Any system state other than Meeting ends the session here. Closed is raised with
@@ -713,10 +706,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// <returns></returns>
         public async Task<SystemInfo> GetSystemInfo()
         {
-            return await VisionExchangeRestRequest.Create(_visionExchangeServiceUrl, "system", MMethod.GET)
+            return await CreateRequest(_visionExchangeServiceUrl, "system", MMethod.GET)
                 .SetAccessToken(AccessToken)
-                .SetTimeout((int)_restClientTimeout.TotalMilliseconds)
-                .BypassStatusCodeCheck(_ => true)
                 .Execute<SystemInfo>(_httpClient);
         }
 
