@@ -135,7 +135,7 @@ namespace VisionExchangeApp.Tests
             var earlier = Sessions();
             Phone.Until(() => Sessions().Except(earlier).Any(), what: "mirroring");
             var session = Sessions().Except(earlier).Single();
-            await Phone.Run(() => Host.Program.Activity.OnBackPressed());
+            Phone.Back();
             var (vm, web) = OpenController(Phone.On<MenuPage, MenuPageViewModel>());
 
             Js(web, "requestMirroringSessionId");

@@ -82,7 +82,7 @@ namespace VisionExchangeApp.Tests
                 var page = Open(menu);
                 Phone.Until(() => page.IsSnapshotListEmpty.Value, what: "the empty message");
                 Assert.Empty(page.SnapshotList);
-                Phone.Run(() => Host.Program.Activity.OnBackPressed()).Wait();
+                Phone.Back();
                 _device.Hook("snapshot-list/silent");
                 page = Open(Phone.On<MenuPage, MenuPageViewModel>());
                 Phone.Until(() => page.IsGetSnapshotFailed.Value, what: "the list error");

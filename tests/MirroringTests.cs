@@ -37,15 +37,14 @@ namespace VisionExchangeApp.Tests
             var menu = SignInTests.SignIn(signIn ?? SignInTests.StartAtSignIn());
             var service = Service;
             service.StateChanged += (s, e) => { lock (_states) _states.Add(service.State); };
-            Tap(() => menu.NavigateMirroringCommand.Execute("MirroringPage"));
+            Phone.Tap(() => menu.NavigateMirroringCommand.Execute("MirroringPage"));
             var page = Phone.On<MirroringPage, MirroringPageViewModel>();
-            Tap(() => page.IsMirroring.Value = true);
+            Phone.Tap(() => page.IsMirroring.Value = true);
             Phone.Until(() => service.State != Starting && service.State != Stopped || _states.Contains(Stopped), what: "mirroring started");
             _id = service.GetSessionId();
             return page;
         }
 
-        void Tap(Action action) => Phone.Run(action).Wait();
 
         bool Closed(string deviceLine) => deviceLine.StartsWith("mirroring request close") && deviceLine.Contains(_id);
 
@@ -66,7 +65,7 @@ namespace VisionExchangeApp.Tests
             Phone.Until(() => page._mainScreen.IsExist.Value && page._subScreen.IsExist.Value, what: "panels");
             Phone.Until(() => _device.Lines.Any(l => l.StartsWith($"rtp session {_id}:")), what: "rtp log");
 
-            Tap(() => page.IsMirroring.Value = false);
+            Phone.Tap(() => page.IsMirroring.Value = false);
             Phone.Until(() => Service.State == Stopped, what: "stopped");
             Assert.Null(Session);
             Assert.Contains(_device.Lines, Closed);
@@ -83,13 +82,13 @@ namespace VisionExchangeApp.Tests
             {
                 foreach (var (command, full) in new[] { (page.ShowInMainViewCommand, false), (page.ShowInFullScreenCommand, true) })
                 {
-                    Tap(() => { page.SelectScreenCommand.Execute(screen); command.Execute(); });
+                    Phone.Tap(() => { page.SelectScreenCommand.Execute(screen); command.Execute(); });
                     Phone.Until(() => _device.State["Panels"][panel]["Content"]?["SessionId"]?.ToString() == _id
                         && (bool)_device.State["Panels"][panel]["IsFullScreen"] == full, what: $"{screen} full={full}");
                 }
             }
 
-            Tap(() => page.SignOutCommand.Execute());
+            Phone.Tap(() => page.SignOutCommand.Execute());
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && Service.State == Stopped, what: "signed out");
             Phone.Until(() => Session == null && _device.Lines.Any(Closed), what: "session closed");
             Phone.Stop();
@@ -99,10 +98,10 @@ namespace VisionExchangeApp.Tests
         public void HardwareCodecOffInSettingsMakesTheEncoderUseTheSoftwareCodec()
         {
             var signIn = SignInTests.StartAtSignIn();
-            Tap(() => signIn.SettingCommand.Execute());
+            Phone.Tap(() => signIn.SettingCommand.Execute());
             var settings = Phone.On<SettingPage, SettingPageViewModel>();
-            Tap(() => settings.EnableHardwareCodec.Value = false);
-            Tap(() => Host.Program.Activity.OnBackPressed());
+            Phone.Tap(() => settings.EnableHardwareCodec.Value = false);
+            Phone.Back();
             Phone.Until(() => Phone.Page is SignInPage && signIn.SignInCommand.CanExecute(), what: "sign-in page");
             MirroringOn(signIn);
 

@@ -11,7 +11,7 @@ namespace VisionExchangeApp.Tests
     public static class Phone
     {
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "vx-phone-" + Environment.ProcessId);
-        static readonly Tap Output = new Tap();
+        static readonly ConsoleTap Output = new ConsoleTap();
 
         static Phone()
         {
@@ -39,6 +39,11 @@ namespace VisionExchangeApp.Tests
         public static Task<T> Run<T>(Func<T> func) => Android.App.Application.MainLoop.InvokeAsync(func);
 
         public static Task Run(Action action) => Android.App.Application.MainLoop.InvokeAsync(action);
+
+        /// <summary>A tap: the action runs on the main loop, and the test waits for it.</summary>
+        public static void Tap(Action action) => Run(action).Wait();
+
+        public static void Back() => Tap(() => Host.Program.Activity.OnBackPressed());
 
         /// <summary>The page on top: the last modal, else the main page's current page.</summary>
         public static Xamarin.Forms.Page Page => Run(() =>
@@ -70,7 +75,7 @@ namespace VisionExchangeApp.Tests
 
         public static void UntilPrinted(string text, int seconds = 20) => Until(() => Lines.Any(l => l.Contains(text)), seconds, text);
 
-        class Tap : TextWriter
+        class ConsoleTap : TextWriter
         {
             readonly StringBuilder _text = new StringBuilder();
             readonly TextWriter _console = Console.Out;

@@ -26,41 +26,24 @@ namespace VisionExchangeApp.Tests
 
         static int Count(string text) => Phone.Lines.Count(l => l.Contains(text));
 
-        static void Tap(Action action) => Phone.Run(action).Wait();
-
         /// <summary>Waits until the sign-in page takes taps again, then taps its sign-in button.</summary>
         static void TapSignIn(SignInPageViewModel signIn, string address)
         {
             Phone.Until(() => signIn.SignInCommand.CanExecute(), what: "sign-in enabled");
-            Tap(() => { signIn.IPAddress.Value = address; signIn.SignInCommand.Execute(); });
-        }
-
-        static MenuPageViewModel SignIn(SignInPageViewModel signIn, string address = "127.0.0.1")
-        {
-            Phone.Until(() => signIn.SignInCommand.CanExecute(), what: "sign-in enabled");
-            return SignInTests.SignIn(signIn, address);
+            Phone.Tap(() => { signIn.IPAddress.Value = address; signIn.SignInCommand.Execute(); });
         }
 
         static void Lifecycle(params Action<Instrumentation, Activity>[] steps) =>
-            Tap(() => Array.ForEach(steps, s => s(new Instrumentation(), Host.Program.Activity)));
+            Phone.Tap(() => Array.ForEach(steps, s => s(new Instrumentation(), Host.Program.Activity)));
 
         static void ToBackground() => Lifecycle((i, a) => i.CallActivityOnPause(a), (i, a) => i.CallActivityOnStop(a));
 
         static void ToForeground() => Lifecycle((i, a) => i.CallActivityOnStart(a), (i, a) => i.CallActivityOnResume(a));
 
-        static SettingPageViewModel OpenSettings(SignInPageViewModel signIn)
-        {
-            Phone.Until(() => signIn.SettingCommand.CanExecute(), what: "settings enabled");
-            Tap(() => signIn.SettingCommand.Execute());
-            return Phone.On<SettingPage, SettingPageViewModel>();
-        }
-
-        static void Back() => Tap(() => Host.Program.Activity.OnBackPressed());
-
         static SignInPageViewModel SignOut(MenuPageViewModel menu)
         {
             Phone.Until(() => menu.SignOutCommand.CanExecute(), what: "sign-out enabled");
-            Tap(() => menu.SignOutCommand.Execute());
+            Phone.Tap(() => menu.SignOutCommand.Execute());
             Phone.Until(() => Phone.IsMainPage<SignInPage>(), what: "sign-in as main page");
             return Phone.On<SignInPage, SignInPageViewModel>();
         }
@@ -69,7 +52,7 @@ namespace VisionExchangeApp.Tests
         public void SignInErrorsShowTheirLabelsAndADeadPortFallsBack()
         {
             var signIn = SignInTests.StartAtSignIn();
-            Tap(() => signIn.Passcode.Value = "0000");
+            Phone.Tap(() => signIn.Passcode.Value = "0000");
             TapSignIn(signIn, "127.0.0.1");
             Phone.Until(() => signIn.ErrorState.Value == SignInErrorState.InvalidPasscode, what: "passcode error");
             Assert.True(signIn.passCodeErrorLabelVisible.Value);
@@ -82,7 +65,7 @@ namespace VisionExchangeApp.Tests
 
             var service = Resolve<IVisionExchangeService>();
             service.Port = 19444; // nothing answers there
-            SignIn(signIn);
+            SignInTests.SignIn(signIn);
             Assert.Equal(19443u, service.Port);
             Phone.Stop();
         }
@@ -91,18 +74,18 @@ namespace VisionExchangeApp.Tests
         public void UserTokenSignInTakesTheTokenFromSettings()
         {
             var signIn = SignInTests.StartAtSignIn();
-            var settings = OpenSettings(signIn);
-            Tap(() => settings.EnableUserTokenAuthentication.Value = true);
-            Back();
+            var settings = SignInTests.OpenSettings(signIn);
+            Phone.Tap(() => settings.EnableUserTokenAuthentication.Value = true);
+            Phone.Back();
             Phone.On<SignInPage, SignInPageViewModel>();
             Assert.False(signIn.IsPasscodeAuthentication.Value);
             TapSignIn(signIn, "127.0.0.1");
             Phone.Until(() => signIn.ErrorState.Value == SignInErrorState.InvalidUserToken, what: "token error");
             Assert.True(signIn.errorLabelVisible.Value);
 
-            settings = OpenSettings(signIn);
-            Tap(() => settings.UserToken.Value = RoomDevice.UserToken);
-            Back();
+            settings = SignInTests.OpenSettings(signIn);
+            Phone.Tap(() => settings.UserToken.Value = RoomDevice.UserToken);
+            Phone.Back();
             TapSignIn(signIn, "127.0.0.1");
             Phone.Until(() => Phone.IsMainPage<MenuPage>(), what: "the menu");
             Assert.Contains(_device.Lines, l => l.Contains("by user token"));
@@ -112,18 +95,18 @@ namespace VisionExchangeApp.Tests
         [Fact]
         public void HistoryListsSignInsNewestFirstAndFillsThePickedAddress()
         {
-            var signIn = SignOut(SignIn(SignInTests.StartAtSignIn()));
-            var settings = OpenSettings(signIn);
-            Tap(() => settings.EnableDomainLogin.Value = true);
-            Back();
-            signIn = SignOut(SignIn(Phone.On<SignInPage, SignInPageViewModel>(), "localhost"));
+            var signIn = SignOut(SignInTests.SignIn(SignInTests.StartAtSignIn()));
+            var settings = SignInTests.OpenSettings(signIn);
+            Phone.Tap(() => settings.EnableDomainLogin.Value = true);
+            Phone.Back();
+            signIn = SignOut(SignInTests.SignIn(Phone.On<SignInPage, SignInPageViewModel>(), "localhost"));
 
             Phone.Until(() => signIn.SelectHistoryCommand.CanExecute());
-            Tap(() => signIn.SelectHistoryCommand.Execute());
+            Phone.Tap(() => signIn.SelectHistoryCommand.Execute());
             var history = Phone.On<IPAddressHistoryPage, IPAddressHistoryPageViewModel>();
             Phone.Until(() => history.LoginDataList.Count == 2, what: "two entries");
             Assert.Equal(new[] { "localhost", "127.0.0.1" }, history.LoginDataList.Select(d => d.IPAddress));
-            Tap(() => history.SelectedCommand.Execute(history.LoginDataList[1]));
+            Phone.Tap(() => history.SelectedCommand.Execute(history.LoginDataList[1]));
             signIn = Phone.On<SignInPage, SignInPageViewModel>();
             Phone.Until(() => signIn.IPAddress.Value == "127.0.0.1", what: "the picked address");
             Phone.Stop();
@@ -137,7 +120,7 @@ namespace VisionExchangeApp.Tests
             SignInTests.StartAtSignIn();
             for (var i = 1; i <= 2; i++) // from the sign-in page, then while signed in
             {
-                Tap(() => new Instrumentation().CallActivityOnNewIntent(Host.Program.Activity,
+                Phone.Tap(() => new Instrumentation().CallActivityOnNewIntent(Host.Program.Activity,
                     new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.Parse(link))));
                 Phone.Until(() => Count("[service] start") == i && Phone.IsMainPage<MenuPage>(), what: "the menu by the running link");
             }
@@ -152,11 +135,11 @@ namespace VisionExchangeApp.Tests
         [Fact]
         public void SignOutConfirmsEndsTheSessionAndStopsTheService()
         {
-            var menu = SignIn(SignInTests.StartAtSignIn());
+            var menu = SignInTests.SignIn(SignInTests.StartAtSignIn());
             Phone.UntilPrinted("[service] start");
             var deletes = _device.Lines.Count(l => l == "DELETE /api/v1/rest/users 200");
             Acr.UserDialogs.UserDialogs.ConfirmAnswers.Enqueue(false);
-            Tap(() => menu.SignOutCommand.Execute());
+            Phone.Tap(() => menu.SignOutCommand.Execute());
             Phone.UntilPrinted("[dialog] confirm");
             Thread.Sleep(500);
             Assert.True(Phone.IsMainPage<MenuPage>());
@@ -165,7 +148,7 @@ namespace VisionExchangeApp.Tests
             Assert.Equal(2, Count("[dialog] confirm"));
             Phone.UntilPrinted("[service] stop");
             Phone.Until(() => _device.Lines.Count(l => l == "DELETE /api/v1/rest/users 200") == deletes + 1, what: "DELETE users");
-            SignIn(signIn);
+            SignInTests.SignIn(signIn);
             Phone.Until(() => Count("[service] start") == 2, what: "the service again");
             Phone.Stop();
         }
@@ -173,7 +156,7 @@ namespace VisionExchangeApp.Tests
         [Fact]
         public void DeviceEndingTheMeetingReturnsToSignInWithADialogThatWaitsForResume()
         {
-            SignIn(SignInTests.StartAtSignIn());
+            SignInTests.SignIn(SignInTests.StartAtSignIn());
             var closed = Text("TextBlockSessionClosed");
             try
             {
@@ -182,7 +165,7 @@ namespace VisionExchangeApp.Tests
                 Phone.UntilPrinted(closed);
                 _device.Hook("start-meeting");
 
-                SignIn(Phone.On<SignInPage, SignInPageViewModel>());
+                SignInTests.SignIn(Phone.On<SignInPage, SignInPageViewModel>());
                 ToBackground();
                 _device.Hook("end-meeting");
                 Phone.Until(() => Phone.IsMainPage<SignInPage>(), what: "sign-in while paused");
@@ -202,15 +185,15 @@ namespace VisionExchangeApp.Tests
         public void BackSendsTheAppAwayAndPowerSaveSignsOutOnStopOnce()
         {
             var signIn = SignInTests.StartAtSignIn();
-            Back();
+            Phone.Back();
             Phone.UntilPrinted("[activity] move task to back");
             ToForeground();
-            SignIn(signIn);
+            SignInTests.SignIn(signIn);
             var message = Text("TextPowerSavedSessionClosed");
             Android.OS.PowerManager.PowerSaveMode = true;
             try
             {
-                Back();
+                Phone.Back();
                 Phone.Until(() => Count("[activity] move task to back") == 2, what: "back on the menu");
                 Phone.Until(() => Phone.IsMainPage<SignInPage>(), what: "signed out");
                 Phone.UntilPrinted(message);

@@ -21,19 +21,11 @@ namespace VisionExchangeApp.Tests
             Phone.Run(() => command.Execute()).Wait();
         }
 
-        static void Back() => Phone.Run(() => Host.Program.Activity.OnBackPressed()).Wait();
-
-        static SettingPageViewModel Open(SignInPageViewModel signIn)
-        {
-            Tap(signIn.SettingCommand);
-            return Phone.On<SettingPage, SettingPageViewModel>();
-        }
-
         [Fact]
         public void SettingsAreKeptEncryptedOverARestartAndSignInFollowsThem()
         {
             var signIn = SignInTests.StartAtSignIn();
-            var settings = Open(signIn);
+            var settings = SignInTests.OpenSettings(signIn);
             Phone.Run(() =>
             {
                 settings.DeviceName.Value = "Phone-A";
@@ -43,16 +35,16 @@ namespace VisionExchangeApp.Tests
             }).Wait();
             Assert.True(signIn.IsDomainLoginMode.Value && !signIn.IsEnableAutoSearch.Value && !signIn.IsPasscodeAuthentication.Value);
             Assert.DoesNotContain("Phone-A", File.ReadAllText(Path.Combine(Phone.Root, "files", "config.dat")));
-            Back();
+            Phone.Back();
             Phone.Stop();
 
             Phone.Start();
             signIn = Phone.On<SignInPage, SignInPageViewModel>();
             Assert.True(signIn.IsDomainLoginMode.Value && !signIn.IsPasscodeAuthentication.Value);
-            settings = Open(signIn);
+            settings = SignInTests.OpenSettings(signIn);
             Assert.Equal(("Phone-A", true, true, RoomDevice.UserToken, false), (settings.DeviceName.Value, settings.EnableDomainLogin.Value,
                 settings.EnableUserTokenAuthentication.Value, settings.UserToken.Value, settings.EnableHardwareCodec.Value));
-            Back();
+            Phone.Back();
             Phone.Run(() => signIn.IPAddress.Value = "localhost").Wait();
             Tap(signIn.SignInCommand);
             Phone.Until(() => Phone.IsMainPage<MenuPage>(), what: "the menu");
@@ -67,20 +59,20 @@ namespace VisionExchangeApp.Tests
             var licence = Phone.On<LicenseAgreementPage, LicenseAgreementPageViewModel>();
             Phone.Run(() => licence.OpenEulaCommand.Execute()).Wait();
             Phone.On<EulaPage, object>();
-            Back();
+            Phone.Back();
             Phone.On<LicenseAgreementPage, object>();
             Phone.Run(() => licence.OpenPrivacyPolicyCommand.Execute()).Wait();
             Phone.UntilPrinted("privacy-policy/ }");
             Phone.Run(() => licence.AgreeCommand.Execute()).Wait();
 
             var signIn = Phone.On<SignInPage, SignInPageViewModel>();
-            Tap(Open(signIn).NavigateOSSCommand);
+            Tap(SignInTests.OpenSettings(signIn).NavigateOSSCommand);
             Phone.On<OSSPage, object>();
-            Back();
-            Tap(Open(signIn).NavigateEulaCommand);
+            Phone.Back();
+            Tap(SignInTests.OpenSettings(signIn).NavigateEulaCommand);
             Phone.On<EulaPage, object>();
-            Back();
-            var settings = Open(signIn);
+            Phone.Back();
+            var settings = SignInTests.OpenSettings(signIn);
             Tap(settings.NavigateUserManualCommand);
             Tap(settings.NavigatePrivacyPolicyCommand);
             Tap(settings.NavigateAccesibilityConformityReportCommand);

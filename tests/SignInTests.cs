@@ -26,6 +26,7 @@ namespace VisionExchangeApp.Tests
 
         public static MenuPageViewModel SignIn(SignInPageViewModel signIn, string address = "127.0.0.1")
         {
+            Phone.Until(() => signIn.SignInCommand.CanExecute(), what: "sign-in enabled");
             Phone.Run(() =>
             {
                 signIn.IPAddress.Value = address;
@@ -34,6 +35,13 @@ namespace VisionExchangeApp.Tests
             }).Wait();
             Phone.Until(() => Phone.IsMainPage<MenuPage>(), what: "the menu");
             return Phone.On<MenuPage, MenuPageViewModel>();
+        }
+
+        public static SettingPageViewModel OpenSettings(SignInPageViewModel signIn)
+        {
+            Phone.Until(() => signIn.SettingCommand.CanExecute(), what: "settings enabled");
+            Phone.Tap(() => signIn.SettingCommand.Execute());
+            return Phone.On<SettingPage, SettingPageViewModel>();
         }
 
         [Fact]
