@@ -34,6 +34,8 @@ namespace VisionExchangeApp.Tests
             return (vm, (AWebView)Controls<CustomWebView>(Phone.Page).Single().NativeWebView);
         }
 
+        static string Token => ((IVisionExchangeService)XF.Application.Current.Resources["VisionExchangeService"]).AccessToken;
+
         static IEnumerable<XF.Element> Tree(XF.Element e) => e.LogicalChildren.SelectMany(Tree).Prepend(e);
 
         static IEnumerable<T> Controls<T>(XF.Element page) => Tree(page).OfType<T>();
@@ -55,12 +57,12 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public async Task ControllerPageLoadsWithTheSessionTokenAndSignsOut()
+        public async Task ControllerPageLoadsWithTheSessionTokenAndAgainInTheNextSession()
         {
             var (vm, web) = OpenController(SignInTests.SignIn(SignInTests.StartAtSignIn()));
 
             Assert.Contains(_device.Lines, l => l == "GET /controller/controllerwebapp/ 200");
-            Assert.Contains("token=" + ((IVisionExchangeService)XF.Application.Current.Resources["VisionExchangeService"]).AccessToken, web.Url);
+            Assert.Contains("token=" + Token, web.Url);
             Phone.UntilPrinted("[dialog] loading hidden: Loading");
             Assert.Equal(ControllerPageState.Meeting, vm.PageState.Value);
             var scripts = Scripts(web);
@@ -80,6 +82,11 @@ namespace VisionExchangeApp.Tests
             await Phone.Run(() => vm.SignOutCommand.Execute());
             Phone.UntilPrinted("[dialog] confirm: Sign out / Do you want to sign out?");
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && (int)_device.State["SignedIn"] == signedIn - 1, what: "signed out");
+            Phone.UntilPrinted("[service] stop");
+            (vm, web) = OpenController(SignInTests.SignIn(Phone.On<SignInPage, SignInPageViewModel>()));
+            Assert.Contains("token=" + Token, web.Url);
+            await Phone.Run(() => vm.SignOutCommand.Execute());
+            Phone.Until(() => Phone.IsMainPage<SignInPage>(), what: "signed out again");
             var signIn = Phone.On<SignInPage, SignInPageViewModel>();
             Phone.Until(() => signIn.SelectHistoryCommand.CanExecute());
             await Phone.Run(() => signIn.SelectHistoryCommand.Execute());

@@ -32,9 +32,9 @@ namespace VisionExchangeApp.Tests
         long Frames => (long?)Session?["Frames"] ?? 0;
 
         /// <summary>Signs in, opens the mirroring page and switches mirroring on.</summary>
-        MirroringPageViewModel MirroringOn(SignInPageViewModel signIn = null)
+        MirroringPageViewModel MirroringOn(SignInPageViewModel signIn = null, string address = "127.0.0.1")
         {
-            var menu = SignInTests.SignIn(signIn ?? SignInTests.StartAtSignIn());
+            var menu = SignInTests.SignIn(signIn ?? SignInTests.StartAtSignIn(), address);
             var service = Service;
             service.StateChanged += (s, e) => { lock (_states) _states.Add(service.State); };
             Phone.Tap(() => menu.NavigateMirroringCommand.Execute("MirroringPage"));
@@ -108,6 +108,21 @@ namespace VisionExchangeApp.Tests
             Phone.Until(() => Frames > 0, what: "frames");
             Assert.Contains(Phone.Lines, l => l.Contains("CreateByCodecName: " + ScreenEncoderSetting.SwCodecName));
             Assert.DoesNotContain(Phone.Lines, l => l.Contains("CreateEncoderByType"));
+            Phone.Stop();
+        }
+
+        [Fact]
+        public void ASessionSignedInOn443MirrorsOver443()
+        {
+            var signIn = SignInTests.StartAtSignIn();
+            var settings = SignInTests.OpenSettings(signIn);
+            Phone.Tap(() => settings.EnableDomainLogin.Value = true);
+            Phone.Back();
+            var sockets = _device.Lines.Count(l => l == "mirroring socket on port 443");
+            MirroringOn(signIn, "localhost");
+
+            Phone.Until(() => Frames > 0, what: "frames");
+            Assert.Equal(sockets + 1, _device.Lines.Count(l => l == "mirroring socket on port 443"));
             Phone.Stop();
         }
 

@@ -25,6 +25,7 @@ public static class Mirroring
             return;
         }
         using var ws = await ctx.WebSockets.AcceptWebSocketAsync();
+        Console.WriteLine($"mirroring socket on port {ctx.Connection.LocalPort}");
         MirrorSession session = null;
         var buffer = new byte[65536];
         var message = new MemoryStream();

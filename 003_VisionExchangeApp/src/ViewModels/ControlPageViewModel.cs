@@ -267,7 +267,7 @@ namespace VisionExchangeApp.ViewModels
                 {
                     if (_veService.SystemInfo != null)
                     {
-                        // Only Conference and Ready change the page state. Any other system state
+                        // Only Meeting and Neutral change the page state. Any other system state
                         // leaves PageState as it was, initially Loading.
                         switch (_veService.SystemInfo.State)
                         {

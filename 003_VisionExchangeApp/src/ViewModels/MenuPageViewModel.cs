@@ -279,10 +279,10 @@ namespace VisionExchangeApp.ViewModels
 
                 System.Version veVersion;
                 // Systems whose minor version is 2 or higher grant image transfer through
-                // Sharedata. Older systems, and any version that is missing or unparsable, tie it
-                // to ConferenceControl. For example, "1.2" checks Sharedata and "1.1" checks
-                // ConferenceControl. Only Minor is compared, so "2.0" falls back to
-                // ConferenceControl.
+                // Download. Older systems, and any version that is missing or unparsable, tie it
+                // to Control. For example, "1.2" checks Download and "1.1" checks
+                // Control. Only Minor is compared, so "2.0" falls back to
+                // Control.
                 if (!string.IsNullOrEmpty(_veRestService.SystemInfo.SoftwareVersion) && System.Version.TryParse(_veRestService.SystemInfo.SoftwareVersion, out veVersion))
                 {
                     if (veVersion.Minor >= 2)

@@ -148,7 +148,7 @@ namespace VisionExchangeApp.ViewModels
         }
 
         /// <summary>
-        /// Mirrors service state into the view model. Only Running and Stopped are handled; other
+        /// Mirrors service state into the view model. Only Started and Stopped are handled; other
         /// states leave everything unchanged.
         /// </summary>
         private async Task OnMirroringStateChanged()
@@ -181,7 +181,7 @@ namespace VisionExchangeApp.ViewModels
 
         /// <summary>
         /// Does nothing unless connected and fully stopped, which also absorbs the IsMirroring echo
-        /// raised once the service reports Running.
+        /// raised once the service reports Started.
         /// </summary>
         private async Task OnStartMirroring()
         {
@@ -195,6 +195,7 @@ namespace VisionExchangeApp.ViewModels
                 DeviceType = _platformService.PlatformName,
                 DeviceName = _configurationService.Get<string>("DeviceName"),
                 IPAddress = _veService.IPAddress,
+                Port = _veService.Port,
                 AccessToken = _veService.AccessToken
             };
             bool? enableHardwareCodec = _configurationService.Get<bool?>("EnableHardwareCodec");

@@ -117,10 +117,7 @@ namespace VisionExchangeApp.Services
                 // Wrapped in a NavigationPage, so that the casts above and the modals pushed over
                 // it keep working.
                 Application.Current.MainPage = new NavigationPage(pageInstance);
-                if (parameter != null)
-                {
-                    (pageInstance.BindingContext as INavigationAware)?.NavigateTo(parameter);
-                }
+                (pageInstance.BindingContext as INavigationAware)?.NavigateTo(parameter);
             }
             else
             {

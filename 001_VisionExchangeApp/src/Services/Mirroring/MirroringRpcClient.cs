@@ -9,12 +9,10 @@ namespace VisionExchangeApp.Services.Mirroring
 {
     /// <summary>
     /// The mirroring session's RPC requests: offer, update and close. A response whose error has
-    /// members, or none within the timeout, throws.
+    /// members throws.
     /// </summary>
     public class MirroringRpcClient : RpcClient
     {
-        private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(10);
-
         public MirroringRpcClient(IWebsocketClient socket, ILogger logger) : base(socket, logger)
         {
         }
@@ -36,14 +34,9 @@ namespace VisionExchangeApp.Services.Mirroring
 
         private async Task<JObject> Request(string method, JObject args)
         {
-            var call = Invoke(method, args);
-            if (await Task.WhenAny(call, Task.Delay(RequestTimeout)) != call)
-            {
-                throw new TimeoutException($"No response to {method}");
-            }
+            var response = await Invoke(method, args);
             // Leaves the socket's receive thread, which completes the call.
             await Task.Yield();
-            var response = await call;
             if (response.Item2 != null && response.Item2.HasValues)
             {
                 throw new InvalidOperationException($"{method} failed: {response.Item2}");

@@ -110,7 +110,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 var accessToken = string.Empty;
                 var permissions = new List<UserPermission>();
 
-                // With IgnoreResponseStatusCode an error status does not throw. A rejected
+                // With the status check bypassed an error status does not throw. A rejected
                 // passcode shows up only as a missing AccessToken in the body.
                 {
                     var res = await CreateRequest(url, "users", MMethod.POST)
@@ -505,8 +505,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         #region private methods
 
         /// <summary>
-        /// Every REST call keeps the old RestClient's 10 second timeout, and with
-        /// IgnoreResponseStatusCode an error status does not throw.
+        /// Every REST call has a 10 second timeout, and with the status check bypassed an error
+        /// status does not throw.
         /// </summary>
         private VisionExchangeRestRequest CreateRequest(string baseAddress, string resource, MMethod method)
         {

@@ -8,6 +8,7 @@ namespace VisionExchangeApp.Models.Services.Mirroring
         public string DeviceType { get; set; }
         public string DeviceName { get; set; }
         public string IPAddress { get; set; }
+        public uint Port { get; set; }
         public string AccessToken { get; set; }
         public bool ForceSwCodec { get; set; }
     }

@@ -24,7 +24,6 @@ namespace VisionExchangeApp.Models.Services.Mirroring
         /// reports a newer one.
         /// </summary>
         private const string MirroringProtocolVersion = "1.0";
-        private const int MirroringPort = 19443;
 
         private readonly ILogger _logger;
         private readonly Func<IScreenEncoder> _screenEncoderFactory;
@@ -191,7 +190,7 @@ namespace VisionExchangeApp.Models.Services.Mirroring
             _rpcClient = new MirroringRpcClient(_websocketClientFactory(), _logger);
             _rpcClient.ConnectionClosed += OnConnectionLost;
             _rpcClient.ConnectionError += OnConnectionLost;
-            await _rpcClient.Connect($"wss://{setting.IPAddress}:{MirroringPort}/api/v1/mirroring", setting.AccessToken);
+            await _rpcClient.Connect($"wss://{setting.IPAddress}:{setting.Port}/api/v1/mirroring", setting.AccessToken);
 
             _answer = await _rpcClient.Offer(new RtpSessionOffer
             {
