@@ -16,13 +16,18 @@ namespace VisionExchangeApp.Tests
         readonly Process _process;
         readonly List<string> _lines = new List<string>();
 
-        public RoomDevice()
+        public RoomDevice() : this(new string[0])
+        {
+        }
+
+        /// <summary>A device with settings of its own, such as its own port.</summary>
+        internal RoomDevice(params string[] settings)
         {
             var output = AppContext.BaseDirectory;
             var root = output;
             while (!File.Exists(Path.Combine(root, "VisionExchangeApp.sln"))) root = Path.GetDirectoryName(root);
             var config = Path.GetFileName(Path.GetDirectoryName(output.TrimEnd(Path.DirectorySeparatorChar)));
-            var start = new ProcessStartInfo("dotnet", $"{root}/stubs/device/bin/{config}/net10.0/Device.dll")
+            var start = new ProcessStartInfo("dotnet", $"{root}/stubs/device/bin/{config}/net10.0/Device.dll {string.Join(" ", settings)}")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardInput = true,

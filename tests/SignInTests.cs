@@ -1,3 +1,4 @@
+using VisionExchangeApp.Services.VisionExchangeAPI;
 using VisionExchangeApp.ViewModels;
 using VisionExchangeApp.Views.XF;
 using Xunit;
@@ -55,6 +56,22 @@ namespace VisionExchangeApp.Tests
             Assert.True(menu.CanControl.Value);
             Assert.True(menu.CanDownload.Value);
             Phone.Stop();
+        }
+
+        [Fact]
+        public void ADeviceBelow1_2GrantingControlOnlyShowsControlAndDownload()
+        {
+            using (new RoomDevice("--urls=https://127.0.0.1:19445", "--Mdns=false", "--Permissions=Control", "--SoftwareVersion=1.1"))
+            {
+                var signIn = StartAtSignIn();
+                ((IVisionExchangeService)Xamarin.Forms.Application.Current.Resources["VisionExchangeService"]).Port = 19445;
+                var menu = SignIn(signIn);
+
+                Assert.False(menu.CanMirroring.Value);
+                Assert.True(menu.CanControl.Value);
+                Assert.True(menu.CanDownload.Value);
+                Phone.Stop();
+            }
         }
     }
 }

@@ -189,7 +189,7 @@ namespace Android.Content.Res
     {
         public Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics
         {
-            WidthPixels = 1080, HeightPixels = 1920, Density = 2.625f, ScaledDensity = 2.625f, DensityDpi = 420,
+            WidthPixels = 1080, HeightPixels = 1920, Density = 2.625f, ScaledDensity = 2.625f,
         };
         public Configuration Configuration { get; } = new Configuration();
     }

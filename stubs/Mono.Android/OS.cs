@@ -47,12 +47,10 @@ namespace Android.OS
         /// <summary>Test setting: the phone is in power-save mode.</summary>
         public static bool PowerSaveMode { get; set; }
 
-        /// <summary>Test setting: the app is exempt from battery optimisation.</summary>
-        public static bool IgnoringBatteryOptimizations { get; set; }
-
         public bool IsPowerSaveMode => PowerSaveMode;
 
-        public bool IsIgnoringBatteryOptimizations(string packageName) => IgnoringBatteryOptimizations;
+        /// <summary>The app is not exempt from battery optimisation.</summary>
+        public bool IsIgnoringBatteryOptimizations(string packageName) => false;
     }
 }
 
@@ -93,7 +91,6 @@ namespace Android.Util
         public int HeightPixels { get; set; }
         public float Density { get; set; }
         public float ScaledDensity { get; set; }
-        public int DensityDpi { get; set; }
     }
 
     public class Range : Java.Lang.Object

@@ -145,7 +145,6 @@ namespace Android.Views
             outMetrics.HeightPixels = screen.HeightPixels;
             outMetrics.Density = screen.Density;
             outMetrics.ScaledDensity = screen.ScaledDensity;
-            outMetrics.DensityDpi = screen.DensityDpi;
         }
     }
 

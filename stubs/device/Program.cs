@@ -18,6 +18,10 @@ var userToken = Setting("UserToken", "room-user-token");
 var deviceName = Setting("DeviceName", "Room-1");
 var softwareVersion = Setting("SoftwareVersion", "1.4.0");
 var protocolVersion = Setting("MirroringProtocolVersion", "1.0");
+// Names of the app's UserPermission values, sent as their numbers.
+var permissionNames = new[] { "Mirroring", "Control", "Download", "Viewer" };
+var permissions = Setting("Permissions", "Mirroring,Control,Download").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+    .Select(p => Array.IndexOf(permissionNames, p) is var i && i >= 0 ? i : throw new ArgumentException($"unknown permission '{p}'")).ToArray();
 var dataFolder = Setting("Data", Path.Combine(SourceFolder(), "data"));
 var urls = Setting("urls", "https://127.0.0.1:19443;https://127.0.0.1:443;http://127.0.0.1:80");
 
@@ -61,7 +65,7 @@ app.MapPost("/api/v1/rest/users", async (HttpContext ctx) =>
     var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
     room.Tokens[token] = user["Name"]?.ToString() ?? "";
     user["AccessToken"] = token;
-    user["UserPermissions"] = new JsonArray(0, 1, 2); // Mirroring, Control, Download
+    user["UserPermissions"] = new JsonArray(permissions.Select(p => (JsonNode)p).ToArray());
     user["SessionVersion"] = "1";
     Console.WriteLine($"signed in '{room.Tokens[token]}' by {(predefined ? "user token" : "passcode")}");
     return room.Json(user);

@@ -7,8 +7,8 @@ namespace Device;
 
 /// <summary>
 /// Speaks the SignalR 2.x HTTP protocol at /api/v1/signalr (and below it, since the .NET client
-/// adds "/signalr" to a hub URL): negotiate, connect/reconnect (server-sent events), start, send,
-/// ping and abort. The only message pushed is the hub's NotifySystemStateChange.
+/// adds "/signalr" to a hub URL): negotiate, connect/reconnect (server-sent events), start, ping
+/// and abort. The only message pushed is the hub's NotifySystemStateChange.
 /// </summary>
 public class SignalR
 {
@@ -84,12 +84,6 @@ public class SignalR
                 break;
             case "abort":
                 if (_connections.TryRemove(id, out var c)) c.Aborted.Cancel();
-                break;
-            case "send":
-                var form = await ctx.Request.ReadFormAsync();
-                var data = JsonDocument.Parse(form["data"].ToString()).RootElement;
-                var callId = data.TryGetProperty("I", out var i) ? i.ToString() : "0";
-                await ctx.Response.WriteAsJsonAsync(new { I = callId }, Room.Write);
                 break;
             default:
                 ctx.Response.StatusCode = 404;
