@@ -171,8 +171,9 @@ namespace Android.Opengl
         public static bool EglSwapBuffers(EGLDisplay dpy, EGLSurface surface)
         {
             if (surface == null || surface.Destroyed || (surface.Window != null && !surface.Window.IsValid)) return Fail(EglBadSurface);
-            if (surface.Window != null && surface.BackBuffer is Frame frame)
-                surface.Window.Queue(frame with { Width = surface.Width, Height = surface.Height, TimeNs = Java.Lang.JavaSystem.NanoTime() });
+            // As on Android, every swap queues a buffer, a blank one (frame 0) when nothing was drawn.
+            if (surface.Window != null)
+                surface.Window.Queue((surface.BackBuffer ?? default) with { Width = surface.Width, Height = surface.Height, TimeNs = Java.Lang.JavaSystem.NanoTime() });
             surface.BackBuffer = null;
             return true;
         }
