@@ -33,8 +33,7 @@ namespace VisionExchangeApp.Infrastractures.Rpc
         /// </summary>
         private Dictionary<string, Func<string, JObject, Tuple<JObject, JObject>>> _handlers = new Dictionary<string, Func<string, JObject, Tuple<JObject, JObject>>>();
         /// <summary>
-        /// The dictionaries are not locked even though the close and fail handlers run on pool
-        /// threads.
+        /// Locked on itself, since the close and fail handlers run on pool threads.
         /// </summary>
         private Dictionary<string, TaskCompletionSource<Tuple<JObject, JObject>>> _pendings = new Dictionary<string, TaskCompletionSource<Tuple<JObject, JObject>>>();
 
@@ -68,21 +67,17 @@ namespace VisionExchangeApp.Infrastractures.Rpc
             return _socket.OpenTaskAsync(uri, new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Authorization", "Bearer " + accessToken) });
         }
 
-        public Task Close()
+        public async Task Close()
         {
             _logger.Information("Socket connection close");
-            // Close is started before the handlers are removed, and the call returns without
-            // waiting for it. A Closed event after the removal never reaches OnClosed, so pending
-            // calls are not failed by that path.
-            Task task = _socket.CloseTaskAsync();
+            // The handlers are removed only once the close is done, so that its Closed event still
+            // reaches OnClosed and the pending calls fail.
+            await _socket.CloseTaskAsync();
 
             _socket.Opened -= OnOpened;
             _socket.Closed -= OnClosed;
             _socket.MessageReceived -= OnMessageReceived;
             _socket.Failed -= OnFailed;
-
- 
-            return task;
         }
 
         protected void RegisterHandler(string method, Func<string, JObject, Tuple<JObject, JObject>> handler)
@@ -106,7 +101,7 @@ namespace VisionExchangeApp.Infrastractures.Rpc
             json.Add("params", args);
             var taskSource = new TaskCompletionSource<Tuple<JObject, JObject>>();
             // The waiter is stored before sending, so even a very fast reply finds it.
-            _pendings.Add(id, taskSource);
+            lock (_pendings) _pendings.Add(id, taskSource);
             String message = JsonConvert.SerializeObject(json);
             await _socket.SendTaskAsync(message);
             return await taskSource.Task;
@@ -183,17 +178,13 @@ namespace VisionExchangeApp.Infrastractures.Rpc
                         try
                         {
                             String id = json["id"].ToString();
-                            // ToObject<JObject> throws if error or result is a JSON null. Then the
-                            // waiter is never completed, and the connection is closed instead.
-                            JObject pr = json["error"].ToObject<JObject>();
-                            JObject rt = json["result"].ToObject<JObject>();
+                            // A missing or null error or result is passed on as null.
+                            JObject pr = json["error"]?.ToObject<JObject>();
+                            JObject rt = json["result"]?.ToObject<JObject>();
                             // Responses with an unknown id are dropped without any message.
-                            if (_pendings.ContainsKey(id))
-                            {
-                                var taskSource = _pendings[id];
-                                _pendings.Remove(id);
-                                taskSource.SetResult(new Tuple<JObject, JObject>(rt, pr));
-                            }
+                            TaskCompletionSource<Tuple<JObject, JObject>> taskSource;
+                            lock (_pendings) _pendings.Remove(id, out taskSource);
+                            taskSource?.SetResult(new Tuple<JObject, JObject>(rt, pr));
                         }
                         catch (Exception e)
                         {
@@ -241,11 +232,14 @@ namespace VisionExchangeApp.Infrastractures.Rpc
             {
                 // Every waiting Invoke fails with a plain exception before ConnectionClosed is
                 // raised.
-                foreach (var kvp in _pendings)
+                lock (_pendings)
                 {
-                    kvp.Value.SetException(new Exception());
+                    foreach (var kvp in _pendings)
+                    {
+                        kvp.Value.SetException(new Exception());
+                    }
+                    _pendings.Clear();
                 }
-                _pendings.Clear();
                 ConnectionClosed(this, EventArgs.Empty);
             });
         }
@@ -256,12 +250,15 @@ namespace VisionExchangeApp.Infrastractures.Rpc
 
                 // Failure handling matches close handling: pending calls fail, and ConnectionError
                 // is raised instead.
-                foreach (var kvp in _pendings)
+                lock (_pendings)
                 {
-                    kvp.Value.SetException(new Exception());
-                }
+                    foreach (var kvp in _pendings)
+                    {
+                        kvp.Value.SetException(new Exception());
+                    }
 
-                _pendings.Clear();
+                    _pendings.Clear();
+                }
                 ConnectionError(this, EventArgs.Empty);
             });
         }

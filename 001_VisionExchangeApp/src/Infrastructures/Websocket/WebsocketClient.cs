@@ -18,6 +18,7 @@ namespace VisionExchangeApp.Infrastructures.Websocket
         private readonly ILogger _logger;
         private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1, 1);
         private ClientWebSocket _socket;
+        private Task _receiveLoop = Task.CompletedTask;
         private volatile bool _closeRequested;
 
         public event EventHandler<WebsocketClientOpenedEventArgs> Opened = (s, e) => { };
@@ -54,9 +55,12 @@ namespace VisionExchangeApp.Infrastructures.Websocket
             _socket = socket;
             _logger.Debug($"WebSocket opened {url}");
             Opened(this, new WebsocketClientOpenedEventArgs());
-            _ = Task.Run(() => ReceiveLoop(socket));
+            _receiveLoop = Task.Run(() => ReceiveLoop(socket));
         }
 
+        /// <summary>
+        /// Returns once the receive loop has ended, after its Closed (or Failed) event.
+        /// </summary>
         public async Task CloseTaskAsync()
         {
             var socket = _socket;
@@ -73,6 +77,7 @@ namespace VisionExchangeApp.Infrastructures.Websocket
             {
                 _logger.Warning(e, "Failed to close WebSocket");
             }
+            await _receiveLoop;
         }
 
         public async Task SendTaskAsync(string message)
