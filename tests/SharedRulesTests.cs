@@ -1,6 +1,7 @@
 using System.Net;
 using System.Text;
 using Serilog;
+using VisionExchangeApp.Infrastractures.Rtp;
 using VisionExchangeApp.Infrastructures.FileSystem;
 using VisionExchangeApp.Models.Loggers;
 using VisionExchangeApp.Services.Configuration;
@@ -101,6 +102,38 @@ namespace VisionExchangeApp.Tests
             Assert.Equal("1.0", ok.ProtocolVersion);
             Assert.Equal("GET /api/v1/rest/status Bearer abc", seen[0]);
             listener.Stop();
+        }
+
+        /// <summary>A transmitter whose native module only counts what is done to it.</summary>
+        class CountingTransmitter : RtpTransmitterBase
+        {
+            public int Destroyed;
+            public CountingTransmitter() { InitializeRtpTransmittrBase(); }
+            protected override void OnInitializeRtpModule() { }
+            protected override void OnShutdownRtpModule() { }
+            protected override void OnCreateRtpTransmitter(ref IntPtr transmitter, ref RtpTransmitterCallbacks callbacks) => transmitter = new IntPtr(1);
+            protected override void OnDestroyRtpTransmitter(IntPtr transmitter) => Destroyed++;
+            protected override void OnStartRtpTransmitter(IntPtr transmitter, ref RtpTransmitterSetting setting) { }
+            protected override void OnStopRtpTransmitter(IntPtr transmitter) { }
+            protected override void OnPushEncodedVideoData(IntPtr transmitter, IntPtr dataAddress, int dataLength, ulong timestamp) { }
+            protected override void OnPushEncodedVideoDataWithFormat(IntPtr transmitter, IntPtr dataAddress, int dataLength, ulong timestamp, EncodedVideoDataFormat format) { }
+            protected override void OnPushEncodedAudioData(IntPtr transmitter, IntPtr dataAddress, int dataLength, ulong timestamp) { }
+            protected override void OnUpdateRtpTransmitter(IntPtr transmitter, ref RtpTransmitterSetting setting) { }
+        }
+
+        [Fact]
+        public void DisposingATransmitterDestroysItStartedOrNot()
+        {
+            var started = new CountingTransmitter();
+            started.Start(new RtpTransmitterSetting());
+            var unstarted = new CountingTransmitter();
+
+            started.Dispose();
+            unstarted.Dispose();
+            started.Dispose();
+
+            Assert.Equal(1, started.Destroyed);
+            Assert.Equal(1, unstarted.Destroyed);
         }
     }
 }

@@ -18,13 +18,13 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         /// <summary>
         /// A bool marshals as a 4-byte value by default inside a struct.
         /// </summary>
-        bool IsMulticast;
-        int MulticastVideoRtpPort;
-        int MulticastVideoRtcpPort;
-        int MulticastAudioRtpPort;
-        int MulticastAudioRtcpPort;
-        RtpAudioVideoMode AudioVideoMode;
-        RtpQosMode QosMode;
+        public bool IsMulticast;
+        public int MulticastVideoRtpPort;
+        public int MulticastVideoRtcpPort;
+        public int MulticastAudioRtpPort;
+        public int MulticastAudioRtcpPort;
+        public RtpAudioVideoMode AudioVideoMode;
+        public RtpQosMode QosMode;
         public RtpLogLevel LogLevel;
         public int TestMode;
     }

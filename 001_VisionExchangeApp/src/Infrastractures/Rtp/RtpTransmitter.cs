@@ -28,19 +28,6 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         }
 
         /// <summary>
-        /// 配信を止め、ネイティブのトランスミッターを破棄する
-        /// </summary>
-        public new void Dispose()
-        {
-            base.Dispose();
-            if (_transmitter != IntPtr.Zero)
-            {
-                OnDestroyRtpTransmitter(_transmitter);
-                _transmitter = IntPtr.Zero;
-            }
-        }
-
-        /// <summary>
         /// モジュール全体の初期化は不要 (トランスミッターごとに生成する)
         /// </summary>
         protected override void OnInitializeRtpModule()
@@ -59,6 +46,7 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         protected override void OnDestroyRtpTransmitter(IntPtr transmitter)
         {
             rtp_transmitter_destroy(transmitter);
+            _transmitter = IntPtr.Zero;
         }
 
         protected override void OnStartRtpTransmitter(IntPtr transmitter, ref RtpTransmitterSetting setting)

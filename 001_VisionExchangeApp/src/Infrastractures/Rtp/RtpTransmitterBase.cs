@@ -21,6 +21,16 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         private static volatile int _refCount;
 
         /// <summary>
+        /// 参照カウントの排他
+        /// </summary>
+        private static readonly object _refCountLock = new object();
+
+        /// <summary>
+        /// このインスタンスが参照カウントを持っているか
+        /// </summary>
+        private bool _referenced = false;
+
+        /// <summary>
         /// 解放済みか
         /// </summary>
         private bool                _disposed = false;
@@ -105,13 +115,17 @@ namespace VisionExchangeApp.Infrastractures.Rtp
             // _refCount is static, so every instance of every derived class shares one native
             // module. Only the first instance initializes it, and Dispose shuts it down when the
             // count falls back to zero. Each instance must call this method exactly once before it
-            // is disposed, because Dispose always decrements the count.
-            if (_refCount == 0)
+            // is disposed; Dispose decrements the count only for an instance that took it.
+            lock (_refCountLock)
             {
-                OnInitializeRtpModule();
-            }
+                if (_refCount == 0)
+                {
+                    OnInitializeRtpModule();
+                }
 
-            _refCount++;
+                _refCount++;
+                _referenced = true;
+            }
 
             // The callbacks are kept in a field so their delegates stay reachable for as long as
             // this object lives. The native side calls them after OnCreateRtpTransmitter has
@@ -167,24 +181,35 @@ namespace VisionExchangeApp.Infrastractures.Rtp
                 {
                 }
 
-                // The stream is stopped only if Start completed. The handle is cleared only on
-                // this path, so an instance that was never started keeps its handle.
+                // The stream is stopped only if Start completed; the transmitter is destroyed
+                // whether or not it was started.
                 if (_handler != IntPtr.Zero && _transmitterStarted)
                 {
                     OnStopRtpTransmitter(_handler);
                     _transmitterStarted = false;
+                }
+                if (_handler != IntPtr.Zero)
+                {
+                    OnDestroyRtpTransmitter(_handler);
                     _handler = IntPtr.Zero;
                 }
 
                 // The count is released whether or not the stream was ever started.
-                _refCount--;
-                // The count is read once after the decrement, so the zero check and the shutdown
-                // use the same value.
-                var d = _refCount;
-
-                if (d == 0)
+                lock (_refCountLock)
                 {
-                    OnShutdownRtpModule();
+                    if (_referenced)
+                    {
+                        _refCount--;
+                        _referenced = false;
+                        // The count is read once after the decrement, so the zero check and the
+                        // shutdown use the same value.
+                        var d = _refCount;
+
+                        if (d == 0)
+                        {
+                            OnShutdownRtpModule();
+                        }
+                    }
                 }
 
                 _disposed = true;

@@ -181,9 +181,9 @@ namespace VisionExchangeApp.Services.Configuration
                             using (var cryptoStream = new CryptoStream(memStream, decryptor, CryptoStreamMode.Read))
                             {
                                 var secret = new byte[cipher.Length];
-                                // A single Read is relied on to return the whole plaintext. The
-                                // count trims the buffer to the bytes actually read.
-                                var count = cryptoStream.Read(secret, 0, secret.Length);
+                                // Reads until the end of the plaintext; the count trims the
+                                // buffer to the bytes actually read.
+                                var count = cryptoStream.ReadAtLeast(secret, secret.Length, false);
                                 return Encoding.UTF8.GetString(secret, 0, count);
                             }
                         }
