@@ -87,6 +87,18 @@ namespace VisionExchangeApp.Tests
                         && (bool)_device.State["Panels"][panel]["IsFullScreen"] == full, what: $"{screen} full={full}");
                 }
             }
+            // With no meeting listed, nothing is shown and nothing fails.
+            _device.Hook("meeting-list/empty");
+            try
+            {
+                var lists = _device.Lines.Count(l => l.StartsWith("GET /api/v1/rest/meetings"));
+                Phone.Tap(() => page.ShowInMainViewCommand.Execute());
+                Phone.Until(() => _device.Lines.Count(l => l.StartsWith("GET /api/v1/rest/meetings")) > lists, what: "meeting list");
+            }
+            finally
+            {
+                _device.Hook("meeting-list/full");
+            }
 
             Phone.Tap(() => page.SignOutCommand.Execute());
             Phone.Until(() => Phone.IsMainPage<SignInPage>() && Service.State == Stopped, what: "signed out");

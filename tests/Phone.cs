@@ -17,6 +17,7 @@ namespace VisionExchangeApp.Tests
         {
             Environment.SetEnvironmentVariable("ANDROID_STUB_ROOT", Root);
             Console.SetOut(Output);
+            Console.SetError(Output);
         }
 
         /// <summary>Lines the app and the stand-ins printed since the last Start.</summary>

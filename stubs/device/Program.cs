@@ -84,8 +84,9 @@ app.MapGet("/api/v1/rest/system", (HttpContext ctx) => !Authorized(ctx) ? Result
         MeetingControlBarSetting = new { EnableCallVideo = true, EnableAddWhiteboard = true, EnableShowParticipants = true, EnableShowNotification = true, EnableShutdown = true }
     }
 }));
+var meetingList = "full"; // test hook: "empty" lists no meeting
 app.MapGet("/api/v1/rest/meetings", (HttpContext ctx) => !Authorized(ctx) ? Results.Unauthorized()
-    : room.Json(new[] { new { Id = "0", ContentList = room.Contents, PanelList = room.Panels } }));
+    : room.Json(new[] { new { Id = "0", ContentList = room.Contents, PanelList = room.Panels } }.Where(_ => meetingList == "full")));
 app.MapPut("/api/v1/rest/meetings/{meetingId}/panels/{panelId}", async (HttpContext ctx, string meetingId, string panelId) =>
 {
     if (!Authorized(ctx)) return Results.Unauthorized();
@@ -141,13 +142,14 @@ app.MapGet(SnapshotApi + "/{id}/{kind}", (string id, string kind) =>
 });
 
 // Test hooks (no token): end or start the meeting, read the state, make a snapshot's image fail,
-// empty or silence the snapshot list.
+// empty or silence the snapshot list, empty the meeting list.
 app.MapPost("/device/end-meeting", () => { room.SetState(Room.Neutral); return Results.Ok(); });
 app.MapPost("/device/start-meeting", () => { room.SetState(Room.Meeting); return Results.Ok(); });
 app.MapGet("/device/state", () => room.Json(room.Snapshot(signalR.Count)));
 app.MapPost("/device/fail-snapshot/{id}", (string id) => { lock (failingSnapshots) failingSnapshots.Add(id); return Results.Ok(); });
 app.MapDelete("/device/fail-snapshot/{id}", (string id) => { lock (failingSnapshots) failingSnapshots.Remove(id); return Results.Ok(); });
 app.MapPost("/device/snapshot-list/{mode}", (string mode) => { snapshotList = mode; return Results.Ok(); });
+app.MapPost("/device/meeting-list/{mode}", (string mode) => { meetingList = mode; return Results.Ok(); });
 
 if (cfg.GetValue("Mdns", true)) Mdns.Start(deviceName, 19443);
 _ = room.LogRtp();

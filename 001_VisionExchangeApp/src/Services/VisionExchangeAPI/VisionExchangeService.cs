@@ -3,6 +3,7 @@ using Serilog;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
@@ -193,6 +194,12 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
             {
                 _logger.Error($"Failed to conect");
 
+                // A hub connection this attempt made is stopped and its handlers removed.
+                if (_notifySystemStateChange != null)
+                {
+                    DisposeConnection();
+                }
+
                 IPAddress = string.Empty;
                 IsConnected = false;
                 AccessToken = string.Empty;
@@ -303,6 +310,12 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
             catch (Exception e)
             {
                 _logger.Error($"Failed to conect");
+
+                // A hub connection this attempt made is stopped and its handlers removed.
+                if (_notifySystemStateChange != null)
+                {
+                    DisposeConnection();
+                }
 
                 IPAddress = string.Empty;
                 IsConnected = false;
@@ -457,10 +470,14 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// <param name="fullScreen"></param>
         public async Task ShowContentOnPanel(string serviceId, string sessionId, string panelId, bool fullScreen)
         {
-            // Only the first meeting is used. If the panel or the content is not found, nothing is
-            // sent. If several entries match, the last match wins.
+            // Only the first meeting is used. If there is none, or the panel or the content is not
+            // found, nothing is sent. If several entries match, the last match wins.
             var panelList = await GetMeetingList();
-            var meetingInfo = panelList[0];
+            var meetingInfo = panelList?.FirstOrDefault();
+            if (meetingInfo == null)
+            {
+                return;
+            }
             bool isPanelInfo = false;
             bool isContentInfo = false;
             var panelInfo = new Panel();
