@@ -10,6 +10,7 @@ namespace VisionExchangeApp.Models.Loggers
     {
         private string _logFolder;
         private int _logRetentionPeriod;
+        private object _lockObject = new object();
 
         public ExtendedFileSink(string logFolder, int logRetentionPeriod)
         {
@@ -26,24 +27,28 @@ namespace VisionExchangeApp.Models.Loggers
         {
             try
             {
-                // The local date picks the folder, so entries roll into a new folder at local
-                // midnight, not at UTC midnight.
-                var path = $"{_logFolder}/{DateTime.Now.ToString("yyyy-MM-dd")}/";
-
-                if (!Directory.Exists(path))
+                // Concurrent events take turns, so no open finds the file still held by another.
+                lock (_lockObject)
                 {
-                    Directory.CreateDirectory(path);
-                }
+                    // The local date picks the folder, so entries roll into a new folder at local
+                    // midnight, not at UTC midnight.
+                    var path = $"{_logFolder}/{DateTime.Now.ToString("yyyy-MM-dd")}/";
 
-                // Append mode creates Log.txt if it is missing and opens and closes it on every
-                // event, so nothing stays buffered between events.
-                using (FileStream fileStream = File.Open($"{path}Log.txt", FileMode.Append))
-                using (StreamWriter streamWriter = new StreamWriter(fileStream))
-                {
-                    var outputTemplate =
-                        "{Timestamp:o} [{Level:u4}] {Message}{NewLine}{Exception}";
-                    var formatter = new MessageTemplateTextFormatter(outputTemplate);
-                    formatter.Format(logEvent, streamWriter);
+                    if (!Directory.Exists(path))
+                    {
+                        Directory.CreateDirectory(path);
+                    }
+
+                    // Append mode creates Log.txt if it is missing and opens and closes it on every
+                    // event, so nothing stays buffered between events.
+                    using (FileStream fileStream = File.Open($"{path}Log.txt", FileMode.Append))
+                    using (StreamWriter streamWriter = new StreamWriter(fileStream))
+                    {
+                        var outputTemplate =
+                            "{Timestamp:o} [{Level:u4}] {Message}{NewLine}{Exception}";
+                        var formatter = new MessageTemplateTextFormatter(outputTemplate);
+                        formatter.Format(logEvent, streamWriter);
+                    }
                 }
             }
             catch (Exception e)

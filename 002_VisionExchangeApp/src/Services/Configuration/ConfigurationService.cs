@@ -54,7 +54,7 @@ namespace VisionExchangeApp.Services.Configuration
             }
             catch (Exception e)
             {
-                _logger.Warning("Failed to load conf file.", e);
+                _logger.Warning(e, "Failed to load conf file.");
                 _config = new JObject();
             }
         }

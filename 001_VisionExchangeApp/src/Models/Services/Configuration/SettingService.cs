@@ -37,7 +37,7 @@ namespace VisionExchangeApp.Models.Services.Configuration
             }
             catch (Exception e)
             {
-                _logger.Error("Failed to find setting file", e);
+                _logger.Error(e, "Failed to find setting file");
                 Settings = new DataProvider.Setting();
             }
         }

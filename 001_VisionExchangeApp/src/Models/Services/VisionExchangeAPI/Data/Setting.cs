@@ -131,7 +131,7 @@ namespace VisionExchangeApp.Models.Services.VisionExchangeAPI.Data {
 			}
 
 			public bool StartsWith(string item) {
-				return item.StartsWith(_ip, StringComparison.Ordinal);
+				return item.Split(' ')[0].Equals(_ip, StringComparison.Ordinal);
 			}
 		}
 
