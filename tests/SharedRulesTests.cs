@@ -71,7 +71,7 @@ namespace VisionExchangeApp.Tests
         }
 
         [Fact]
-        public async Task HttpClientJoinsUrlSendsTokenAndTimesOut()
+        public async Task HttpClientJoinsUrlSendsTokenTimesOutAndFailsAsTheRequest()
         {
             var listener = new HttpListener();
             var port = new Random().Next(20000, 40000);
@@ -98,6 +98,12 @@ namespace VisionExchangeApp.Tests
             // The slow reply is a good one: only the timeout makes this fail.
             await Assert.ThrowsAnyAsync<Exception>(() =>
                 VisionExchangeRestRequest.Create(baseUrl, "slow", MMethod.GET).SetTimeout(500).Execute<MirroringServiceStatus>(client));
+
+            // A refused connection fails with its own exception, from either call.
+            await Assert.ThrowsAsync<HttpRequestException>(() =>
+                VisionExchangeRestRequest.Create("http://127.0.0.1:1/api/v1/rest", "status", MMethod.GET).Execute<MirroringServiceStatus>(client));
+            await Assert.ThrowsAsync<HttpRequestException>(() =>
+                client.ExecuteGetStream(VisionExchangeStreamRequest.Create("http://127.0.0.1:1/snapshot", string.Empty)));
 
             Assert.Equal("1.0", ok.ProtocolVersion);
             Assert.Equal("GET /api/v1/rest/status Bearer abc", seen[0]);

@@ -51,7 +51,9 @@ namespace Android.Opengl
         public static readonly EGLSurface EglNoSurface = new EGLSurface();
 
         private static readonly EGLDisplay _display = new EGLDisplay();
-        private static bool _initialized;
+        /// <summary>As on Android, EglInitialize and EglTerminate are counted on the display.</summary>
+        private static int _initializeCount;
+        private static bool _initialized => _initializeCount > 0;
         [ThreadStatic] private static int _error;
         [ThreadStatic] internal static EGLSurface CurrentSurface;
         [ThreadStatic] internal static EGLContext CurrentContext;
@@ -74,7 +76,7 @@ namespace Android.Opengl
         public static bool EglInitialize(EGLDisplay dpy, int[] major, int majorOffset, int[] minor, int minorOffset)
         {
             if (dpy != _display) return Fail(0x3008);
-            _initialized = true;
+            System.Threading.Interlocked.Increment(ref _initializeCount);
             major[majorOffset] = 1;
             minor[minorOffset] = 4;
             return true;
@@ -103,6 +105,19 @@ namespace Android.Opengl
                 if (attribList[i] == EglContextClientVersion) context.ClientVersion = attribList[i + 1];
             _error = EglSuccess;
             return context;
+        }
+
+        public static bool EglDestroyContext(EGLDisplay dpy, EGLContext ctx)
+        {
+            if (ctx == null || ctx == EglNoContext) return Fail(EglBadContext);
+            return true;
+        }
+
+        public static bool EglTerminate(EGLDisplay dpy)
+        {
+            if (dpy != _display) return Fail(0x3008);
+            if (_initialized) System.Threading.Interlocked.Decrement(ref _initializeCount);
+            return true;
         }
 
         public static bool EglQueryContext(EGLDisplay dpy, EGLContext ctx, int attribute, int[] value, int offset)
@@ -316,6 +331,11 @@ namespace Android.Opengl
         public static void GlGenTextures(int n, int[] textures, int offset)
         {
             lock (_gate) for (int i = 0; i < n; i++) textures[offset + i] = _nextName++;
+        }
+
+        public static void GlDeleteTextures(int n, int[] textures, int offset)
+        {
+            lock (_gate) for (int i = 0; i < n; i++) _textures.Remove(textures[offset + i]);
         }
 
         public static void GlBindTexture(int target, int texture)

@@ -277,7 +277,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 EGL14.EglNone
             };
             _dummyEGLSurface = EGL14.EglCreatePbufferSurface(_eglDisplay, _eglConfig, attrs, 0);
-            if (_dummyEGLSurface == null)
+            if (_dummyEGLSurface == EGL14.EglNoSurface)
             {
                 _logger.Error("CreatePbufferSurface error=0x{0:x}", EGL14.EglGetError());
                 return false;
@@ -358,14 +358,18 @@ namespace VisionExchangeApp.Infrastructures.Codec
         }
 
         /// <summary>
-        /// Returns once the capture thread has finished initializing. If InitCapture fails,
-        /// _initialized is never set and this await never completes.
+        /// Returns once the capture thread has finished initializing; throws if InitCapture
+        /// failed.
         /// </summary>
         public async Task StartTaskAsync(Surface outputSurface, int width, int height, bool tileToCapture, int frameRate)
         {
             _logger.Debug("Start Initializing ScreenCapture");
             Task.Run(() => CaptureTask(outputSurface, width, height, tileToCapture, frameRate));
             await Task.Factory.StartNew(()=>_initialized.WaitOne() );
+            if (_finished)
+            {
+                throw new InvalidOperationException("ScreenCapture initialization failed");
+            }
             _logger.Debug("ScreenCapture Initialied");
         }
 
@@ -388,7 +392,8 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 _tiltToCapture = tileToCapture;
                 _surfaceUpdated.Reset();
                 _requestSurfaceUpdate = true;
-                await Task.Factory.StartNew(() => _surfaceUpdated.WaitOne());
+                // A loop that has already finished sets the event no more.
+                await Task.Factory.StartNew(() => _finished || _surfaceUpdated.WaitOne());
             }
         }
 
@@ -430,6 +435,10 @@ namespace VisionExchangeApp.Infrastructures.Codec
         {
             if (!InitCapture(outputSurface, width, height, tileToCapture, frameRate))
             {
+                // Releases what was made and lets StartTaskAsync return with the failure.
+                _finished = true;
+                FinishCapture();
+                _initialized.Set();
                 return;
             }
             _initialized.Set();
@@ -605,6 +614,11 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 GLES20.GlDeleteProgram(_program);
                 _program = 0;
             }
+            if (_texureId != 0)
+            {
+                GLES20.GlDeleteTextures(1, new int[] { _texureId }, 0);
+                _texureId = 0;
+            }
             // Surfaces are destroyed only after the context is unbound from them.
             if (EGL14.EglMakeCurrent(_eglDisplay, EGL14.EglNoSurface, EGL14.EglNoSurface, EGL14.EglNoContext))
             {
@@ -632,6 +646,17 @@ namespace VisionExchangeApp.Infrastructures.Codec
             {
                 int err = EGL14.EglGetError();
                 _logger.Error("EglMakeCurrent error={0:x}", err);
+            }
+
+            if (_eglContext != EGL14.EglNoContext)
+            {
+                EGL14.EglDestroyContext(_eglDisplay, _eglContext);
+                _eglContext = EGL14.EglNoContext;
+            }
+            if (_eglDisplay != null && _eglDisplay != EGL14.EglNoDisplay)
+            {
+                EGL14.EglTerminate(_eglDisplay);
+                _eglDisplay = EGL14.EglNoDisplay;
             }
              
             if (_outputSurface != null)

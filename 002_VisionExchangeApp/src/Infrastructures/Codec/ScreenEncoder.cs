@@ -583,7 +583,6 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 // the buffer can be released straight afterwards.
                 buffer.Position(info.Offset);
                 buffer.Limit(info.Offset + info.Size);
-                buffer.Rewind();
 
                 byte[] data = new byte[buffer.Remaining()];
                 buffer.Get(data);

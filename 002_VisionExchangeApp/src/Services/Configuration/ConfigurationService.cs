@@ -88,7 +88,7 @@ namespace VisionExchangeApp.Services.Configuration
         {
             // Matching uses the exact type argument, so a subscriber for a base type or interface
             // is not called when the value is set as a derived type.
-            var subscribers = _subscribers.Where((e) => e.Key == key && e.Type == typeof(T));
+            var subscribers = _subscribers.Where((e) => e.Key == key && e.Type == typeof(T)).ToList();
             foreach (var subscriber in subscribers)
             {
                 subscriber.Action(data);

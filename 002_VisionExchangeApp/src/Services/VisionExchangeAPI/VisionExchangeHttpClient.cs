@@ -64,8 +64,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         ///Executes the REST request and returns a typed result
         public async Task<T> Execute<T>(VisionExchangeRestRequest request)
         {
-            var response = await Task.Run(async () => {
-                CancellationTokenSource cts = new CancellationTokenSource(request.Timeout);
+            using var response = await Task.Run(async () => {
+                using CancellationTokenSource cts = new CancellationTokenSource(request.Timeout);
                 Task<HttpResponseMessage> httpTask;
 
                 // Headers are per-client defaults, so setting the token and starting the send must
@@ -127,7 +127,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                     await Task.Delay(50);
                 }
 
-                return httpTask.Result;
+                return await httpTask;
             });
 
             // The callback returning false gives default(T) without reading the body; null or true
@@ -166,9 +166,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 httpTask = Client.GetStreamAsync(url);
             }
 
-            // Blocks the caller until the stream has been obtained, after the lock has been
-            // released.
-            return httpTask.Result;
+            // Awaited after the lock has been released.
+            return await httpTask;
         }
     }
 }
