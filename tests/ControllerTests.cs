@@ -127,6 +127,22 @@ namespace VisionExchangeApp.Tests
             Phone.Stop();
         }
 
+        [Fact]
+        public async Task ASideMenuFunctionRunsOnADeviceOfUnreadableVersion()
+        {
+            using (new RoomDevice("--urls=https://127.0.0.1:19445", "--Mdns=false", "--SoftwareVersion=dev"))
+            {
+                var signIn = SignInTests.StartAtSignIn();
+                ((IVisionExchangeService)XF.Application.Current.Resources["VisionExchangeService"]).Port = 19445;
+                var (vm, web) = OpenController(SignInTests.SignIn(signIn));
+
+                var before = Scripts(web).Length;
+                await Phone.Run(() => vm.CallSideMenuFunctionCommand.Execute("onClickCall()"));
+                Assert.Contains("javascript:window['VEApp'].sidemenu.onClickCall();", Scripts(web).Skip(before));
+                Phone.Stop();
+            }
+        }
+
         string[] Sessions() => _device.State["Sessions"].AsArray().Select(s => (string)s["SessionId"]).ToArray();
 
         [Fact]

@@ -212,9 +212,9 @@ namespace VisionExchangeApp.ViewModels
                 screenSize.Append(screenSizeService.GetScreenWidth.ToString());
             }
 
-            // Version.Parse throws on a non-empty string it cannot parse, which would fail
-            // construction. Versions 1.4 and later also receive isClientApp=true.
-            if (!string.IsNullOrEmpty(_veService.SystemInfo.SoftwareVersion) && System.Version.Parse(_veService.SystemInfo.SoftwareVersion) >= VE_VERSION_1_4)
+            // A version that cannot be parsed counts as older. Versions 1.4 and later also receive
+            // isClientApp=true.
+            if (!string.IsNullOrEmpty(_veService.SystemInfo.SoftwareVersion) && System.Version.TryParse(_veService.SystemInfo.SoftwareVersion, out var softwareVersion) && softwareVersion >= VE_VERSION_1_4)
             {
                 // GetDeviceModelNameQueryParam may return an empty string, which leaves "&&" or a
                 // trailing "&" in the URL.
@@ -334,7 +334,7 @@ namespace VisionExchangeApp.ViewModels
                     }
 
                     // Ver1.4以降はAutoでも有効にする
-                    if (!string.IsNullOrEmpty(_veService.SystemInfo.SoftwareVersion) && System.Version.Parse(_veService.SystemInfo.SoftwareVersion) >= VE_VERSION_1_4)
+                    if (!string.IsNullOrEmpty(_veService.SystemInfo.SoftwareVersion) && System.Version.TryParse(_veService.SystemInfo.SoftwareVersion, out var softwareVersion) && softwareVersion >= VE_VERSION_1_4)
                     {
                         if (_veService.SystemInfo.RemoteConferenceMode == RemoteConferenceMode.Auto)
                         {
@@ -548,10 +548,9 @@ namespace VisionExchangeApp.ViewModels
         /// <returns></returns>
         private bool IsNeedChangeCallFunction(string function)
         {
-            // Version.Parse runs for every side-menu function, so an empty or malformed version
-            // throws even for functions other than onClickCall().
-            System.Version veVersion = System.Version.Parse(_veService.SystemInfo.SoftwareVersion);
-            if (veVersion >= VE_VERSION_1_4 && function == "onClickCall()")
+            // An empty or malformed version counts as older than 1.4.
+            System.Version veVersion;
+            if (System.Version.TryParse(_veService.SystemInfo.SoftwareVersion, out veVersion) && veVersion >= VE_VERSION_1_4 && function == "onClickCall()")
             {
                 string doNotShowAgainLyncWarn = _configurationService.Get<string>("DoNotShowAgainLyncWarn");
                 // The warning shows until the stored setting is anything other than empty or

@@ -32,6 +32,7 @@ namespace VisionExchangeApp.ViewModels
         private readonly ILogger _logger;
         private readonly int DELAY_TIME = 500;
         private readonly CompositeDisposable _disposable = new CompositeDisposable();
+        private readonly CompositeDisposable _downloadDisposable = new CompositeDisposable();
 
         public ReactiveProperty<bool> IsDownloadCompleted { get; } = new ReactiveProperty<bool>();
         public ReactiveProperty<bool> IsListReady { get; } = new ReactiveProperty<bool>(true);
@@ -113,8 +114,8 @@ namespace VisionExchangeApp.ViewModels
         }
 
         /// <summary>
-        /// Write permission is asked for first; if it is still refused the page goes back, but the
-        /// list is still refreshed because the method keeps running.
+        /// Write permission is asked for first; if it is still refused the page goes back and
+        /// loads nothing.
         /// </summary>
         public async void NavigateTo(object param)
         {
@@ -124,6 +125,7 @@ namespace VisionExchangeApp.ViewModels
                 if (!_platformService.CheckPermission(PermissionType.StorageWrite))
                 {
                     _navigationService.Back();
+                    return;
                 }
             }
             // IsListReady is false between a download and OK, so coming back to the page does not
@@ -175,8 +177,8 @@ namespace VisionExchangeApp.ViewModels
                 if (item.IsSelected.Value)
                 {
                     DownloadList.Add(item);
-                    // These subscriptions go into _disposable and are released only when the page
-                    // is disposed, so each download adds more.
+                    // These subscriptions are released when the list is refreshed or the page is
+                    // disposed.
                     item.State.Subscribe(state =>
                     {
                         if (state == SnapshotDownloadState.Completed || state == SnapshotDownloadState.Failed)
@@ -193,7 +195,7 @@ namespace VisionExchangeApp.ViewModels
                             downloadFaildCount++;
                         }
                     })
-                    .AddTo(_disposable);
+                    .AddTo(_downloadDisposable);
                 }
             }
             // With nothing ticked the page stays in list mode and no download starts.
@@ -271,6 +273,7 @@ namespace VisionExchangeApp.ViewModels
                 IsGetSnapshotFailed.Value = false;
                 IsDownloadSnapshotFailed.Value = false;
                 DownloadList.Clear();
+                _downloadDisposable.Clear();
                 try
                 {
                     var snapshotList = await _veService.GetSnapshotList();
@@ -299,9 +302,10 @@ namespace VisionExchangeApp.ViewModels
                                 // in this continuation are not observed.
                                 _veService.GetStreamAsync(snapshotVM.ThumbnailUri).ContinueWith(t =>
                                 {
+                                    using (var stream = t.Result)
                                     using (var ms = new MemoryStream())
                                     {
-                                        t.Result.CopyTo(ms);
+                                        stream.CopyTo(ms);
                                         snapshotVM.ThumbnailData.Value = ms.ToArray();
                                     }
                                 });
@@ -330,6 +334,7 @@ namespace VisionExchangeApp.ViewModels
         public void Dispose()
         {
             _disposable.Dispose();
+            _downloadDisposable.Dispose();
         }
     }
 }

@@ -280,12 +280,11 @@ namespace VisionExchangeApp.ViewModels
                 System.Version veVersion;
                 // Systems whose minor version is 2 or higher grant image transfer through
                 // Download. Older systems, and any version that is missing or unparsable, tie it
-                // to Control. For example, "1.2" checks Download and "1.1" checks
-                // Control. Only Minor is compared, so "2.0" falls back to
+                // to Control. For example, "1.2" and "2.0" check Download and "1.1" checks
                 // Control.
                 if (!string.IsNullOrEmpty(_veRestService.SystemInfo.SoftwareVersion) && System.Version.TryParse(_veRestService.SystemInfo.SoftwareVersion, out veVersion))
                 {
-                    if (veVersion.Minor >= 2)
+                    if (veVersion.Major > 1 || veVersion.Minor >= 2)
                     {
                         CanDownload.Value = userPermission.Any(e => e == UserPermission.Download);
                     }

@@ -181,12 +181,16 @@ namespace VisionExchangeApp.ViewModels
 
         /// <summary>
         /// Does nothing unless connected and fully stopped, which also absorbs the IsMirroring echo
-        /// raised once the service reports Started.
+        /// raised once the service reports Started; not connected, the switch goes back off.
         /// </summary>
         private async Task OnStartMirroring()
         {
             if (!_veService.IsConnected || _mirroringService.State != ScreenMirroringServiceState.Stopped)
             {
+                if (!_veService.IsConnected)
+                {
+                    IsMirroring.Value = false;
+                }
                 return;
             }
 

@@ -378,8 +378,8 @@ namespace VisionExchangeApp.ViewModels
 					_configurationService.Set<string>("IPAddress", _veRestService.IPAddress);
 					_configurationService.Set<string>("Passcode", Passcode.Value);
 
-					// The port-fallback flags are cleared only after success or after both ports
-					// have failed.
+					// The port-fallback flags are cleared only after success, a refused passcode or
+					// token, or after both ports have failed.
 					tried19443 = false;
 					tried443 = false;
 
@@ -396,6 +396,8 @@ namespace VisionExchangeApp.ViewModels
 				{
 					ErrorState.Value = SignInErrorState.InvalidUserToken;
 				}
+				tried19443 = false;
+				tried443 = false;
 				IsPageVisible.Value = true;
 
 				return false;
@@ -419,7 +421,10 @@ namespace VisionExchangeApp.ViewModels
                             {
                                 _veRestService.Port = DEFAULT_SSL_PORT;
                                 IsEnabledLogin.Value = true;
-                                await OnSignIn(param);
+                                if (await OnSignIn(param))
+                                {
+                                    return true;
+                                }
                             }
                             else
                             {
@@ -437,7 +442,10 @@ namespace VisionExchangeApp.ViewModels
                             if (!tried19443)
                             {
                                 IsEnabledLogin.Value = true;
-                                await OnSignIn(param);
+                                if (await OnSignIn(param))
+                                {
+                                    return true;
+                                }
                             }
                             else
                             {
