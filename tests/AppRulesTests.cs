@@ -11,7 +11,7 @@ namespace VisionExchangeApp.Tests
         [Fact]
         public void LinkQueryIsDecodedAndBareKeysAreKept()
         {
-            var query = App.ParseQueryString("?loginType=passcode&loginTarget=127.0.0.1&&loginCredential=a%20b%26c&flag&x=");
+            var query = App.ParseQueryString("?loginType=passcode&loginTarget=127.0.0.1&&loginCredential=a%20b%26c&flag&=&x=");
 
             Assert.Equal("passcode", query["loginType"]);
             Assert.Equal("127.0.0.1", query["loginTarget"]);

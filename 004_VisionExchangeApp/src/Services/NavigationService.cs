@@ -107,9 +107,12 @@ namespace VisionExchangeApp.Services
             }
 
 
-            ((NavigationPage)Application.Current.MainPage).BarBackgroundColor = Color.White;
-            // Non-main navigation casts MainPage to NavigationPage, so MainPage must be a
-            // NavigationPage at this point.
+            // Only a NavigationPage as the main page has a bar; a plain page set by SetMainPage
+            // has none.
+            if (Application.Current.MainPage is NavigationPage navigationPage)
+            {
+                navigationPage.BarBackgroundColor = Color.White;
+            }
             var pageInstance = _pageInstances.FirstOrDefault(e => e.Key == pageKey).Value;
 
             if (isMainPage)

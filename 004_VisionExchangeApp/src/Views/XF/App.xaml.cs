@@ -233,12 +233,12 @@ namespace VisionExchangeApp.Views.XF
             var nvc = query.TrimStart('?').Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string kvPair in nvc)
             {
-                // Empty parts are dropped, so "=v" gives key "v" with an empty value, and "a=b=c"
-                // gives key "a" with an empty value.
+                // Empty parts are dropped, so "=v" gives key "v" with an empty value, "a=b=c"
+                // gives key "a" with an empty value, and "=" gives nothing.
                 string[] kv = kvPair.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
                 if (kv.Length == 2)
                     result[kv[0].Trim()] = WebUtility.UrlDecode(kv[1]).Trim();
-                else
+                else if (kv.Length > 0)
                     result[kv[0].Trim()] = "";
             }
             return result;
