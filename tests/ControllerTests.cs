@@ -94,7 +94,8 @@ namespace VisionExchangeApp.Tests
             var list = Renderer<CustomListViewRenderer>(Controls<XF.ListView>(Phone.Page).Single()).Control;
             Assert.Equal(ImportantForAccessibility.No, list.ImportantForAccessibility);
             Phone.Until(() => list.ChildCount == 1, what: "the history row");
-            Assert.IsType<Android.Graphics.Drawables.ColorDrawable>(list.GetChildAt(0).Background);
+            // No row is selected, so the row keeps the background the platform gave it.
+            Assert.Null(list.GetChildAt(0).Background);
             Phone.Stop();
         }
 
@@ -159,6 +160,10 @@ namespace VisionExchangeApp.Tests
             Phone.Until(() => Sessions().Except(earlier).Any(), what: "mirroring");
             var session = Sessions().Except(earlier).Single();
             Phone.Back();
+            // The closed page's renderer no longer follows its button.
+            var spoken = radio.ContentDescription;
+            await Phone.Run(() => mirroring.SelectScreenCommand.Execute("Secondary"));
+            Assert.Equal(spoken, radio.ContentDescription);
             var (vm, web) = OpenController(Phone.On<MenuPage, MenuPageViewModel>());
 
             Js(web, "requestMirroringSessionId");

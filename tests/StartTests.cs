@@ -24,5 +24,22 @@ namespace VisionExchangeApp.Tests
             Assert.DoesNotContain(Phone.Lines, l => l.Contains("LicenseAgreementPage"));
             Phone.Stop();
         }
+
+        [Fact]
+        public void APhoneInSimplifiedChineseGetsTheChineseFont()
+        {
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("zh-CN");
+            try
+            {
+                Phone.Start();
+                var font = Phone.Run(() => Xamarin.Forms.Application.Current.Resources["DefaultRegularFont"]).Result;
+                Phone.Stop();
+                Assert.Equal("DFHEI5-V-SONY.ttf#DFHeiW5-A-V-SONY", font);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
     }
 }

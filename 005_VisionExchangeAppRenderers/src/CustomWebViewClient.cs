@@ -73,7 +73,8 @@ namespace VisionExchangeApp.Renderers
             _customWebView = new WeakReference<CustomWebView>(webview);
             _configurationService = configurationService;
             _screenMirroringService = screenMirroringService;
-            // This handler is detached in the finalizer.
+            // This handler is detached once the element is gone (the service keeps the bridge
+            // reachable, so the finalizer alone never runs).
             _screenMirroringService.StateChanged += ScreenMirroringService_StateChanged;
         }
 
@@ -92,6 +93,10 @@ namespace VisionExchangeApp.Renderers
                     {
                         webkitWebview.EvaluateJavascript("window['VEApp'].onMirroringStateChanged();", null);
                     });
+                }
+                else
+                {
+                    _screenMirroringService.StateChanged -= ScreenMirroringService_StateChanged;
                 }
             });
         }

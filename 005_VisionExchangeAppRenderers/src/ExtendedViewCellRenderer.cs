@@ -35,9 +35,12 @@ namespace VisionExchangeApp.Renderers
                 _cellCore = base.GetCellCore(item, convertView, parent, context);
                 _unselectedBackground = _cellCore.Background;
                 // This is the colour last recorded by OnCellPropertyChanged. Before any selection
-                // change it is the field's default value.
+                // change none is recorded, and the view keeps its own background.
                 var selectColor = _selectedItemBackground;
-                _cellCore.SetBackgroundColor(selectColor.ToAndroid());
+                if (selectColor != default(Color))
+                {
+                    _cellCore.SetBackgroundColor(selectColor.ToAndroid());
+                }
             }
             catch
             {

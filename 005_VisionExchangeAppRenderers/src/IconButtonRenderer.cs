@@ -16,6 +16,11 @@ namespace VisionExchangeApp.Renderers
     /// </summary>
     public class IconButtonRenderer : ButtonRenderer
     {
+        /// <summary>
+        /// 登録中のタッチイベントハンドラ (要素が替わったら外す)
+        /// </summary>
+        private EventHandler<AViews.View.TouchEventArgs> _touchHandler;
+
         public IconButtonRenderer(Context context) : base(context)
         {
 
@@ -41,15 +46,20 @@ namespace VisionExchangeApp.Renderers
             var button = Control as Button;
 
             // 変更要求があった項目に合わせ設定変更を行う
-            button.Touch += (object sender , AViews.View.TouchEventArgs args) =>
+            // The previous element's handler is removed, so only the current element is pressed.
+            if (_touchHandler != null)
             {
-                // Only Down and Up are forwarded. Move and Cancel reach neither OnPressed nor
+                button.Touch -= _touchHandler;
+            }
+            _touchHandler = (object sender , AViews.View.TouchEventArgs args) =>
+            {
+                // Down presses; Up and Cancel release. Move reaches neither OnPressed nor
                 // OnReleased.
                 if (args.Event.Action == AViews.MotionEventActions.Down)
                 {
                     iconButton.OnPressed();
                 }
-                else if (args.Event.Action == AViews.MotionEventActions.Up)
+                else if (args.Event.Action == AViews.MotionEventActions.Up || args.Event.Action == AViews.MotionEventActions.Cancel)
                 {
                     iconButton.OnReleased();
                 }
@@ -57,6 +67,7 @@ namespace VisionExchangeApp.Renderers
                 // click.
                 args.Handled = false;
             };
+            button.Touch += _touchHandler;
         }
     }
 }

@@ -42,6 +42,18 @@ namespace VisionExchangeApp.Renderers
         }
 
         /// <summary>
+        /// 破棄時処理: 要素がこのレンダラーを呼ばないようにイベントハンドラを外す
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                SetPropertyChangedEvent(null, Element);
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// プロパティ変更イベントの登録処理
         /// </summary>
         /// <param name="newElement">新規ボタン値</param>

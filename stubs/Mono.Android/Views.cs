@@ -27,6 +27,7 @@ namespace Android.Views
     {
         Down = 0,
         Up = 1,
+        Cancel = 3,
     }
 
     public enum SurfaceOrientation

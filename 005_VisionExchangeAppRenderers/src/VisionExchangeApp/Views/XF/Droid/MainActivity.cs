@@ -148,7 +148,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 SetJapaneseFont();
             }
-            else if (System.Globalization.CultureInfo.CurrentCulture.Name == "zh-Hans")
+            else if (System.Globalization.CultureInfo.CurrentCulture.Name == "zh-Hans" || System.Globalization.CultureInfo.CurrentCulture.Parent.Name == "zh-Hans")
             {
                 SetChineseFont();
             }
@@ -200,9 +200,9 @@ namespace VisionExchangeApp.Views.XF.Droid
             };
 
             //非同期でUnhandledされた
+            // The app keeps running after an unobserved exception, so the log stays open.
             TaskScheduler.UnobservedTaskException += (s, e) => {
                 Log.Error((Exception)e.Exception, "TaskScheduler Unhandled exception");
-                Log.CloseAndFlush();
             };
         }
 
