@@ -114,7 +114,7 @@ namespace VisionExchangeApp.Tests
         class CountingTransmitter : RtpTransmitterBase
         {
             public int Destroyed;
-            public CountingTransmitter() { InitializeRtpTransmittrBase(); }
+            public CountingTransmitter() { InitializeRtpTransmitterBase(); }
             protected override void OnInitializeRtpModule() { }
             protected override void OnShutdownRtpModule() { }
             protected override void OnCreateRtpTransmitter(ref IntPtr transmitter, ref RtpTransmitterCallbacks callbacks) => transmitter = new IntPtr(1);

@@ -21,8 +21,8 @@ namespace VisionExchangeApp.Infrastractures.Rpc
         private readonly ILogger _logger;
 
         /// <summary>
-        /// No code shown here sets these, so both stay false: unknown members are ignored and null
-        /// values are kept.
+        /// Nothing sets these, so both stay false: unknown members are ignored and null values are
+        /// kept.
         /// </summary>
         public bool EnforceMissingMemberHandling { get; private set; }
         public bool IgnoreNullValues { get; private set; }
@@ -179,12 +179,12 @@ namespace VisionExchangeApp.Infrastractures.Rpc
                         {
                             String id = json["id"].ToString();
                             // A missing or null error or result is passed on as null.
-                            JObject pr = json["error"]?.ToObject<JObject>();
-                            JObject rt = json["result"]?.ToObject<JObject>();
+                            JObject error = json["error"]?.ToObject<JObject>();
+                            JObject result = json["result"]?.ToObject<JObject>();
                             // Responses with an unknown id are dropped without any message.
                             TaskCompletionSource<Tuple<JObject, JObject>> taskSource;
                             lock (_pendings) _pendings.Remove(id, out taskSource);
-                            taskSource?.SetResult(new Tuple<JObject, JObject>(rt, pr));
+                            taskSource?.SetResult(new Tuple<JObject, JObject>(result, error));
                         }
                         catch (Exception e)
                         {

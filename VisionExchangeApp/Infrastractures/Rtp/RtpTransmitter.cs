@@ -53,7 +53,7 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         {
             if (_transmitter == IntPtr.Zero)
             {
-                InitializeRtpTransmittrBase();
+                InitializeRtpTransmitterBase();
             }
             if (rtp_transmitter_start(_transmitter, ref setting) != 0)
             {

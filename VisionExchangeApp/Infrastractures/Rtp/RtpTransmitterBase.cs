@@ -110,7 +110,7 @@ namespace VisionExchangeApp.Infrastractures.Rtp
         /// <summary>
         /// 初期化
         /// </summary>
-        protected void InitializeRtpTransmittrBase()
+        protected void InitializeRtpTransmitterBase()
         {
             // _refCount is static, so every instance of every derived class shares one native
             // module. Only the first instance initializes it, and Dispose shuts it down when the
@@ -201,11 +201,8 @@ namespace VisionExchangeApp.Infrastractures.Rtp
                     {
                         _refCount--;
                         _referenced = false;
-                        // The count is read once after the decrement, so the zero check and the
-                        // shutdown use the same value.
-                        var d = _refCount;
 
-                        if (d == 0)
+                        if (_refCount == 0)
                         {
                             OnShutdownRtpModule();
                         }
@@ -266,9 +263,9 @@ namespace VisionExchangeApp.Infrastractures.Rtp
             // unmanaged block in the byte[] overload. For example, bufferLength 1500 gives a
             // 1500-byte array and a 1500-byte native block. The audio overload instead passes the
             // caller's pointer straight through.
-            var b = new byte[bufferLength];
-            Marshal.Copy(buffer, b, 0, bufferLength);
-            PushEncodedVideoData(b, timestamp);
+            var data = new byte[bufferLength];
+            Marshal.Copy(buffer, data, 0, bufferLength);
+            PushEncodedVideoData(data, timestamp);
         }
 
         public void PushEncodedVideoDataWithFormat(IntPtr buffer, int bufferLength, ulong timestamp, EncodedVideoDataFormat format)

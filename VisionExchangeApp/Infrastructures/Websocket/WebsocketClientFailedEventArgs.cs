@@ -7,17 +7,17 @@ namespace VisionExchangeApp.Infrastructures.Websocket
     /// </summary>
     public class WebsocketClientFailedEventArgs : EventArgs
     {
-        private readonly Exception e;
+        private readonly Exception exception;
 
-        public WebsocketClientFailedEventArgs(Exception e)
+        public WebsocketClientFailedEventArgs(Exception exception)
         {
-            this.e = e;
+            this.exception = exception;
         }
 
         public string ErrorMessage {
             get {
                 // Throws NullReferenceException if the event was built with a null exception.
-                return this.e.Message;
+                return this.exception.Message;
             }
         }
     }

@@ -7,16 +7,16 @@ namespace VisionExchangeApp.Infrastructures.Websocket
     /// </summary>
     public class WebsocketClientMessageReceivedEventArgs : EventArgs
     {
-        private readonly string v;
+        private readonly string message;
 
-        public WebsocketClientMessageReceivedEventArgs(string v)
+        public WebsocketClientMessageReceivedEventArgs(string message)
         {
-            this.v = v;
+            this.message = message;
         }
 
         public string Message {
             get {
-                return this.v;
+                return this.message;
             }
         }
     }

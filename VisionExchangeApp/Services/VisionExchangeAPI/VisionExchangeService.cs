@@ -113,26 +113,24 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
 
                 // With the status check bypassed an error status does not throw. A rejected
                 // passcode shows up only as a missing AccessToken in the body.
-                {
-                    var res = await CreateRequest(url, "users", MMethod.POST)
-                        .AddJsonBody(new User()
-                        {
-                            Name = info.Name,
-                            Type = AuthType.Passcode,
-                            Credential = info.Passcode,
-                            ClientVersion = info.ClientVersion,
-                            ClientType = info.ClientType,
-                            Id = info.Id,
-                            Payload = info.Payload
-                        })
-                        .Execute<User>(_httpClient);
-                    if (string.IsNullOrEmpty(res.AccessToken))
+                var res = await CreateRequest(url, "users", MMethod.POST)
+                    .AddJsonBody(new User()
                     {
-                        throw new UnauthorizedAccessException();
-                    }
-                    accessToken = res.AccessToken;
-                    permissions = res.UserPermissions;
+                        Name = info.Name,
+                        Type = AuthType.Passcode,
+                        Credential = info.Passcode,
+                        ClientVersion = info.ClientVersion,
+                        ClientType = info.ClientType,
+                        Id = info.Id,
+                        Payload = info.Payload
+                    })
+                    .Execute<User>(_httpClient);
+                if (string.IsNullOrEmpty(res.AccessToken))
+                {
+                    throw new UnauthorizedAccessException();
                 }
+                accessToken = res.AccessToken;
+                permissions = res.UserPermissions;
 
                 var systemInfo = new SystemInfo();
                 // System info is read only for users with Control permission. Otherwise SystemInfo
@@ -241,26 +239,24 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 var accessToken = string.Empty;
                 var permissions = new List<UserPermission>();
 
-                {
-                    var res = await CreateRequest(url, "users", MMethod.POST)
-                        .AddJsonBody(new User()
-                        {
-                            Name = info.Name,
-                            Type = AuthType.Predefined,
-                            Credential = info.UserToken,
-                            ClientVersion = info.ClientVersion,
-                            ClientType = info.ClientType,
-                            Id = info.Id,
-                            Payload = info.Payload
-                        })
-                        .Execute<User>(_httpClient);
-                    if (string.IsNullOrEmpty(res.AccessToken))
+                var res = await CreateRequest(url, "users", MMethod.POST)
+                    .AddJsonBody(new User()
                     {
-                        throw new UnauthorizedAccessException();
-                    }
-                    accessToken = res.AccessToken;
-                    permissions = res.UserPermissions;
+                        Name = info.Name,
+                        Type = AuthType.Predefined,
+                        Credential = info.UserToken,
+                        ClientVersion = info.ClientVersion,
+                        ClientType = info.ClientType,
+                        Id = info.Id,
+                        Payload = info.Payload
+                    })
+                    .Execute<User>(_httpClient);
+                if (string.IsNullOrEmpty(res.AccessToken))
+                {
+                    throw new UnauthorizedAccessException();
                 }
+                accessToken = res.AccessToken;
+                permissions = res.UserPermissions;
 
                 SystemInfo systemInfo = new SystemInfo();
                 if (permissions.Contains(UserPermission.Control))
@@ -351,17 +347,15 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 _state = VisionExchangeServiceState.Closing;
             }
 
+            try
             {
-                try
-                {
-                    await CreateRequest(_visionExchangeServiceUrl, "users", MMethod.DELETE)
-                        .SetAccessToken(AccessToken)
-                        .Execute<string>(_httpClient);
-                }
-                catch (Exception e)
-                {
-                    _logger.Warning(e, $"Already disconnected before closing session");
-                }
+                await CreateRequest(_visionExchangeServiceUrl, "users", MMethod.DELETE)
+                    .SetAccessToken(AccessToken)
+                    .Execute<string>(_httpClient);
+            }
+            catch (Exception e)
+            {
+                _logger.Warning(e, $"Already disconnected before closing session");
             }
 
             DisposeConnection();
@@ -399,15 +393,11 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// <returns></returns>
         public async Task UpdatePanel(Panel panel)
         {
-            {
-                // {0} inside the interpolated string is the literal 0, giving for example
-                // meetings/0/panels/3.
-                // Error statuses are not thrown, and the returned panel is not read.
-                var response = await CreateRequest(_visionExchangeServiceUrl, $"meetings/{0}/panels/{panel.Id}", MMethod.PUT)
-                    .SetAccessToken(AccessToken)
-                    .AddJsonBody(panel)
-                    .Execute<Panel>(_httpClient);
-            }
+            // Error statuses are not thrown, and the returned panel is not read.
+            await CreateRequest(_visionExchangeServiceUrl, $"meetings/0/panels/{panel.Id}", MMethod.PUT)
+                .SetAccessToken(AccessToken)
+                .AddJsonBody(panel)
+                .Execute<Panel>(_httpClient);
         }
 
         public async Task<MirroringServiceStatus> GetMirroringServiceStatus()
@@ -453,11 +443,9 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
             return await _httpClient.ExecuteGetStream(VisionExchangeStreamRequest.Create(url, string.Empty).SetAccessToken(AccessToken));
         }
 
-        public string GetSnapshotImageURL(string ssID)
+        public string GetSnapshotImageURL(string snapshotId)
         {
-            string snapshotImageURL;
-            snapshotImageURL = $"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest/snapshots/{ssID}/image";
-            return snapshotImageURL;
+            return $"http://{IPAddress}/snapshot/snapshotwebapi/api/v1/rest/snapshots/{snapshotId}/image";
         }
 
         /// <summary>
@@ -472,8 +460,8 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         {
             // Only the first meeting is used. If there is none, or the panel or the content is not
             // found, nothing is sent. If several entries match, the last match wins.
-            var panelList = await GetMeetingList();
-            var meetingInfo = panelList?.FirstOrDefault();
+            var meetingList = await GetMeetingList();
+            var meetingInfo = meetingList?.FirstOrDefault();
             if (meetingInfo == null)
             {
                 return;
@@ -570,7 +558,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
         /// Any SignalR error while Connected ends the session, and Closed carries Error. In every
         /// other state it only logs.
         /// </summary>
-        private void OnConnectionError(Exception obj)
+        private void OnConnectionError(Exception exception)
         {
             lock (_stateLockObject)
             {
@@ -582,7 +570,7 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
                 _state = VisionExchangeServiceState.Closing;
             }
 
-            _logger.Error($"Vision Exchange SignalR connection error {obj.Message}");
+            _logger.Error($"Vision Exchange SignalR connection error {exception.Message}");
 
             DisposeConnection();
 

@@ -102,9 +102,9 @@ namespace VisionExchangeApp.Models.Services.VisionExchangeAPI.Data {
 
 		public void InsertIntoList(string item) {
 
-			var s = item.Split(' ');
+			var parts = item.Split(' ');
 
-			var search = new IPSearch(s[0]);
+			var search = new IPSearch(parts[0]);
 
 			var index = this.IPAddressHistory.FindIndex(0, search.StartsWith);
 			if(index >= 0) {
