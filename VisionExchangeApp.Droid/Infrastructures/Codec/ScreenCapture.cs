@@ -42,7 +42,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
         private long[] _lastCaptureFrameTimesUSec = new long[] {0, 0, 0};
 
         private int _program = 0;
-        private int _texureId;
+        private int _textureId;
 
         private FloatBuffer _vertex;
         private FloatBuffer _texCoord;
@@ -63,7 +63,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
      
         private ManualResetEvent _initialized = new ManualResetEvent(false);
         private bool _finished = false;
-        private bool _surfaceEnable = false;
+        private bool _frameAvailable = false;
         private ManualResetEvent _surfaceUpdated = new ManualResetEvent(false);
         private bool _requestSurfaceUpdate = false;
 
@@ -253,8 +253,8 @@ namespace VisionExchangeApp.Infrastructures.Codec
             int[] tex = new int[1];
             GLES20.GlActiveTexture(GLES20.GlTexture0);
             GLES20.GlGenTextures(1, tex, 0);
-            _texureId = tex[0];
-            GLES20.GlBindTexture(GLES20.GlTextureExternalOes, _texureId);
+            _textureId = tex[0];
+            GLES20.GlBindTexture(GLES20.GlTextureExternalOes, _textureId);
             GLES20.GlTexParameteri(GLES20.GlTextureExternalOes, GLES20.GlTextureWrapS, GLES20.GlClampToEdge);
             GLES20.GlTexParameteri(GLES20.GlTextureExternalOes, GLES20.GlTextureWrapT, GLES20.GlClampToEdge);
             // Nearest filtering suits a 1:1 copy; the external target also permits no mipmaps.
@@ -343,9 +343,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 return false;
             }
 
-            int[] val = new int[1];
-            EGL14.EglQueryContext(_eglDisplay, _eglContext, EGL14.EglContextClientVersion, val, 0);
-            _logger.Debug("ScreenCapture: Context Version={0}", val[0]);
+            int[] clientVersion = new int[1];
+            EGL14.EglQueryContext(_eglDisplay, _eglContext, EGL14.EglContextClientVersion, clientVersion, 0);
+            _logger.Debug("ScreenCapture: Context Version={0}", clientVersion[0]);
 
             // Releases the context from this thread; a failure here is only logged and does not
             // abort setup.
@@ -361,10 +361,10 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// Returns once the capture thread has finished initializing; throws if InitCapture
         /// failed.
         /// </summary>
-        public async Task StartTaskAsync(Surface outputSurface, int width, int height, bool tileToCapture, int frameRate)
+        public async Task StartTaskAsync(Surface outputSurface, int width, int height, bool tiltToCapture, int frameRate)
         {
             _logger.Debug("Start Initializing ScreenCapture");
-            Task.Run(() => CaptureTask(outputSurface, width, height, tileToCapture, frameRate));
+            Task.Run(() => CaptureTask(outputSurface, width, height, tiltToCapture, frameRate));
             await Task.Factory.StartNew(()=>_initialized.WaitOne() );
             if (_finished)
             {
@@ -382,14 +382,14 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// Applies a new output surface, size and tilt on the capture thread and waits until the
         /// loop has rebuilt its surfaces. Does nothing once Stop has been called.
         /// </summary>
-        public async Task UpdateTaskAsync(Surface outputSurface, int width, int height, bool tileToCapture)
+        public async Task UpdateTaskAsync(Surface outputSurface, int width, int height, bool tiltToCapture)
         {
             if (!_finished)
             {
                 _outputSurface = outputSurface;
                 _width = width;
                 _height = height;
-                _tiltToCapture = tileToCapture;
+                _tiltToCapture = tiltToCapture;
                 _surfaceUpdated.Reset();
                 _requestSurfaceUpdate = true;
                 // A loop that has already finished sets the event no more.
@@ -417,9 +417,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// <summary>
         /// Feedback from the encoder that drives back-pressure in CaptureLoop.
         /// </summary>
-        public void ReportEncodedFramePresentationTime(long presentaionTimeUSec)
+        public void ReportEncodedFramePresentationTime(long presentationTimeUSec)
         {
-            _encodedFrameTimeUSec = presentaionTimeUSec;
+            _encodedFrameTimeUSec = presentationTimeUSec;
         }
 
         public Surface InputSurface
@@ -431,9 +431,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// Runs on a worker thread for the whole capture session. The context, textures and
         /// surfaces are created and destroyed here.
         /// </summary>
-        private void CaptureTask(Surface outputSurface, int width, int height, bool tileToCapture, int frameRate)
+        private void CaptureTask(Surface outputSurface, int width, int height, bool tiltToCapture, int frameRate)
         {
-            if (!InitCapture(outputSurface, width, height, tileToCapture, frameRate))
+            if (!InitCapture(outputSurface, width, height, tiltToCapture, frameRate))
             {
                 // Releases what was made and lets StartTaskAsync return with the failure.
                 _finished = true;
@@ -447,12 +447,12 @@ namespace VisionExchangeApp.Infrastructures.Codec
             FinishCapture();
         }
         
-        private bool InitCapture(Surface outputSurface, int width, int height, bool tileToCapture, int frameRate)
+        private bool InitCapture(Surface outputSurface, int width, int height, bool tiltToCapture, int frameRate)
         {
             _outputSurface = outputSurface;
             _width = width;
             _height = height;
-            _tiltToCapture = tileToCapture;
+            _tiltToCapture = tiltToCapture;
             _intervalUSec = (1000000L) / frameRate;
 
             if (!InitEGL())
@@ -473,9 +473,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 return false;
             }
 
-            // The SurfaceTexture must be created after InitGLES, because it consumes _texureId;
+            // The SurfaceTexture must be created after InitGLES, because it consumes _textureId;
             // its buffer size sets the capture resolution.
-            _inputTexture = new SurfaceTexture(_texureId);
+            _inputTexture = new SurfaceTexture(_textureId);
             _inputTexture.SetDefaultBufferSize(_width, _height);
             _inputSurface = new Surface(_inputTexture);
             _inputTexture.FrameAvailable += OnFrameAvailable;
@@ -496,13 +496,11 @@ namespace VisionExchangeApp.Infrastructures.Codec
         private void CaptureLoop()
         {
             _logger.Debug("ScreenCapture loop is beginning");
-            // Despite the name, nextUSec holds nanoseconds; it is compared with NanoTime values
-            // below.
-            long nextUSec = JavaSystem.NanoTime();
+            long nextNSec = JavaSystem.NanoTime();
             _encodedFrameTimeUSec = 0;
             _lastCaptureFrameTimesUSec[2] = 0;
             _lastCaptureFrameTimesUSec[1] = 0;
-            _lastCaptureFrameTimesUSec[0] = nextUSec / 1000L;
+            _lastCaptureFrameTimesUSec[0] = nextNSec / 1000L;
             while (true)
             {
                 if (_finished)
@@ -520,7 +518,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
                     _inputSurface.Release();
                     _inputTexture.Release();
 
-                    _inputTexture = new SurfaceTexture(_texureId);
+                    _inputTexture = new SurfaceTexture(_textureId);
                     _inputTexture.SetDefaultBufferSize(_width, _height);
                     _inputSurface = new Surface(_inputTexture);
                     _inputTexture.FrameAvailable += OnFrameAvailable;
@@ -536,10 +534,10 @@ namespace VisionExchangeApp.Infrastructures.Codec
 
                     int[] surfaceAttribs = { EGL14.EglNone };
                     _outputEGLSurface = EGL14.EglCreateWindowSurface(_eglDisplay, _eglConfig, _outputSurface, surfaceAttribs, 0);
-                    int err2 = EGL14.EglGetError();
-                    if (err2 != EGL14.EglSuccess)
+                    int createError = EGL14.EglGetError();
+                    if (createError != EGL14.EglSuccess)
                     {
-                        _logger.Error("EglCreateWindowSurface by Update error={0:x}", err2);
+                        _logger.Error("EglCreateWindowSurface by Update error={0:x}", createError);
                     }
                     Matrix.SetIdentityM(_mvpMatrix, 0);
                     if (_tiltToCapture)
@@ -571,7 +569,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
 
                 // Set by OnFrameAvailable; it stays true after the first frame, so later
                 // iterations redraw even without a new frame.
-                if (_surfaceEnable)
+                if (_frameAvailable)
                 {
                     _lastCaptureFrameTimesUSec[2] = _lastCaptureFrameTimesUSec[1];
                     _lastCaptureFrameTimesUSec[1] = _lastCaptureFrameTimesUSec[0];
@@ -585,13 +583,13 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 long currentNSec = JavaSystem.NanoTime();
                 // The elapsed time since the scheduled tick, with a wrap-around branch for
                 // NanoTime overflow.
-                long bias = (currentNSec >= nextUSec) ? currentNSec - nextUSec : long.MaxValue - nextUSec + currentNSec;
+                long bias = (currentNSec >= nextNSec) ? currentNSec - nextNSec : long.MaxValue - nextNSec + currentNSec;
                 // Within two intervals, sleep the remainder to stay on schedule. If later than
                 // that, resync to now rather than burst to catch up. Example at 30 fps: an
                 // interval of 33.3 ms with a bias of 10 ms sleeps 23.3 ms.
                 if (bias < (intervalNsec * 2))
                 {
-                    nextUSec = nextUSec + intervalNsec;
+                    nextNSec = nextNSec + intervalNsec;
                     long sleepNSec = intervalNsec - bias;
                     if (sleepNSec > 0)
                     {
@@ -600,24 +598,24 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 }
                 else
                 {
-                    nextUSec = currentNSec;
+                    nextNSec = currentNSec;
                 }
             }
         }
 
         private void FinishCapture()
         {
-            _surfaceEnable = false;
+            _frameAvailable = false;
 
             if (_program > 0)
             {
                 GLES20.GlDeleteProgram(_program);
                 _program = 0;
             }
-            if (_texureId != 0)
+            if (_textureId != 0)
             {
-                GLES20.GlDeleteTextures(1, new int[] { _texureId }, 0);
-                _texureId = 0;
+                GLES20.GlDeleteTextures(1, new int[] { _textureId }, 0);
+                _textureId = 0;
             }
             // Surfaces are destroyed only after the context is unbound from them.
             if (EGL14.EglMakeCurrent(_eglDisplay, EGL14.EglNoSurface, EGL14.EglNoSurface, EGL14.EglNoContext))
@@ -690,9 +688,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// <summary>
         /// Called on an arbitrary thread; it only raises a flag that the loop reads.
         /// </summary>
-        public void OnFrameAvailable(object sender, SurfaceTexture.FrameAvailableEventArgs surfaceTexture)
+        public void OnFrameAvailable(object sender, SurfaceTexture.FrameAvailableEventArgs e)
         {
-            _surfaceEnable = true;
+            _frameAvailable = true;
         }
 
         private void DrawWithInputTexture()
@@ -733,7 +731,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
             GLES20.GlUniformMatrix4fv(_mvpMatrixLoc, 1, false, _mvpMatrix, 0);
 
             GLES20.GlActiveTexture(GLES20.GlTexture0);
-            GLES20.GlBindTexture(GLES20.GlTextureExternalOes, _texureId);
+            GLES20.GlBindTexture(GLES20.GlTextureExternalOes, _textureId);
 
             GLES20.GlDrawArrays(GLES20.GlTriangleStrip, 0, VERTEX_NUM);
 
@@ -759,11 +757,11 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 return false;
             }
 
-            int[] val = new int[2];
-            bool ret = EGL14.EglQuerySurface(_eglDisplay, target, EGL14.EglWidth, val, 0);
-            int width = ret ? val[0] : 0;
-            ret = EGL14.EglQuerySurface(_eglDisplay, target, EGL14.EglHeight, val, 0);
-            int height = ret ? val[0] : 0;
+            int[] size = new int[2];
+            bool queried = EGL14.EglQuerySurface(_eglDisplay, target, EGL14.EglWidth, size, 0);
+            int width = queried ? size[0] : 0;
+            queried = EGL14.EglQuerySurface(_eglDisplay, target, EGL14.EglHeight, size, 0);
+            int height = queried ? size[0] : 0;
             GLES20.GlViewport(0, 0, width, height);
             return true;
         }

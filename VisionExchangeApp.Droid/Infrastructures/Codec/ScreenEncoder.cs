@@ -60,19 +60,19 @@ namespace VisionExchangeApp.Infrastructures.Codec
         private int Width { get { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return _width; } set { _width = value; } }
         private int Height { get { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return _height; } set { _height = value; } }
         private int Density { get { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return _density; } set { _density = value; } }
-        private bool EncodeingSizeRule { get { return _width >= _height; } }
+        private bool IsLandscape { get { return _width >= _height; } }
         /// <summary>
         /// Until an encoder has been built this follows the current metrics with the long side as
         /// width; after BuildAvcEncoder it returns the size the codec was configured with, and
         /// StopTaskAsync resets that to 0.
         /// </summary>
-        private int EncodeWidth { get { if (_encodedWidth == 0) { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return EncodeingSizeRule ? _width : _height; } else { return _encodedWidth; } } }
-        private int EncodeHeight { get { if (_encodedHeight == 0) { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return EncodeingSizeRule ? _height : _width; } else { return _encodedHeight; } } }
+        private int EncodeWidth { get { if (_encodedWidth == 0) { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return IsLandscape ? _width : _height; } else { return _encodedWidth; } } }
+        private int EncodeHeight { get { if (_encodedHeight == 0) { if (!_screenMetricsInitialized) InitializeScreenMetrics(); return IsLandscape ? _height : _width; } else { return _encodedHeight; } } }
         /// <summary>
         /// True when the scaled screen is taller than wide, so frames are turned to landscape
         /// before encoding.
         /// </summary>
-        private bool TiltToEncode { get { return !EncodeingSizeRule; } }
+        private bool TiltToEncode { get { return !IsLandscape; } }
 
         private ulong _timeStamp90KHz = 0;
         private ulong _timeStamp90KHzRemnant = 0;
@@ -84,8 +84,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
 
         private void InitializeScreenMetrics()
         {
-            var activity = CrossCurrentActivity.Current.Activity;
-            InitializeScreenMetrics(activity);
+            InitializeScreenMetrics(CrossCurrentActivity.Current.Activity);
         }
 
         private void InitializeScreenMetrics(Android.App.Activity activity)
@@ -97,7 +96,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
         private void UpdateScreenMetrics(Android.App.Activity activity)
         {
             var metrics = new DisplayMetrics();
-            var windowManager = activity.GetSystemService("window").JavaCast<Android.Views.IWindowManager>();
+            var windowManager = activity.GetSystemService(Android.Content.Context.WindowService).JavaCast<Android.Views.IWindowManager>();
             windowManager.DefaultDisplay.GetRealMetrics(metrics);
             UpdateScreenMetrics(metrics.WidthPixels, metrics.HeightPixels, metrics.Density);
         }
@@ -106,8 +105,8 @@ namespace VisionExchangeApp.Infrastructures.Codec
             var ratio = CalcEncodeScreenLimitRatio(widthPixels, heightPixels);
             // Divides by the limit ratio and then clears the low bit so both sides are even; for
             // example 2400×1080 gives ratio 1.25, so the result is 1920×864.
-            _height = ((int)((float)heightPixels / ratio)) >> 1 << 1;
-            _width  = ((int)((float)widthPixels / ratio)) >> 1 << 1;
+            _height = ((int)(heightPixels / ratio)) >> 1 << 1;
+            _width  = ((int)(widthPixels / ratio)) >> 1 << 1;
             _density = (int)density;
 
             _logger.Debug("Encoding screen size height={0} width={1} density={2}", _height, _width, _density);
@@ -123,15 +122,15 @@ namespace VisionExchangeApp.Infrastructures.Codec
             var isPortrait = height >= width;
             var longSidePixels = isPortrait ? height : width;
             var shortSidePixels = isPortrait ? width : height;
-            var lengthRatio = (double)longSidePixels / (double)LongSideMaxPixels;
-            var widthRatio = (double)shortSidePixels / (double)ShortSideMaxPixels;
+            var longSideRatio = (double)longSidePixels / LongSideMaxPixels;
+            var shortSideRatio = (double)shortSidePixels / ShortSideMaxPixels;
 
-            if (lengthRatio <= 1.0 && widthRatio <= 1.0)
+            if (longSideRatio <= 1.0 && shortSideRatio <= 1.0)
             {
                 return 1.0;
             }
 
-            return lengthRatio >= widthRatio ? lengthRatio : widthRatio;
+            return longSideRatio >= shortSideRatio ? longSideRatio : shortSideRatio;
         }
 
         private int ConvertBitRateForMediaCodec(int bitrate)
@@ -203,7 +202,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 _encodedDataTaskExecutor = Task.Factory.StartNew(this.EncodedDataTaskLoop);
 
                 // ScreenOrientationChanged
-                _messenger.Subscribe<ScreenConfiguration>(this, OnScreenConfigrationChanged);
+                _messenger.Subscribe<ScreenConfiguration>(this, OnScreenConfigurationChanged);
 
                 // Determine the width, height and density to record
                 InitializeScreenMetrics(activity);
@@ -356,9 +355,9 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// Exceptions are logged rather than thrown, because an async void handler has no caller to
         /// catch them.
         /// </summary>
-        private async void OnScreenConfigrationChanged(object sender, ScreenConfiguration newConfig)
+        private async void OnScreenConfigurationChanged(object sender, ScreenConfiguration newConfig)
         {
-            _logger.Debug("OnScreenConfigrationChanged={0} Height={1} Width={2} Density={3}", 
+            _logger.Debug("OnScreenConfigurationChanged={0} Height={1} Width={2} Density={3}", 
                 newConfig.Orientation, newConfig.HeightPixels, newConfig.WidthPixels, newConfig.Density);
             await _semaphore.WaitAsync();
             try
@@ -725,7 +724,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
         /// Logs 16 bytes per line in hex and restores the buffer position afterwards so the
         /// caller's view is left unchanged.
         /// </summary>
-        private void DumpByteBuffer(string pre, Java.Nio.ByteBuffer buffer)
+        private void DumpByteBuffer(string prefix, Java.Nio.ByteBuffer buffer)
         {
             var count = 0;
             var dataDumpString = "";
@@ -735,7 +734,7 @@ namespace VisionExchangeApp.Infrastructures.Codec
                 var data = buffer.Get();
                 if (count == 0)
                 {
-                    dataDumpString = $"{pre}: 0x{data:X2}";
+                    dataDumpString = $"{prefix}: 0x{data:X2}";
                 }
                 else
                 {
