@@ -47,8 +47,8 @@ namespace VisionExchangeApp.Models.Loggers
                     {
                         using (var writer = new StreamWriter(file))
                         {
-                            var template = new MessageTemplateTextFormatter(_template);
-                            template.Format(logEvent, writer);
+                            var formatter = new MessageTemplateTextFormatter(_template);
+                            formatter.Format(logEvent, writer);
                         }
                     }
                 }
@@ -76,11 +76,11 @@ namespace VisionExchangeApp.Models.Loggers
             {
                 try 
                 {
-                    if(DateTime.TryParse(new DirectoryInfo(dirStr).Name, out var dt))
+                    if(DateTime.TryParse(new DirectoryInfo(dirStr).Name, out var folderDate))
                     {
                         // Example with a retention of 90: a folder 90.5 days old is removed, one
                         // exactly 90 days old is kept.
-                        if( (current-dt).TotalDays > _logRetentionPeriod)
+                        if( (current-folderDate).TotalDays > _logRetentionPeriod)
                         {
                             Directory.Delete(dirStr, true);
                         }

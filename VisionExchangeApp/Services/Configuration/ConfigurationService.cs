@@ -88,7 +88,7 @@ namespace VisionExchangeApp.Services.Configuration
         {
             // Matching uses the exact type argument, so a subscriber for a base type or interface
             // is not called when the value is set as a derived type.
-            var subscribers = _subscribers.Where((e) => e.Key == key && e.Type == typeof(T)).ToList();
+            var subscribers = _subscribers.Where((s) => s.Key == key && s.Type == typeof(T)).ToList();
             foreach (var subscriber in subscribers)
             {
                 subscriber.Action(data);
@@ -125,7 +125,7 @@ namespace VisionExchangeApp.Services.Configuration
         /// </summary>
         public IDisposable Subscribe<T>(string key, Action<T> action)
         {
-            var subscriber = new Subscriber(key, typeof(T), (e) => { action((T)e); }, _subscribers);
+            var subscriber = new Subscriber(key, typeof(T), (value) => { action((T)value); }, _subscribers);
 
             _subscribers.Add(subscriber);
 

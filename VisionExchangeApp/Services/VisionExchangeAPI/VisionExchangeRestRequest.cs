@@ -33,9 +33,9 @@ namespace VisionExchangeApp.Services.VisionExchangeAPI
             };
         }
 
-        public VisionExchangeRestRequest AddJsonBody(object obj)
+        public VisionExchangeRestRequest AddJsonBody(object body)
         {
-            BodyObject = obj;
+            BodyObject = body;
             return this;
         }
 

@@ -22,14 +22,14 @@ namespace VisionExchangeApp.Models.Services.Discover
         {
             // The multicast lock is taken from the application context so it is not tied to any
             // activity's lifetime.
-            WifiManager wifi = (WifiManager)Android.App.Application.Context.ApplicationContext.GetSystemService(Context.WifiService);
-            var mlock = wifi.CreateMulticastLock("Zeroconf lock");
+            WifiManager wifiManager = (WifiManager)Android.App.Application.Context.ApplicationContext.GetSystemService(Context.WifiService);
+            var multicastLock = wifiManager.CreateMulticastLock("Zeroconf lock");
             IReadOnlyList<IZeroconfHost> firstList;
             IReadOnlyList<IZeroconfHost> secondList;
             IReadOnlyList<IZeroconfHost> thirdList;
             try
             {
-                mlock.Acquire();
+                multicastLock.Acquire();
                 // Three consecutive 1.5 second queries give about 4.5 seconds of browsing; hosts
                 // that miss one response window can still be caught by a later one.
                 firstList = await ZeroconfResolver.ResolveAsync("_vpmirror._tcp.local.", TimeSpan.FromSeconds(1.5));
@@ -39,7 +39,7 @@ namespace VisionExchangeApp.Models.Services.Discover
             finally
             {
                 // Released in finally so a failing query never leaves the lock held.
-                mlock.Release();
+                multicastLock.Release();
             }
 
             // Union removes duplicates using the hosts' own equality, so a host seen in several
