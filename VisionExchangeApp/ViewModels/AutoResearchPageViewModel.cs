@@ -46,13 +46,13 @@ namespace VisionExchangeApp.ViewModels
                 DiscoverDeviceList.Clear();
                 await _discoverService.StartDiscoverTaskAsync();
 
-                var DeviceList = _discoverService.DeviceList;
-                if (DeviceList != null)
+                var deviceList = _discoverService.DeviceList;
+                if (deviceList != null)
                 {
                     // Reverse flips the service's DeviceList in place before copying, so the
                     // service's own list order changes too.
-                    DeviceList.Reverse();
-                    foreach (DiscoveredDevice device in DeviceList)
+                    deviceList.Reverse();
+                    foreach (DiscoveredDevice device in deviceList)
                     {
                         DiscoverDeviceList.Add(device);
                     }

@@ -237,18 +237,18 @@ namespace VisionExchangeApp.ViewModels
             // Both JavaScript commands share ShareSource, so a controller-page call and a
             // side-menu call cannot overlap during their 500 ms delay.
             CallControllerPageFunctionCommand = ShareSource.ToAsyncReactiveCommand<string>();
-            CallControllerPageFunctionCommand.Subscribe(async _ =>
+            CallControllerPageFunctionCommand.Subscribe(async function =>
             {
-                CallControllerPageFunction(_);
+                CallControllerPageFunction(function);
 
                 // 遷移中なのでボタンを押せないようにする
                 await Task.Delay(DELAY_TIME);
             });
 
             CallSideMenuFunctionCommand = ShareSource.ToAsyncReactiveCommand<string>();
-            CallSideMenuFunctionCommand.Subscribe(async _ =>
+            CallSideMenuFunctionCommand.Subscribe(async function =>
             {
-                CallSideMenuFunction(_);
+                CallSideMenuFunction(function);
 
                 // 遷移中なのでボタンを押せないようにする
                 await Task.Delay(DELAY_TIME);

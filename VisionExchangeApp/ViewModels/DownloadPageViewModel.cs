@@ -132,7 +132,7 @@ namespace VisionExchangeApp.ViewModels
             // wipe the finished download list.
             if (IsListReady.Value)
             {
-                await RefreshDownLoadList();
+                await RefreshDownloadList();
             }
         }
 
@@ -171,7 +171,7 @@ namespace VisionExchangeApp.ViewModels
         /// </summary>
         private async void OnDownload()
         {
-            int downloadFaildCount = 0;
+            int downloadFailedCount = 0;
             foreach (var item in SnapshotList)
             {
                 if (item.IsSelected.Value)
@@ -192,7 +192,7 @@ namespace VisionExchangeApp.ViewModels
                         {
                             // The count is read only after the download call returns, so a failure
                             // reported after that point is not shown.
-                            downloadFaildCount++;
+                            downloadFailedCount++;
                         }
                     })
                     .AddTo(_downloadDisposable);
@@ -212,7 +212,7 @@ namespace VisionExchangeApp.ViewModels
 
                 IsDownloading.Value = false;
                 IsDownloadCompleted.Value = true;
-                IsDownloadSnapshotFailed.Value = downloadFaildCount > 0;
+                IsDownloadSnapshotFailed.Value = downloadFailedCount > 0;
             }
         }
 
@@ -224,7 +224,7 @@ namespace VisionExchangeApp.ViewModels
             // page once the reload finishes.
             IsDownloadCompleted.Value = false;
             IsListReady.Value = true;
-            await RefreshDownLoadList();
+            await RefreshDownloadList();
             _navigationService.Back();
         }
 
@@ -262,7 +262,7 @@ namespace VisionExchangeApp.ViewModels
             }
         }
 
-        private async Task RefreshDownLoadList()
+        private async Task RefreshDownloadList()
         {
             // The loading indicator stays up until the using block ends, including when an
             // exception is caught.

@@ -36,15 +36,15 @@ namespace VisionExchangeApp.ViewModels
             {
                 LoginDataList.RemoveAt(0);
             }
-            var loginHistoris = _configurationService.Get<List<LoginData>>("LoginHistory");
-            if (loginHistoris != null)
+            var loginHistory = _configurationService.Get<List<LoginData>>("LoginHistory");
+            if (loginHistory != null)
             {
                 // The history is stored oldest first, so reversing it puts the most recent sign-in
                 // at the top.
-                loginHistoris.Reverse();
-                foreach (var e in loginHistoris)
+                loginHistory.Reverse();
+                foreach (var loginData in loginHistory)
                 {
-                    LoginDataList.Add(e);
+                    LoginDataList.Add(loginData);
                 }
             }
         }

@@ -135,29 +135,29 @@ namespace VisionExchangeApp.ViewModels
             }
 
             // 遠隔会議制御リンクボタンのコマンドを登録
-            NavigateControlCommand.Subscribe(async _ =>
+            NavigateControlCommand.Subscribe(async page =>
             {
                 // NavigateAsync is not awaited, so the delay below is the only thing holding the
                 // buttons disabled during the transition.
-                OnNavigate(_);
+                OnNavigate(page);
 
                 // 遷移中なのでボタンを押せないようにする
                 await Task.Delay(DELAY_TIME);
             });
 
             // 画像データ送信リンクボタンのコマンドを登録
-            NavigateDownloadCommand.Subscribe(async _ =>
+            NavigateDownloadCommand.Subscribe(async page =>
             {
-                OnNavigate(_);
+                OnNavigate(page);
 
                 // 遷移中なのでボタンを押せないようにする
                 await Task.Delay(DELAY_TIME);
             });
 
             // 画面ミラーリングリンクボタンのコマンドを登録
-            NavigateMirroringCommand.Subscribe(async _ =>
+            NavigateMirroringCommand.Subscribe(async page =>
             {
-                OnNavigate(_);
+                OnNavigate(page);
 
                 // 遷移中なのでボタンを押せないようにする
                 await Task.Delay(DELAY_TIME);

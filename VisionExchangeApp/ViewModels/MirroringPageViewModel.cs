@@ -312,7 +312,7 @@ namespace VisionExchangeApp.ViewModels
                 {
                     if (result)
                     {
-                        _veService.Close((VisionExchangeServiceConnectionClosedEventArgs)null);
+                        _veService.Close(null);
                         _mirroringService.StopTaskAsync();
                         _navigationService.NavigateAsync("SignInPage", true, null);
                     }

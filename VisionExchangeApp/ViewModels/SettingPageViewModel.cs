@@ -23,7 +23,7 @@ namespace VisionExchangeApp.ViewModels
 
         private INavigationService _navigationService;
         private IPlatformService _platformService;
-        private IConfigurationService _configrationService;
+        private IConfigurationService _configurationService;
         private readonly int DELAY_TIME = 500;
 
         public ReactiveProperty<string> DeviceName { get; } = new ReactiveProperty<string>();
@@ -42,22 +42,22 @@ namespace VisionExchangeApp.ViewModels
         /// </summary>
         private ReactiveProperty<bool> ShareSource { get; } = new ReactiveProperty<bool>(true, DefaultMode);
 
-        public SettingPageViewModel(INavigationService navigationService, IPlatformService platformService, IConfigurationService configrationService)
+        public SettingPageViewModel(INavigationService navigationService, IPlatformService platformService, IConfigurationService configurationService)
         {
             _navigationService = navigationService;
             _platformService = platformService;
-            _configrationService = configrationService;
+            _configurationService = configurationService;
 
             AppName = new ReactiveProperty<string>(platformService.AppName, DefaultMode);
             AppVersion = new ReactiveProperty<string>(platformService.AppVersion, DefaultMode);
 
-            DeviceName.Value = _configrationService.Get<string>("DeviceName");
-            UserToken.Value = _configrationService.Get<string>("UserToken");
-            EnableDomainLogin.Value = _configrationService.Get<bool>("EnableDomainLogin");
-            EnableUserTokenAuthentication.Value = _configrationService.Get<bool>("EnableUserTokenAuthentication");
+            DeviceName.Value = _configurationService.Get<string>("DeviceName");
+            UserToken.Value = _configurationService.Get<string>("UserToken");
+            EnableDomainLogin.Value = _configurationService.Get<bool>("EnableDomainLogin");
+            EnableUserTokenAuthentication.Value = _configurationService.Get<bool>("EnableUserTokenAuthentication");
             // Absent setting defaults to hardware encoding on, the same default the mirroring page
             // applies.
-            EnableHardwareCodec.Value = _configrationService.Get<bool?>("EnableHardwareCodec") ?? true;
+            EnableHardwareCodec.Value = _configurationService.Get<bool?>("EnableHardwareCodec") ?? true;
 
             NavigateOSSCommand = ShareSource.ToAsyncReactiveCommand();
             NavigateEulaCommand = ShareSource.ToAsyncReactiveCommand();
@@ -103,27 +103,27 @@ namespace VisionExchangeApp.ViewModels
             {
                 if (DeviceName.Value != null)
                 {
-                    _configrationService.Set<string>("DeviceName", DeviceName.Value);
+                    _configurationService.Set<string>("DeviceName", DeviceName.Value);
                 }
             });
             UserToken.Subscribe(e =>
             {
                 if (UserToken.Value != null)
                 {
-                    _configrationService.Set<string>("UserToken", UserToken.Value);
+                    _configurationService.Set<string>("UserToken", UserToken.Value);
                 }
             });
             EnableDomainLogin.Subscribe(e =>
             {
-                _configrationService.Set<bool>("EnableDomainLogin", EnableDomainLogin.Value);
+                _configurationService.Set<bool>("EnableDomainLogin", EnableDomainLogin.Value);
             });
             EnableUserTokenAuthentication.Subscribe(e =>
             {
-                _configrationService.Set<bool>("EnableUserTokenAuthentication", EnableUserTokenAuthentication.Value);
+                _configurationService.Set<bool>("EnableUserTokenAuthentication", EnableUserTokenAuthentication.Value);
             });
             EnableHardwareCodec.Subscribe(e =>
             {
-                _configrationService.Set<bool?>("EnableHardwareCodec", EnableHardwareCodec.Value);
+                _configurationService.Set<bool?>("EnableHardwareCodec", EnableHardwareCodec.Value);
             });
         }
 

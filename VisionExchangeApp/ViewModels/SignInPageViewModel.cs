@@ -370,8 +370,8 @@ namespace VisionExchangeApp.ViewModels
 					string systemDeviceName = "";
 					if (userPermission != null && userPermission.Contains(UserPermission.Control))
 					{
-						var sysytemInfo = await _veRestService.GetSystemInfo();
-						systemDeviceName = sysytemInfo?.DeviceName;
+						var systemInfo = await _veRestService.GetSystemInfo();
+						systemDeviceName = systemInfo?.DeviceName;
 					}
 					AddLoginHistory(new LoginData() { IPAddress = currentInputIPAreaValue, DeviceName = systemDeviceName });
 					_configurationService.Set<List<UserPermission>>("UserPermission", userPermission);
@@ -573,7 +573,7 @@ namespace VisionExchangeApp.ViewModels
 			}
 			else
 			{
-				if (System.Net.IPAddress.TryParse(ipAddress, out var IP))
+				if (System.Net.IPAddress.TryParse(ipAddress, out _))
 				{
 					string[] split = ipAddress.Split('.');
 					if (split.Length == 4)
