@@ -40,8 +40,8 @@ namespace VisionExchangeApp.Services
         /// Stores the caller's dictionary itself rather than a copy, so later changes by the caller
         /// show up here.
         /// </summary>
-        public void SetLastLoginParam(Dictionary<string, string> loginPair) {
-            this.LoginInfo = loginPair;
+        public void SetLastLoginParam(Dictionary<string, string> loginParam) {
+            this.LoginInfo = loginParam;
         }
         public Dictionary<string, string> GetLastLoginParam() {
             return this.LoginInfo;
@@ -58,8 +58,8 @@ namespace VisionExchangeApp.Services
             // collection while the page instances are being handled.
             foreach(string key in new List<string>(_pageInstances.Keys)) {
                 (_pageInstances[key].BindingContext as IDisposable)?.Dispose();
-                if(_pageInstances[key].BindingContext is IPageAppearing viewModelBase) {
-                    _pageInstances[key].Appearing -= viewModelBase.OnAppear;
+                if(_pageInstances[key].BindingContext is IPageAppearing appearing) {
+                    _pageInstances[key].Appearing -= appearing.OnAppear;
                 }
             }
 
@@ -128,8 +128,8 @@ namespace VisionExchangeApp.Services
 
                 // NavigateTo runs only after the push has been awaited, so the view model receives
                 // the parameter while its page is on the modal stack.
-                var page = pageInstance.BindingContext as INavigationAware;
-                page?.NavigateTo(parameter);
+                var navigationAware = pageInstance.BindingContext as INavigationAware;
+                navigationAware?.NavigateTo(parameter);
             }
         }
 
@@ -158,8 +158,8 @@ namespace VisionExchangeApp.Services
             // completes.
             Application.Current.MainPage.Navigation.PushModalAsync(pageInstance).ContinueWith((e) =>
             {
-                var page = pageInstance.BindingContext as INavigationAware;
-                page?.NavigateTo(parameter);
+                var navigationAware = pageInstance.BindingContext as INavigationAware;
+                navigationAware?.NavigateTo(parameter);
             });
         }
 
@@ -172,8 +172,8 @@ namespace VisionExchangeApp.Services
             {
                 // The parameter goes to the root page of the navigation stack, not to the page
                 // directly beneath the modal.
-                var page = Application.Current.MainPage.Navigation.NavigationStack.First().BindingContext as INavigationAware;
-                page?.NavigateTo(parameter);
+                var navigationAware = Application.Current.MainPage.Navigation.NavigationStack.First().BindingContext as INavigationAware;
+                navigationAware?.NavigateTo(parameter);
             }
         }
 

@@ -17,8 +17,8 @@ namespace VisionExchangeApp.Services
 			if (key != null)
             {
                 // A new ResourceManager is created on every call instead of one being kept.
-                var temp = new ResourceManager(ResourceId, typeof(ResourceService).GetTypeInfo().Assembly);
-                return temp.GetString(key, CultureInfo.CurrentCulture);
+                var resourceManager = new ResourceManager(ResourceId, typeof(ResourceService).GetTypeInfo().Assembly);
+                return resourceManager.GetString(key, CultureInfo.CurrentCulture);
 			}
 			return "";
 

@@ -89,8 +89,8 @@ namespace VisionExchangeApp.Views.XF
             if (Container.Resolve<IConfigurationService>().Get<string>("DeviceName") == null)
             {
                 // Only a null name is replaced, so an empty stored name is kept as it is.
-                String MyPlatformName = Container.Resolve<IPlatformService>().PlatformName;
-                Container.Resolve<IConfigurationService>().Set("DeviceName", MyPlatformName);
+                String platformName = Container.Resolve<IPlatformService>().PlatformName;
+                Container.Resolve<IConfigurationService>().Set("DeviceName", platformName);
             }
 
             // アプリケーションIDを付番
@@ -117,17 +117,17 @@ namespace VisionExchangeApp.Views.XF
                     Container.Resolve<Serilog.ILogger>().Information("Closed Event occured. Navigate SignInPage");
                     Container.Resolve<INavigationService>().NavigateAsync("SignInPage", true);
                     // The cast throws if the event is raised with any other EventArgs type.
-                    var ex = (VisionExchangeServiceConnectionClosedEventArgs)e;
-                    Container.Resolve<Serilog.ILogger>().Information("Closed Event Message : " + ex.Message.ToString());
+                    var closedEventArgs = (VisionExchangeServiceConnectionClosedEventArgs)e;
+                    Container.Resolve<Serilog.ILogger>().Information("Closed Event Message : " + closedEventArgs.Message.ToString());
                     // A dialog shown while the app is asleep could be missed, so it is queued
                     // instead.
                     if (_isActive)
                     {
-                        ShowClosedEventDialog(ex.Message);
+                        ShowClosedEventDialog(closedEventArgs.Message);
                     }
                     else
                     {
-                        _closedEventList.Add(ex);
+                        _closedEventList.Add(closedEventArgs);
                     }
                     Container.Resolve<Serilog.ILogger>().Information("End BeginInvokeOnMainThread");
                 });
@@ -218,10 +218,10 @@ namespace VisionExchangeApp.Views.XF
             // emptied.
             Device.BeginInvokeOnMainThread(() =>
             {
-                _closedEventList.ForEach(action =>
+                _closedEventList.ForEach(closedEventArgs =>
                 {
                     Container.Resolve<Serilog.ILogger>().Information("ShowClosedEventDialog");
-                    ShowClosedEventDialog(action.Message);
+                    ShowClosedEventDialog(closedEventArgs.Message);
                 });
                 _closedEventList.Clear();
             });
@@ -230,8 +230,8 @@ namespace VisionExchangeApp.Views.XF
         public static Dictionary<string, string> ParseQueryString(string query)
         {
             var result = new Dictionary<string, string>();
-            var nvc = query.TrimStart('?').Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string kvPair in nvc)
+            var kvPairs = query.TrimStart('?').Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string kvPair in kvPairs)
             {
                 // Empty parts are dropped, so "=v" gives key "v" with an empty value, "a=b=c"
                 // gives key "a" with an empty value, and "=" gives nothing.
