@@ -9,7 +9,7 @@ namespace VisionExchangeApp.Services
     /// </summary>
     public class ImageGalleryService : IImageGalleryService
     {
-        private const int GalleryRequestCode = 11;
+        internal const int GalleryRequestCode = 11;
 
         public void ShowImageGallery()
         {

@@ -18,7 +18,7 @@ namespace VisionExchangeApp.Services.Platform
         /// <summary>
         /// The request code that MainActivity answers with a PermissionResultMessage.
         /// </summary>
-        private const int PermissionRequestCode = 1000;
+        internal const int PermissionRequestCode = 1000;
         private readonly FormsMessenger _messenger = new FormsMessenger();
 
         public string AppName => Application.Context.ApplicationInfo.LoadLabel(Application.Context.PackageManager);

@@ -14,6 +14,7 @@ using VisionExchangeApp.Extensions;
 using VisionExchangeApp.Infrastructures.Messenger;
 using VisionExchangeApp.Services;
 using VisionExchangeApp.Services.Network;
+using VisionExchangeApp.Services.Platform;
 using VisionExchangeApp.Services.VisionExchangeAPI;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -42,8 +43,8 @@ namespace VisionExchangeApp.Views.XF.Droid
         /// 電池のセーブモードが有効化されているか確認済みの場合にはtrue
         /// </summary>
         private bool _hasCheckedPowerSavedOnStop = false;
-        private ScreenRotationReceiver sReceiver;
-        private Android.Content.BroadcastReceiver bReceiver;
+        private ScreenRotationReceiver _screenRotationReceiver;
+        private Android.Content.BroadcastReceiver _shutdownReceiver;
         private App _app;
 
         // For Droid このメソッドは Manifest.xml内でActivity外で起動された際の処理 
@@ -88,12 +89,12 @@ namespace VisionExchangeApp.Views.XF.Droid
             UserDialogs.Init(() => CrossCurrentActivity.Current.Activity);
 
             IntentFilter filter = new IntentFilter(Intent.ActionShutdown/* android.intent.action.ACTION_SHUTDOWN */);
-            bReceiver = new ShutdownReceiver();
-            RegisterReceiver(bReceiver, filter);
+            _shutdownReceiver = new ShutdownReceiver();
+            RegisterReceiver(_shutdownReceiver, filter);
 
             filter = new IntentFilter(Intent.ActionConfigurationChanged);
-            sReceiver = new ScreenRotationReceiver();
-            RegisterReceiver(sReceiver, filter);
+            _screenRotationReceiver = new ScreenRotationReceiver();
+            RegisterReceiver(_screenRotationReceiver, filter);
 
             // The static logger is created before the exception handlers are registered, so a
             // crash during later setup is still written to the log file.
@@ -162,7 +163,7 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 // Subscribed once per activity instance and removed in OnDestroy, so a recreated
                 // activity does not add a second handler.
-                api.Connected += WhenSingedIn;
+                api.Connected += WhenSignedIn;
             }
         }
 
@@ -195,18 +196,18 @@ namespace VisionExchangeApp.Views.XF.Droid
 
             //UIスレッドで発生したunhandleされた例外を受け取る
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += (s, e) => {
-                Log.Error((Exception)e.Exception, "Android Unhandled exception");
+                Log.Error(e.Exception, "Android Unhandled exception");
                 Log.CloseAndFlush();
             };
 
             //非同期でUnhandledされた
             // The app keeps running after an unobserved exception, so the log stays open.
             TaskScheduler.UnobservedTaskException += (s, e) => {
-                Log.Error((Exception)e.Exception, "TaskScheduler Unhandled exception");
+                Log.Error(e.Exception, "TaskScheduler Unhandled exception");
             };
         }
 
-        private void WhenSingedIn(object s, EventArgs e)
+        private void WhenSignedIn(object s, EventArgs e)
         {
             //切断時等の際も処理が走ってしまい加えてそれがIOのコールバック扱いとなる際があるので、
             Device.BeginInvokeOnMainThread(() =>
@@ -215,16 +216,16 @@ namespace VisionExchangeApp.Views.XF.Droid
 
                 if (api != null)
                 {
-                    // Subscribed on each sign-in and removed again in WhenSingedOut, so only one
+                    // Subscribed on each sign-in and removed again in WhenSignedOut, so only one
                     // handler is attached per session.
-                    api.Closed += WhenSingedOut;
+                    api.Closed += WhenSignedOut;
                 }
 
                 StartService(new Intent(this, typeof(ForegroundService)));
             });
         }
 
-        private void WhenSingedOut(object s, EventArgs e)
+        private void WhenSignedOut(object s, EventArgs e)
         {
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -233,7 +234,7 @@ namespace VisionExchangeApp.Views.XF.Droid
                 {
                     // Unsubscribing first keeps Closed handlers from piling up across repeated
                     // sign-ins.
-                    api.Closed -= WhenSingedOut;
+                    api.Closed -= WhenSignedOut;
                 }
 
                 StopService(new Intent(this, typeof(ForegroundService)));
@@ -246,11 +247,11 @@ namespace VisionExchangeApp.Views.XF.Droid
         /// </summary>
         public override void OnBackPressed()
         {
-            var navigationStack = Xamarin.Forms.Application.Current.MainPage.Navigation;
+            var navigation = Xamarin.Forms.Application.Current.MainPage.Navigation;
             // Last throws when the navigation stack is empty.
-            var currentNavigation = navigationStack.NavigationStack.Last();
+            var currentPage = navigation.NavigationStack.Last();
             // Message系のModal画面でバックプレスを押した際にアプリ全体がバックするのではなく、Backしないようにする
-            if (currentNavigation is IPreventBackPress && navigationStack.ModalStack.Count == 0)
+            if (currentPage is IPreventBackPress && navigation.ModalStack.Count == 0)
             {
                 MoveTaskToBack(true);
                 return;
@@ -296,8 +297,8 @@ namespace VisionExchangeApp.Views.XF.Droid
 
             try
             {
-                var pm = (PowerManager)GetSystemService(Context.PowerService);
-                bool isIgnoring = pm.IsIgnoringBatteryOptimizations(PackageName);
+                var powerManager = (PowerManager)GetSystemService(Context.PowerService);
+                bool isIgnoring = powerManager.IsIgnoringBatteryOptimizations(PackageName);
                 if (!isIgnoring) // バッテリー最適化が 有効になっているか (trueが最適化"無効")
                 {
                     var intent = new Intent();
@@ -315,20 +316,20 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 //注意: アプリローンチ時にActivity引っかけて申請に飛ばすので、バックエンドでXamarin.Forms.Application.Current.MainPage.DisplayAlertしようとすると落ちます
                 var dialogService = Xamarin.Forms.Application.Current.Resources["DialogService"] as IDialogService;
-                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
+                var resourceService = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
                 // The title key is empty; DialogService is used because a DisplayAlert from here
                 // crashes while the settings activity is being launched.
-                dialogService.ShowMessage(resource.GetString(""), resource.GetString("LabelBatteryOptimizations"), "OK");
+                dialogService.ShowMessage(resourceService.GetString(""), resourceService.GetString("LabelBatteryOptimizations"), "OK");
             }
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            var msg = new FormsMessenger();
+            var messenger = new FormsMessenger();
             var data = new DroidLifeCycleNotify
             { State = DroidLifeCycleState.ActivityResumed };
-            msg.Send(data, this);
+            messenger.Send(data, this);
         }
 
         private bool CheckPowerStatus()
@@ -339,32 +340,32 @@ namespace VisionExchangeApp.Views.XF.Droid
             {
                 return true;
             }
-            var pm = (PowerManager)GetSystemService(Context.PowerService);
-            var isIgnoringByPowerMode = pm.IsIgnoringBatteryOptimizations(PackageName);
-            bool powerSaving = pm.IsPowerSaveMode; // 省電力モードが有効になっているか
+            var powerManager = (PowerManager)GetSystemService(Context.PowerService);
+            var isIgnoringBatteryOptimizations = powerManager.IsIgnoringBatteryOptimizations(PackageName);
+            bool powerSaving = powerManager.IsPowerSaveMode; // 省電力モードが有効になっているか
 
             var api = Xamarin.Forms.Application.Current.Resources["VisionExchangeService"] as IVisionExchangeService;
             // 省電力モードが未許可、且つ省電力モードがon、且つログイン済み
-            if (api != null && api.IsConnected && (!isIgnoringByPowerMode) && powerSaving)
+            if (api != null && api.IsConnected && (!isIgnoringBatteryOptimizations) && powerSaving)
             {
-                var dialog = Xamarin.Forms.Application.Current.Resources["DialogService"] as IDialogService;
+                var dialogService = Xamarin.Forms.Application.Current.Resources["DialogService"] as IDialogService;
                 var navigationService = Xamarin.Forms.Application.Current.Resources["NavigationService"] as INavigationService;
-                var resource = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
-                var service = Xamarin.Forms.Application.Current.Resources["MirroringService"] as IScreenMirroringService;
-                if (service != null)
+                var resourceService = Xamarin.Forms.Application.Current.Resources["ResourceService"] as VisionExchangeApp.Services.IResourceService;
+                var mirroringService = Xamarin.Forms.Application.Current.Resources["MirroringService"] as IScreenMirroringService;
+                if (mirroringService != null)
                 {
                     // The returned task is not awaited, so the session is closed while mirroring
                     // may still be stopping.
-                    service.StopTaskAsync();     //ミラーリングとキャプチャを停止
+                    mirroringService.StopTaskAsync();     //ミラーリングとキャプチャを停止
                 }
                 // Closing the session raises Closed, which stops the foreground service through
-                // WhenSingedOut.
+                // WhenSignedOut.
                 api.Close();
                 if (navigationService != null)
                 {
                     navigationService.NavigateAsync("SignInPage", true);
                 }
-                dialog.ShowMessage(resource.GetString("LabelLogout"), resource.GetString("TextPowerSavedSessionClosed"), "OK");
+                dialogService.ShowMessage(resourceService.GetString("LabelLogout"), resourceService.GetString("TextPowerSavedSessionClosed"), "OK");
                 return false;
             }
 
@@ -374,19 +375,19 @@ namespace VisionExchangeApp.Views.XF.Droid
         protected override void OnPause()
         {
             base.OnPause();
-            var msg = new FormsMessenger();
+            var messenger = new FormsMessenger();
             var data = new DroidLifeCycleNotify
             { State = DroidLifeCycleState.ActivityPaused };
-            msg.Send(data, this);
+            messenger.Send(data, this);
         }
 
         protected override void OnStop()
         {
             base.OnStop();
-            var msg = new FormsMessenger();
+            var messenger = new FormsMessenger();
             var data = new DroidLifeCycleNotify
             { State = DroidLifeCycleState.ActivityStopped };
-            msg.Send(data, this);
+            messenger.Send(data, this);
 
             // True means CheckPowerStatus closed the session during this stop, which makes the
             // following OnStart skip its own check once.
@@ -397,19 +398,19 @@ namespace VisionExchangeApp.Views.XF.Droid
         {
             base.OnDestroy();
 
-            var service = Xamarin.Forms.Application.Current.Resources["MirroringService"] as IScreenMirroringService;
+            var mirroringService = Xamarin.Forms.Application.Current.Resources["MirroringService"] as IScreenMirroringService;
             // Like the other lookups, it is not null-checked, so a missing MirroringService throws
             // here.
-            service.StopTaskAsync();     //ミラーリングとキャプチャを停止
-            UnregisterReceiver(sReceiver);
-            UnregisterReceiver(bReceiver);
+            mirroringService.StopTaskAsync();     //ミラーリングとキャプチャを停止
+            UnregisterReceiver(_screenRotationReceiver);
+            UnregisterReceiver(_shutdownReceiver);
             StopService(new Intent(this, typeof(ForegroundService)));
 
             var api = Xamarin.Forms.Application.Current.Resources["VisionExchangeService"] as IVisionExchangeService;
             if (api != null)
             {
-                api.Connected -= WhenSingedIn;
-                api.Closed -= WhenSingedOut;
+                api.Connected -= WhenSignedIn;
+                api.Closed -= WhenSignedOut;
                 // Handlers are removed before Close so that closing does not call back into this
                 // activity after it is destroyed.
                 api.Close();
@@ -420,18 +421,18 @@ namespace VisionExchangeApp.Views.XF.Droid
         {
             base.OnActivityResult(requestCode, resultCode, data);
             //カメラロールの選択
-            if (requestCode == 11)
+            if (requestCode == ImageGalleryService.GalleryRequestCode)
             {
-                var message = new FormsMessenger();
-                var notify = new SelectedImageMessage() { Permission = data, Result = resultCode };
-                message.Send(notify, this);
+                var messenger = new FormsMessenger();
+                var message = new SelectedImageMessage() { Permission = data, Result = resultCode };
+                messenger.Send(message, this);
             }
             //画面キャプチャ要求に対する許可
             else
             {
-                var message = new FormsMessenger();
-                var notify = new ScreenCaptureIntentMessage { Permission = data, Result = resultCode };
-                message.Send(notify, this);
+                var messenger = new FormsMessenger();
+                var message = new ScreenCaptureIntentMessage { Permission = data, Result = resultCode };
+                messenger.Send(message, this);
             }
         }
 
@@ -445,17 +446,17 @@ namespace VisionExchangeApp.Views.XF.Droid
         {
             // Both branches send the same message, so every request code reaches
             // PermissionResultMessage subscribers regardless of its value.
-            if (requestCode == 1000)
+            if (requestCode == PlatformService.PermissionRequestCode)
             {
-                var message = new FormsMessenger();
-                var notify = new PermissionResultMessage { permissions = permissions, grantResults = grantResults };
-                message.Send(notify, this);
+                var messenger = new FormsMessenger();
+                var message = new PermissionResultMessage { permissions = permissions, grantResults = grantResults };
+                messenger.Send(message, this);
             }
             else
             {
-                var message = new FormsMessenger();
-                var notify = new PermissionResultMessage { permissions = permissions, grantResults = grantResults };
-                message.Send(notify, this);
+                var messenger = new FormsMessenger();
+                var message = new PermissionResultMessage { permissions = permissions, grantResults = grantResults };
+                messenger.Send(message, this);
             }
         }
     }
