@@ -87,7 +87,7 @@ namespace VisionExchangeApp.Renderers
                     if (e.NewElement != null)
                     {
                         _customWebView = e.NewElement as CustomWebView;
-                        _customWebView.CallJavaScript = new Action<string>(CallJavaScript);
+                        _customWebView.CallJavaScript = CallJavaScript;
 
                         // The bridge is registered before LoadUrl because Android exposes an added
                         // interface only from the next page load on.

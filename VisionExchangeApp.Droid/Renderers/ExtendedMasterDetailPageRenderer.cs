@@ -22,10 +22,10 @@ namespace VisionExchangeApp.Renderers
             base.OnElementChanged(oldElement, newElement);
 
             // Set the width of the master page as a ratio of the screen width
-            var masterLayoutProperty = this.GetType().BaseType.GetField("_masterLayout", BindingFlags.NonPublic | BindingFlags.Instance);
+            var masterLayoutField = this.GetType().BaseType.GetField("_masterLayout", BindingFlags.NonPublic | BindingFlags.Instance);
             // Reads the base renderer's private "_masterLayout" field by reflection. If that field
             // name is absent, GetField returns null and this line throws.
-            var masterLayout = (ViewGroup)masterLayoutProperty.GetValue(this);
+            var masterLayout = (ViewGroup)masterLayoutField.GetValue(this);
 
             var masterLayoutParams = new DrawerLayout.LayoutParams(masterLayout.LayoutParameters);
             // The menu is docked to the right edge.

@@ -39,14 +39,14 @@ namespace VisionExchangeApp.Renderers
             // 0. Any other shape makes these casts throw.
             TextView headerTextView = (TextView)((LinearLayout)((LinearLayout)linearLayout.GetChildAt(0)).GetChildAt(1))
                 .GetChildAt(0);
-            var fcolor = Xamarin.Forms.Color.FromHex("#222222").ToAndroid();
-            fcolor.A = 171; // 67% Of 255
-            headerTextView.SetTextColor(fcolor);
+            var headerTextColor = Xamarin.Forms.Color.FromHex("#222222").ToAndroid();
+            headerTextColor.A = 171; // 67% Of 255
+            headerTextView.SetTextColor(headerTextColor);
             headerTextView.SetTextSize(ComplexUnitType.Sp, 13);
             // Padding is in raw pixels, not dp: 45 px left and 30 px top.
             headerTextView.SetPadding(45, 30, 0, 0);
             // 横線
-            var underline = ((LinearLayout)view as LinearLayout).GetChildAt(1);
+            var underline = linearLayout.GetChildAt(1);
             // The second child of the row is the divider line.
             underline.SetBackgroundColor(Xamarin.Forms.Color.FromHex("#C8C7CC").ToAndroid());
 

@@ -50,13 +50,13 @@ namespace VisionExchangeApp.Renderers
 
                         // The row at index 1 is always restyled to 17 sp black, whatever FontSize
                         // says. This runs again on every loop pass.
-                        var contentLayout = (TextView)((groupLayout.GetChildAt(1) as LinearLayout)).GetChildAt(1);
+                        var contentTextView = (TextView)layout.GetChildAt(1);
 
                         // Empty text leaves that row's styling unchanged.
-                        if (contentLayout != null && contentLayout?.Text != string.Empty)
+                        if (contentTextView != null && contentTextView.Text != string.Empty)
                         {
-                            contentLayout.SetTextSize(ComplexUnitType.Sp, 17);
-                            contentLayout.SetTextColor(Xamarin.Forms.Color.FromHex("#000000").ToAndroid());
+                            contentTextView.SetTextSize(ComplexUnitType.Sp, 17);
+                            contentTextView.SetTextColor(Xamarin.Forms.Color.FromHex("#000000").ToAndroid());
                         }
                     }
                 }

@@ -36,10 +36,9 @@ namespace VisionExchangeApp.Renderers
                 _unselectedBackground = _cellCore.Background;
                 // This is the colour last recorded by OnCellPropertyChanged. Before any selection
                 // change none is recorded, and the view keeps its own background.
-                var selectColor = _selectedItemBackground;
-                if (selectColor != default(Color))
+                if (_selectedItemBackground != default(Color))
                 {
-                    _cellCore.SetBackgroundColor(selectColor.ToAndroid());
+                    _cellCore.SetBackgroundColor(_selectedItemBackground.ToAndroid());
                 }
             }
             catch

@@ -93,17 +93,17 @@ namespace VisionExchangeApp.Renderers
         /// <summary>
         /// 読み上げ用テキストの設定処理
         /// </summary>
-        /// <param name="btn">対象のボタン</param>
-        /// <param name="rcBtn">RadioCellButton</param>
-        private void SetVoiceOverText(Android.Widget.Button btn, RadioCellButton rcBtn)
+        /// <param name="button">対象のボタン</param>
+        /// <param name="radioCellButton">RadioCellButton</param>
+        private void SetVoiceOverText(Android.Widget.Button button, RadioCellButton radioCellButton)
         {
             // Checked buttons read CheckedVoiceText; all others read UncheckedVoiceText.
-            if(rcBtn.IsChecked)
+            if(radioCellButton.IsChecked)
             {
-                btn.ContentDescription = rcBtn.CheckedVoiceText;
+                button.ContentDescription = radioCellButton.CheckedVoiceText;
                 return;
             }
-            btn.ContentDescription = rcBtn.UncheckedVoiceText;
+            button.ContentDescription = radioCellButton.UncheckedVoiceText;
         }
     }
 }
